@@ -1,16 +1,16 @@
 using System;
 
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Core.Compilation;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.Core.IOMapping;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Core.Order;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Compilation;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.IOMapping;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Order;
 
-using _3S.ElreVia.InputAssistant;
+using PELTELOR.ElreVia.InputAssistant;
 
-namespace _3S.ElreVia.CFCObject
+namespace PELTELOR.ElreVia.CFCObject
 {
 	/// <summary>
 	/// Receiving end of a named connection mark: it has one output pin and no inputs, and takes its

@@ -1,13 +1,13 @@
 using System;
 using System.Drawing;
 
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.Core.Resources;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.ImplementationObject;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Resources;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.ImplementationObject;
 
-namespace _3S.ElreVia.CFCObject
+namespace PELTELOR.ElreVia.CFCObject
 {
 	/// <summary>
 	/// CFC-Factory-Klasse 

@@ -1,15 +1,15 @@
 using System;
 using System.Diagnostics;
 
-using _3S.ElreVia.CFCObject;
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.InputAssistant;
-using _3S.ElreVia.Utilities;
+using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.InputAssistant;
+using PELTELOR.ElreVia.Utilities;
 
-namespace _3S.ElreVia.CFCObject
+namespace PELTELOR.ElreVia.CFCObject
 {
 	/// <summary>
 	/// Diagram element that builds a structured value: each input pin assigns one member of an
@@ -170,7 +170,7 @@ namespace _3S.ElreVia.CFCObject
 			}
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IStatement GetDeclarations(ICFCLanguageModelBuilder builder)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IStatement GetDeclarations(ICFCLanguageModelBuilder builder)
 		{
 			// The output pin id keys the variable name so a builder with ICFCLanguageModelBuilder5
 			// can map it back to the pin; older builders receive only the names.
@@ -235,7 +235,7 @@ namespace _3S.ElreVia.CFCObject
 			}
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IStatement GetStatements(ICFCLanguageModelBuilder builder)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IStatement GetStatements(ICFCLanguageModelBuilder builder)
 		{
 			var statements = builder.CreateSequenceStatement();
 
@@ -328,7 +328,7 @@ namespace _3S.ElreVia.CFCObject
 			get { return null; }
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IStatement GetPragmaStatements(ICFCLanguageModelBuilder builder)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IStatement GetPragmaStatements(ICFCLanguageModelBuilder builder)
 		{
 			return null;
 		}
@@ -351,7 +351,7 @@ namespace _3S.ElreVia.CFCObject
 				return GetImplicitVariable(false);
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IExpression GetExpression(ICFCLanguageModelBuilder builder, int index)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IExpression GetExpression(ICFCLanguageModelBuilder builder, int index)
 		{
 			if (index != 0)
 				throw new ArgumentOutOfRangeException(nameof(index));

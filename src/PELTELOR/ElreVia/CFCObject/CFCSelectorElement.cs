@@ -1,14 +1,14 @@
 using System;
 
-using _3S.ElreVia.CFCObject;
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.InputAssistant;
-using _3S.ElreVia.Utilities;
+using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.InputAssistant;
+using PELTELOR.ElreVia.Utilities;
 
-namespace _3S.ElreVia.CFCObject
+namespace PELTELOR.ElreVia.CFCObject
 {
 	/// <summary>
 	/// Diagram element that splits a structured value: each output reads one member of the value
@@ -151,7 +151,7 @@ namespace _3S.ElreVia.CFCObject
 			get { return null;  }
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IStatement GetDeclarations(ICFCLanguageModelBuilder builder)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IStatement GetDeclarations(ICFCLanguageModelBuilder builder)
 		{
 			return null;
 		}
@@ -161,7 +161,7 @@ namespace _3S.ElreVia.CFCObject
 			get { return null; }
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IStatement GetStatements(ICFCLanguageModelBuilder builder)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IStatement GetStatements(ICFCLanguageModelBuilder builder)
 		{
 			return null;
 		}
@@ -211,7 +211,7 @@ namespace _3S.ElreVia.CFCObject
 			}
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IStatement GetPragmaStatements(ICFCLanguageModelBuilder builder)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IStatement GetPragmaStatements(ICFCLanguageModelBuilder builder)
 		{
 			var statements = builder.CreateSequenceStatement();
 
@@ -317,7 +317,7 @@ namespace _3S.ElreVia.CFCObject
 				return AbstractCFCItem.GetErrorPragma(Strings.ExpressionExpectedAtTheInputOfTheSelector);
 		}
 
-		public override _3S.ElreVia.Core.LanguageModel.IExpression GetExpression(ICFCLanguageModelBuilder builder, int index)
+		public override PELTELOR.ElreVia.Core.LanguageModel.IExpression GetExpression(ICFCLanguageModelBuilder builder, int index)
 		{
 			ICFCConnection connection = GetInputConnection(0);
 			var expression = builder.GetExpressionForItem(connection, 0);

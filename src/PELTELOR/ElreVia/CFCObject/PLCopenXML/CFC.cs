@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
 using ELREVIA.PLCopenXMLCommon;
-using _3S.ElreVia.Utilities;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.PLCopenXML;
+using PELTELOR.ElreVia.Utilities;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.PLCopenXML;
 using System.Drawing;
 
 
-namespace _3S.ElreVia.CFCObject.PLCopenXML
+namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 {
 	[SuppressMessage("Minor Code Smell", "S101:Types should be named in PascalCase", Justification = "Its the wellknown editor name.")]
 	internal class CFC : IGraphicalLanguage
@@ -284,14 +284,14 @@ namespace _3S.ElreVia.CFCObject.PLCopenXML
 			// Every local id read from the file starts out pending; each build step removes the
 			// ids it has handled, and the loops below end when the list is empty or no candidate
 			// is left.
-			_3S.ElreVia.Utilities.LList<ulong> pending = new _3S.ElreVia.Utilities.LList<ulong>();
+			PELTELOR.ElreVia.Utilities.LList<ulong> pending = new PELTELOR.ElreVia.Utilities.LList<ulong>();
 			pending.AddRange(_table.Keys);
 
-			_3S.ElreVia.Utilities.LDictionary<ulong, ICFCItem> localIdDict = new Utilities.LDictionary<ulong, ICFCItem>();
-			_3S.ElreVia.Utilities.LDictionary<long, ulong> gridIdDict = new Utilities.LDictionary<long, ulong>();
-			_3S.ElreVia.Utilities.LList<ulong> nNewGridIdCandidates = new _3S.ElreVia.Utilities.LList<ulong>();
+			PELTELOR.ElreVia.Utilities.LDictionary<ulong, ICFCItem> localIdDict = new Utilities.LDictionary<ulong, ICFCItem>();
+			PELTELOR.ElreVia.Utilities.LDictionary<long, ulong> gridIdDict = new Utilities.LDictionary<long, ulong>();
+			PELTELOR.ElreVia.Utilities.LList<ulong> nNewGridIdCandidates = new PELTELOR.ElreVia.Utilities.LList<ulong>();
 
-			_3S.ElreVia.Utilities.LDictionary<ulong, ICFCPage> pageIds = null;
+			PELTELOR.ElreVia.Utilities.LDictionary<ulong, ICFCPage> pageIds = null;
 			if (implObj is ICFCSupportsPages)
 			{
 				pageIds = new Utilities.LDictionary<ulong, ICFCPage>();

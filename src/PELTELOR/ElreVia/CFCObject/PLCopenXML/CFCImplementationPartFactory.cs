@@ -6,11 +6,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ELREVIA.PLCopenXMLCommon;
 using System.Xml;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.PLCopenXML;
-using _3S.ElreVia.Utilities;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.PLCopenXML;
+using PELTELOR.ElreVia.Utilities;
 
-namespace _3S.ElreVia.CFCObject.PLCopenXML
+namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 {
     [SuppressMessage("Minor Code Smell", "S101:Types should be named in PascalCase", Justification = "Name is correct this way.")]
 	class CFCImplementationPartFactory :  IImplementationPartFactory<CFCImplementationPart>

@@ -1,14 +1,14 @@
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.Core.Resources;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Core.Order;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Resources;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Order;
 
-using _3S.ElreVia.InputAssistant;
-using _3S.ElreVia.Utilities;
+using PELTELOR.ElreVia.InputAssistant;
+using PELTELOR.ElreVia.Utilities;
 
-namespace _3S.ElreVia.CFCObject
+namespace PELTELOR.ElreVia.CFCObject
 {
 	/// <summary>
 	/// Hilfsklasse für die Inputassisten
