@@ -400,7 +400,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		#region --- Serialization / Duplication
 		[DefaultSerialization("Output")]
 		[StorageVersion("3.3.0.0")]
-		[DefaultDuplication(DuplicationMethod.Reference)]
+		[DefaultDuplication(DuplicationMethod.Deep)]
 		ICFCPin Output
 		{
 			// Throws when no output pin exists; the constructor always adds one.
@@ -419,7 +419,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		
 		[DefaultSerialization("Inputs")]
 		[StorageVersion("3.3.0.0")]
-		[DefaultDuplication(DuplicationMethod.Reference)]
+		[DefaultDuplication(DuplicationMethod.Deep)]
 		ICFCItemList TheInputs
 		{
 			get { return _inputs; }
@@ -443,7 +443,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		[DefaultSerialization("Texts")]
 		[StorageVersion("3.3.0.0")]
-		[DefaultDuplication(DuplicationMethod.Reference)]
+		[DefaultDuplication(DuplicationMethod.Deep)]
 		ICFCItemList TheTexts
 		{
 			get { return _texts; }

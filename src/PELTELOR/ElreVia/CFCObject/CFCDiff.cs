@@ -265,12 +265,12 @@ namespace PELTELOR.ElreVia.CFCObject
                     // page content
                     if (item.DiffState == DiffState.Equal)
                     {
-                        var leftElements = Common.GetPageElements(_implObjLeft, pageLeft);
-                        var rightElements = Common.GetPageElements(_implObjRight, pageRight);
+                        var leftPageElements = Common.GetPageElements(_implObjLeft, pageLeft);
+                        var rightPageElements = Common.GetPageElements(_implObjRight, pageRight);
 
                         // Page content is diffed again here only to decide the Changed flag; these
                         // results are not added to _diffItems.
-                        if (diffEngine.Compare(leftElements.ToList(), rightElements.ToList(), _cfcDiffComparer, _bIgnoreWhitespace, _bIgnoreComments, true, _bOpposeChanges).Any(p => p.DiffState != DiffState.Equal)
+                        if (diffEngine.Compare(leftPageElements.ToList(), rightPageElements.ToList(), _cfcDiffComparer, _bIgnoreWhitespace, _bIgnoreComments, true, _bOpposeChanges).Any(p => p.DiffState != DiffState.Equal)
                             && !bModify)
                         {
                             bModify = true;

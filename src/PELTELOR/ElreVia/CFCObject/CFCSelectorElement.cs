@@ -391,7 +391,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		#region --- Serialization / Duplication
 		[DefaultSerialization("Input")]
 		[StorageVersion("3.3.0.0")]
-		[DefaultDuplication(DuplicationMethod.Reference)]
+		[DefaultDuplication(DuplicationMethod.Deep)]
 		ICFCPin Input
 		{
 			get { return (ICFCPin)_inputs[0]; }
@@ -409,7 +409,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		
 		[DefaultSerialization("Outputs")]
 		[StorageVersion("3.3.0.0")]
-		[DefaultDuplication(DuplicationMethod.Reference)]
+		[DefaultDuplication(DuplicationMethod.Deep)]
 		ICFCItemList TheOutputs
 		{
 			get { return _outputs; }
@@ -431,7 +431,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		[DefaultSerialization("Texts")]
 		[StorageVersion("3.3.0.0")]
-		[DefaultDuplication(DuplicationMethod.Reference)]
+		[DefaultDuplication(DuplicationMethod.Deep)]
 		ICFCItemList TheTexts
 		{
 			get { return _texts; }

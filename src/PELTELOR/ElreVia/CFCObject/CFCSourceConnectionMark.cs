@@ -543,7 +543,7 @@ namespace PELTELOR.ElreVia.CFCObject
                 if (this.Input is ICFCPin2)
                     return ((ICFCPin2)this.Input).SetResetRef;
                 else
-                    return this.Input.SetReset;
+                    return (SetResetRef)this.Input.SetReset;
             }
         }
 
@@ -735,7 +735,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
         [DefaultSerialization("Input")]
         [StorageVersion("3.5.0.0")]
-        [DefaultDuplication(DuplicationMethod.Shallow)]
+        [DefaultDuplication(DuplicationMethod.Deep)]
         private ICFCPin Input
         {
             get { return (ICFCPin)_inputs[0]; }
@@ -753,7 +753,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
         [DefaultSerialization("Text")]
         [StorageVersion("3.5.0.0")]
-        [DefaultDuplication(DuplicationMethod.Shallow)]
+        [DefaultDuplication(DuplicationMethod.Deep)]
         private ICFCText Text
         {
             get { return (ICFCText)_texts[0]; }

@@ -1108,7 +1108,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
         /// Only the first input connection is used; the rest are dropped with a warning. An
         /// expression in place of connections is not handled.
         /// </summary>
-        private void GetOrCreateItemForConnectionPointIn(ICFCPin inputPin, ConnectionPointIn connectionPointIn, out string stFormalParameter)
+        private void GetOrCreateItemForConnectionPointIn(ICFCItem inputPin, ConnectionPointIn connectionPointIn, out string stFormalParameter)
 		{
 			stFormalParameter = null;
 			if (connectionPointIn != null && connectionPointIn.ConnectionsOrExpression != null)
@@ -1122,7 +1122,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 						Connection connection = list[0];
 						if (list.Count > 1)
 							_reporter.ReportWarning(Strings.ImportWarning_CFC_ConnectionsIgnored);
-						GetOrCreateItemForConnection(inputPin, connection, out stFormalParameter);
+						GetOrCreateItemForConnection((ICFCPin)inputPin, connection, out stFormalParameter);
 					}
 				}
 				else

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace PELTELOR.ElreVia.CFCObject
+{
+	#region Points and segments
+
+	/// <summary>
+	/// A point of a route on the grid. Points are equal when their coordinates are.
+	/// </summary>
+	public interface ICFCPoint
+	{
+		int X { get; }
+		int Y { get; }
+		PointFlags Flags { get; set; }
+		/// <summary>
+		/// Whether Flags has IsControlpoint: a point the user placed.
+		/// </summary>
+		bool IsControlpoint { get; }
+		/// <summary>
+		/// Whether Flags has IsJoint: a point where routes branch.
+		/// </summary>
+		bool IsJoint { get; set; }
+		Point ToPoint();
+	}
+
+	/// <summary>
+	/// The ordered points of one route; look-ups go by coordinates.
+	/// </summary>
+	public interface ICFCPointList : ICollection<ICFCPoint>
+	{
+		ICFCPoint this[int nIndex] { get; set; }
+		void RemoveAt(int nIndex);
+		void Insert(int nIndex, ICFCPoint point);
+		new void Remove(ICFCPoint point);
+		int IndexOf(int x, int y);
+		int IndexOf(ICFCPoint point);
+		bool Any(Func<ICFCPoint, bool> predicate);
+		ICFCPoint First(Func<ICFCPoint, bool> predicate);
+		ICFCPoint FirstOrDefault(Func<ICFCPoint, bool> predicate);
+		/// <summary>
+		/// The last point, or null if the list is empty.
+		/// </summary>
+		ICFCPoint Last();
+		ICFCPoint[] ToArray();
+		IEnumerable<ICFCPoint> Where(Func<ICFCPoint, bool> predicate);
+		int RemoveAll(Predicate<ICFCPoint> match);
+	}
+
+	/// <summary>
+	/// A straight piece of a route between two of its points.
+	/// </summary>
+	public interface ICFCLineSegment
+	{
+		ICFCPoint StartPoint { get; }
+		ICFCPoint EndPoint { get; }
+		Orientation Orientation { get; }
+	}
+
+	/// <summary>
+	/// Kinds of a route point; a point may have several.
+	/// </summary>
+	[Flags]
+	public enum PointFlags
+	{
+		None = 0,
+		IsJoint = 1,
+		IsControlpoint = 2,
+		MultipleChoice = 4,
+		VerticalConnectLine = 8,
+		HorizontalConnectLine = 16,
+		InBetweenOnly = 32,
+		LowerBend = 64,
+		RightBend = 128,
+		HorizontalLeftBend = 256,
+		HorizontalRightBend = 512
+	}
+
+	/// <summary>
+	/// The direction of a line segment.
+	/// </summary>
+	public enum Orientation
+	{
+		Horizontal,
+		Vertical
+	}
+
+	#endregion
+
+	#region Routed connections
+
+	/// <summary>
+	/// The key of a route: the connection it belongs to. Keys are equal when their ConnectionIds are.
+	/// </summary>
+	public interface ICFCRoutingConnection
+	{
+		long ConnectionId { get; }
+		/// <summary>
+		/// The page the route is drawn on, or null.
+		/// </summary>
+		long? CorrespondingPageId { get; }
+		/// <summary>
+		/// The point the route starts at, or null.
+		/// </summary>
+		ICFCPoint StartPoint { get; }
+	}
+
+	public interface ICFCRoutingConnection2 : ICFCRoutingConnection
+	{
+		new long ConnectionId { get; set; }
+		/// <summary>
+		/// Whether the route is kept when its connection changes.
+		/// </summary>
+		bool IsLocked { get; }
+	}
+
+	/// <summary>
+	/// The routes of the connections of an implementation.
+	/// </summary>
+	public interface ICFCConnectionPathTable
+	{
+		int Count { get; }
+		/// <summary>
+		/// The routed connections, all of them for a null pageId, else those of that page.
+		/// </summary>
+		ICFCRoutingConnection[] GetConnections(long? pageId);
+		ICFCPoint[] GetPoints(ICFCRoutingConnection connection);
+		bool ContainsConnection(ICFCRoutingConnection connection);
+		void AddPoint(ICFCRoutingConnection connection, Point point, PointFlags flags, bool bIsJoint, bool calculatePosition);
+		void RemoveConnection(ICFCRoutingConnection connection);
+		/// <summary>
+		/// Removes the routes that have no control point.
+		/// </summary>
+		void Clear();
+		void CheckErrors();
+	}
+
+	public interface ICFCConnectionPathTable3 : ICFCConnectionPathTable
+	{
+		ICFCRoutingConnection GetConnection(long nConnectionId);
+		/// <summary>
+		/// Removes the routes that are faulty or whose connection the implementation lacks.
+		/// </summary>
+		void CheckErrors(ICFCImplementationObject implementationObject);
+		void ClearBut(long[] itemIds);
+		void ClearConnectionPoints(IEnumerable<ICFCRoutingConnection> affectedConnections);
+	}
+
+	public interface ICFCConnectionPathTable4 : ICFCConnectionPathTable3
+	{
+		IEnumerable<ICFCPoint> GetControlpoints();
+		void CreateControlpoint(ICFCRoutingConnection connection, Point pointGrid);
+		void RemoveControlpoint(ICFCRoutingConnection connection, Point point);
+		void ClearControlpoints();
+		ICFCLineSegment GetLineSegment(Point pointGrid);
+		ICFCLineSegment GetLineSegment(Point pointGrid, long? pageId);
+		void ReplacePoint(IEnumerable<ICFCRoutingConnection> affectedConnections, ICFCPoint pointToBeReplaced, ICFCPoint point);
+		void InsertPoint(IEnumerable<ICFCRoutingConnection> affectedConnections, ICFCPoint pointBefore, ICFCPoint point);
+		void RemovePoint(IEnumerable<ICFCRoutingConnection> affectedConnections, ICFCPoint point);
+		ICFCPoint GetPointBefore(ICFCPoint point);
+		ICFCPoint GetPointAfter(ICFCPoint point);
+	}
+
+	#endregion
+}

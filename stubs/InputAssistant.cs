@@ -1,0 +1,126 @@
+// Stand-in for the host IDE's input assistant (PELTELOR.ElreVia.InputAssistant): the categories and items of
+// the IntelliSense and "F2" dialog. The plug-in uses the host's categories and implements its own. Here: those
+// interfaces, the category flags, and the seven host categories as plain data (name, flags, settings) whose
+// listing of items comes with a later issue.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using PELTELOR.ElreVia.Core.LanguageModel;
+
+namespace PELTELOR.ElreVia.InputAssistant
+{
+	[Flags]
+	public enum CategoryFlags
+	{
+		None = 0,
+		DoesNotAppear = 1,
+		SkipIfOnlyOneCandidate = 2
+	}
+
+	public interface IInputAssistantItem
+	{
+		string Name { get; }
+		string QualifiedName { get; }
+		string Type { get; }
+		string Comment { get; }
+		string HtmlDocumentation { get; }
+		Icon Icon { get; }
+		IInputAssistantItem[] GetItems();
+		void AddIntelliSenseItems(string stAccessPath, Dictionary<string, IInputAssistantItem> items);
+	}
+
+	public interface IInputAssistantItem2 : IInputAssistantItem
+	{
+		bool Selectable { get; }
+	}
+
+	public interface IInputAssistantCategory
+	{
+		string Name { get; set; }
+		bool EnableStructuredView { get; }
+		IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid);
+	}
+
+	public interface IInputAssistantCategory2 : IInputAssistantCategory
+	{
+		void SetFlag(CategoryFlags flag, bool bValue);
+	}
+
+	public interface IStructuredTypesInputAssistantCategory : IInputAssistantCategory
+	{
+		Operator[] POUTypes { set; }
+	}
+
+	public interface IPOUsInputAssistantCategory : IInputAssistantCategory
+	{
+	}
+
+	public interface IVariablesInputAssistantCategory : IInputAssistantCategory
+	{
+	}
+
+	public interface IInstanceCallsInputAssistantCategory : IInputAssistantCategory
+	{
+		/// <summary>Decides whether a sub signature (signSub) of a signature is offered.</summary>
+		Func<IPreCompileContext, ISignature, ISignature, bool> CallbackSubSignature { set; }
+	}
+
+	public interface IFBDImplementationKeywordsInputAssistantCategory : IInputAssistantCategory
+	{
+	}
+
+	public interface IConversionOperatorsInputAssistantCategory : IInputAssistantCategory
+	{
+	}
+
+	public interface ILabelsInputAssistantCategory : IInputAssistantCategory
+	{
+	}
+
+	/// <summary>Common part of the host's categories: name and flags.</summary>
+	public abstract class InputAssistantCategory : IInputAssistantCategory2
+	{
+		public string Name { get; set; }
+
+		public bool EnableStructuredView { get; set; }
+
+		public CategoryFlags Flags { get; private set; }
+
+		public void SetFlag(CategoryFlags flag, bool bValue)
+		{
+			Flags = bValue ? Flags | flag : Flags & ~flag;
+		}
+
+		public IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid) => throw new NotImplementedException();
+	}
+
+	public class StructuredTypesInputAssistantCategory : InputAssistantCategory, IStructuredTypesInputAssistantCategory
+	{
+		public Operator[] POUTypes { get; set; }
+	}
+
+	public class POUsInputAssistantCategory : InputAssistantCategory, IPOUsInputAssistantCategory
+	{
+	}
+
+	public class VariablesInputAssistantCategory : InputAssistantCategory, IVariablesInputAssistantCategory
+	{
+	}
+
+	public class InstanceCallsInputAssistantCategory : InputAssistantCategory, IInstanceCallsInputAssistantCategory
+	{
+		public Func<IPreCompileContext, ISignature, ISignature, bool> CallbackSubSignature { get; set; }
+	}
+
+	public class FBDImplementationKeywordsInputAssistantCategory : InputAssistantCategory, IFBDImplementationKeywordsInputAssistantCategory
+	{
+	}
+
+	public class ConversionOperatorsInputAssistantCategory : InputAssistantCategory, IConversionOperatorsInputAssistantCategory
+	{
+	}
+
+	public class LabelsInputAssistantCategory : InputAssistantCategory, ILabelsInputAssistantCategory
+	{
+	}
+}
