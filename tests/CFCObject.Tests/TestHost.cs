@@ -1,0 +1,26 @@
+using System.IO;
+using Example;
+using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.Core.Objects;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CFCObject.Tests
+{
+	/// <summary>The tests start the host as the example does and import their charts through its path.</summary>
+	static class TestHost
+	{
+		static int s_nFile;
+
+		/// <summary>Imports a chart given as XML (with a &lt;CFC&gt; element) into a new POU named name.</summary>
+		public static ICFCImplementationObject Import(string stXml, out MetaObject pou, string stName = null)
+		{
+			Program.Start();
+			string stDir = Path.Combine(Path.GetTempPath(), "cfctests" + System.Environment.ProcessId + "_" + (++s_nFile));
+			Directory.CreateDirectory(stDir);
+			string stFile = Path.Combine(stDir, (stName ?? "PLC_PRG") + ".xml");
+			File.WriteAllText(stFile, stXml);
+			return Program.ImportChart(stFile, out pou);
+		}
+	}
+}
