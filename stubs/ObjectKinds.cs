@@ -1,7 +1,8 @@
 // Stand-in for the host IDE's object plug-ins (implementation objects, POUs, actions, methods,
 // property accessors, transitions, applications, devices, global variable lists): the contracts
 // the plug-in implements or tests types against, and plain project objects of each kind that the
-// host adds to a project with ObjectManager.AddObject.
+// host adds to a project with ObjectManager.AddObject; a POU gives the compiler its language model
+// (its declaration, then what its implementation contributes).
 using System;
 using System.Drawing;
 using PELTELOR.ElreVia.Core.LanguageModel;
@@ -79,6 +80,14 @@ namespace PELTELOR.ElreVia.POUObject
 		}
 
 		public override IEmbeddedObject[] EmbeddedObjects => _implementation == null ? Array.Empty<IEmbeddedObject>() : new IEmbeddedObject[] { _implementation };
+
+		/// <summary>The declaration, parsed; then what the implementation contributes.</summary>
+		public void GetLanguageModel(ILanguageModelBuilder builder, out ISequenceStatement declarations, out ISequenceStatement statements)
+		{
+			declarations = ((ILanguageModelBuilder5)builder).ParseInterfaceSnippet(this.Interface.GetDeclarationSnippet(), true);
+			statements = ((ILanguageModelBuilder5)builder).CreateSequenceStatement(null);
+			(_implementation as ILanguageModelContributor)?.ContributeToLanguageModel(builder, declarations, statements);
+		}
 
 		public override object Clone()
 		{

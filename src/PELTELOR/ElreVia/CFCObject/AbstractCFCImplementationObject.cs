@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Refactoring;
 using PELTELOR.ElreVia.Utilities;
 
 namespace PELTELOR.ElreVia.CFCObject
@@ -13,7 +17,7 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// gets an id from the owner object's generator, or a negative temporary one while there is no
 	/// owner. The table follows the lists through their events.
 	/// </summary>
-	public abstract class AbstractCFCImplementationObject : GenericObject2, ICFCRoutingImplementationObject
+	public abstract class AbstractCFCImplementationObject : GenericObject2, ICFCRoutingImplementationObject, ICFCOrderedImplementationObject, IRefactorableObject, ILanguageModelContributor
 	{
 		#region Members
 
@@ -48,6 +52,11 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// The execution order by element id; null until asked for and after each change.
 		/// </summary>
 		private LDictionary<long, int> _executionOrder;
+
+		/// <summary>
+		/// Runtime only: orders a clone and keeps it; null until OrderByDataFlow is called.
+		/// </summary>
+		private DataFlowSynchronizer _dataFlowSynchronizer;
 
 		#endregion
 
@@ -120,7 +129,110 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		#endregion
 
+		#region ICFCOrderedImplementationObject Members
+
+		public ICFCImplementationObject OrderedImplementationObject
+		{
+			get { return this._dataFlowSynchronizer != null ? this._dataFlowSynchronizer.OrderedImplementationObject : null; }
+		}
+
+		/// <summary>
+		/// Orders a clone by data flow and waits for it, because the callers read
+		/// OrderedImplementationObject right afterwards; it stays null if the ordering fails.
+		/// </summary>
+		public void OrderByDataFlow()
+		{
+			if (this._dataFlowSynchronizer == null)
+			{
+				this._dataFlowSynchronizer = new DataFlowSynchronizer();
+			}
+			DataFlowSynchronizer synchronizer = this._dataFlowSynchronizer;
+			using (ManualResetEventSlim done = new ManualResetEventSlim())
+			{
+				synchronizer.UpdateDataFlow(this, delegate(Task<ICFCImplementationObject> task)
+				{
+					if (task.Status == TaskStatus.RanToCompletion)
+					{
+						synchronizer.OrderedImplementationObject = task.Result;
+					}
+					done.Set();
+				});
+				done.Wait();
+			}
+		}
+
+		#endregion
+
+		#region IRefactorableObject Members
+
+		/// <summary>
+		/// Runs the visitor of the operation over the chart with the cross references of its items
+		/// (by item id) and tells whether the chart changed.
+		/// </summary>
+		public bool Refactor(object operation, IDictionary<long, ICrossRefCollection> crossReferences)
+		{
+			AbstractRefactoringVisitor visitor;
+			if (operation is IRefactoringRenameOperation)
+			{
+				visitor = new RefactoringRenameVisitor(crossReferences, this);
+			}
+			else if (operation is IRefactoringAddVariableOperation)
+			{
+				visitor = new RefactoringAddVariableVisitor(crossReferences, this);
+			}
+			else if (operation is IRefactoringRemoveVariableOperation)
+			{
+				visitor = new RefactoringRemoveVariableVisitor(crossReferences, this);
+			}
+			else if (operation is IRefactoringReorderVariablesOperation)
+			{
+				visitor = new RefactoringReorderVariablesVisitor(crossReferences, this);
+			}
+			else
+			{
+				return false;
+			}
+			this.Accept(visitor);
+			return visitor.Modified;
+		}
+
+		#endregion
+
 		#region ILanguageModelContributor Members
+
+		/// <summary>
+		/// Adds the elements' declarations and their statements in execution order (the order of
+		/// Items). From 3.5.1.0 on the elements build them with the builder, for which alone they
+		/// are written; an older compiler parses the elements' texts.
+		/// </summary>
+		public void ContributeToLanguageModel(ILanguageModelBuilder builder, ISequenceStatement declarations, ISequenceStatement statements)
+		{
+			ILanguageModelBuilder5 builder5 = (ILanguageModelBuilder5)builder;
+			if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 1, 0))
+			{
+				CollectStructuredDeclarationSnippetsVisitor declarationVisitor = new CollectStructuredDeclarationSnippetsVisitor(builder5);
+				this.Accept(declarationVisitor);
+				declarations.AddStatement(declarationVisitor.Result);
+				CollectStructuredImplementationSnippetsVisitor implementationVisitor = new CollectStructuredImplementationSnippetsVisitor(builder5);
+				this.Accept(implementationVisitor);
+				statements.AddStatement(implementationVisitor.Result);
+			}
+			else
+			{
+				CollectDeclarationSnippetsVisitor declarationVisitor = new CollectDeclarationSnippetsVisitor();
+				this.Accept(declarationVisitor);
+				foreach (string stDeclaration in declarationVisitor.Result)
+				{
+					declarations.AddStatement(builder5.ParseInterfaceSnippet(stDeclaration, true));
+				}
+				CollectImplementationSnippetsVisitor implementationVisitor = new CollectImplementationSnippetsVisitor();
+				this.Accept(implementationVisitor);
+				foreach (string stStatement in implementationVisitor.Result)
+				{
+					statements.AddStatement(builder5.ParseSTSnippet(stStatement, true));
+				}
+			}
+		}
 
 		/// <summary>
 		/// The text that names the place of a compiler message in the chart.

@@ -286,17 +286,17 @@ namespace PELTELOR.ElreVia.CFCObject
                 // add page-title items
                 if (pageTitlesToAdd.Count > 0)
                 {
-                    // Title items are added once by AddRange and again in the loop below, so each
-                    // appears twice; IndexOf in the loop finds the first copy, and only that index
-                    // is mapped to the page.
-                    _diffItems.AddRange(pageTitlesToAdd.Select(p => p.Key));
-
                     foreach (var kvp in pageTitlesToAdd)
                     {
                         _diffItems.Add(kvp.Key);
                         _dictIndexToPage[_diffItems.IndexOf(kvp.Key)] = kvp.Value;
                     }
                 }
+
+                // input elements, paired through the inputs of the execution-order rows
+                for (int i = 0; i < nExecCount; i++)
+                    if (!bIsPageOriented || _dictIndexToPage.ContainsKey(i))
+                        CompareInputs(diffEngine, _cfcDiffComparer, _diffItems[i], bIsPageOriented);
 
                 // diff for elements without execution order (boxes, jumps, input-assistant and shared variables, comments)
 

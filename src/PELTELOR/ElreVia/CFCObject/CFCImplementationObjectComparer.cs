@@ -48,8 +48,7 @@ namespace PELTELOR.ElreVia.CFCObject
 			if(implRight != null)
 			{
 				bool bRightLegacy;
-				// The legacy check for the right side uses the left object's project and guid.
-				if ( implRight.OrderedImplementationObject == null && !Common.LegacyExecutionOrderIsUsed(leftEmbeddedObject.OwnerObject.MetaObject.ProjectHandle, leftEmbeddedObject.OwnerObject.MetaObject.ObjectGuid, out bRightLegacy))
+				if ( implRight.OrderedImplementationObject == null && !Common.LegacyExecutionOrderIsUsed(rightEmbeddedObject.OwnerObject.MetaObject.ProjectHandle, rightEmbeddedObject.OwnerObject.MetaObject.ObjectGuid, out bRightLegacy))
 					implRight.OrderByDataFlow();
 				if (implRight.OrderedImplementationObject != null)
 					rightImpl = implRight.OrderedImplementationObject;

@@ -86,7 +86,7 @@ namespace PELTELOR.ElreVia.CFCObject
                                     String stText = item is CFCSelectorElement ? (item.Texts[0] as ICFCText).Text : (item.Texts[item.Inputs.Count] as ICFCText).Text;
                                     if (matcher(stText))
                                     {
-                                        ISourcePosition sp = APEnvironment.CrossReferenceService.CreateSourcePosition(proj.Handle, guidObject, item.Id, null, (short)stText.Length);
+                                        ISourcePosition sp = APEnvironment.CrossReferenceService.CreateSourcePosition(proj.Handle, guid, item.Id, null, (short)stText.Length);
                                         IAccessInfo2 ai = APEnvironment.CrossReferenceService.CreateAccessInfo(sp, AccessFlag.Invokation, guidApp, guid);
                                         nodes.Add(APEnvironment.CrossReferenceService.CreateNode(stText, ai, CrossRefSearchType.Localization, CrossRefOccurence.Implementation, CrossReferenceMatchType.Exact));
                                     }

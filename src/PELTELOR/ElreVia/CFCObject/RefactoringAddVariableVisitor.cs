@@ -29,6 +29,35 @@ namespace PELTELOR.ElreVia.CFCObject
         }
 
         /// <summary>
+        /// A box that calls the signature gets a pin and a text for the added variable, after EN,
+        /// and an input or output element with the placeholder on the pin's row, wired at the end.
+        /// </summary>
+        protected override void DoAction(ICFCElement item)
+        {
+            CFCBoxElement box = item as CFCBoxElement;
+            if (box == null || !_dict.TryGetValue(item.Id, out _crossRefsInUse))
+            {
+                return;
+            }
+            foreach (var node in _crossRefsInUse)
+            {
+                IRefactoringAddVariableOperation operation = _crossRefsInUse[node] as IRefactoringAddVariableOperation;
+                if (operation != null)
+                {
+                    bool bInput = !operation.Variable.HasFlag(VarFlag.Output);
+                    int nIndex = operation.Index + (box.EnEno ? 1 : 0);
+                    ICFCPin pin = bInput ? (ICFCPin)new CFCInputPin() : new CFCOutputPin();
+                    CFCText text = new CFCText();
+                    text.Text = operation.Variable.OrgName;
+                    AddVariable(bInput ? box.Inputs : box.Outputs, box.Texts, pin, text, ref nIndex, bInput ? 0 : box.Inputs.Count);
+                    Point location = new Point(bInput ? box.Bounds.Left - 4 : box.Bounds.Right + 4, box.Bounds.Y + 2 + nIndex);
+                    _itemsToPin.Add(new System.Tuple<ICFCElement2, ICFCPin>(AddInputOutputElement(ST_REFACTOR, location, box.OwningPage, bInput), pin));
+                    _bModified = true;
+                }
+            }
+        }
+
+        /// <summary>
         /// An input element feeds the pin; for an output element the pin feeds the element.
         /// </summary>
         protected override void DoActionFinal(ICFCImplementationObject item)

@@ -64,7 +64,7 @@ namespace PELTELOR.ElreVia.CFCObject
                     if (box != null && box.EnEno == true)
                     {
                         // This is the input count including EN. It is the index where the ENO
-                        // placeholder goes, and the ENO output maps to this old position.
+                        // placeholder goes.
                         fbenOffset = box.Inputs.Count;
                         if (newOrderVariablesWithDummies.Count > 0)
                         {
@@ -87,7 +87,7 @@ namespace PELTELOR.ElreVia.CFCObject
                     foreach (var variable in newOrderVariablesWithDummies)
                     {
                         // The first null maps the EN input to position 0. The second null maps ENO
-                        // to output slot 0, with old position fbenOffset. A third null means the
+                        // to output slot 0, from old output 0. A third null means the
                         // new order does not fit this element.
                         if (variable == null)
                         {
@@ -98,10 +98,7 @@ namespace PELTELOR.ElreVia.CFCObject
                             }
                             else if (nUnconnectedIndicesOutputSpares == 0)
                             {
-                                // The old position here is raw, not reduced by the input count.
-                                // This differs from how CalculateIndices computes output
-                                // positions.
-                                indicesOutputs.Add(new Tuple<int, int>(0, fbenOffset));
+                                indicesOutputs.Add(new Tuple<int, int>(0, 0));
                                 nUnconnectedIndicesOutputSpares++;
                             }
                             else

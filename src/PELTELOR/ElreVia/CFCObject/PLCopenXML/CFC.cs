@@ -88,7 +88,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 							break;
 
 						default:
-							reporter.ReportError(String.Format(Strings.ImportError_CFC_UnknownElement, nodeChild.Name));
+							reporter.ReportError(String.Format(Strings.ImportError_CFC_UnknownElement, nodeChild.Name, ((XmlElement)nodeChild).GetAttribute("localId")));
 							break;
 					} // switch
 
@@ -348,7 +348,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 					{
 						importableObject = _table[pending[i]];
 						reporter.ReportError(String.Format(Strings.ImportError_CFC_ElementNotImported,
-							importableObject.LocalId));
+							importableObject.GetType().Name, importableObject.LocalId));
 					}
 					break;
 				}

@@ -815,14 +815,13 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 			return null;
 		}
 
-		/// <summary>
-		/// Labels are not placed on a page, unlike the other elements.
-		/// </summary>
 		public CFCImplementationPart CreateImplementationPart(Label label)
 		{
 			_pending.Remove(label.LocalId);
 
             ICFCElement cfcLabel = CreateItemAndRegister(label.LocalId, () => new CFCLabelElement());
+
+			PlaceOnPage(cfcLabel, label);
 
 			int x = (int) label.Position.X;
 			int y = (int) label.Position.Y;

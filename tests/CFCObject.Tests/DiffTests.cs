@@ -1,0 +1,149 @@
+using System.Linq;
+using Example;
+using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.PLCopenXML;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.ProjectCompare;
+using Xunit;
+
+namespace CFCObject.Tests
+{
+	/// <summary>J13 compare and merge: the project compare's equality and the compare view's rows.</summary>
+	public class DiffTests
+	{
+		[Fact]
+		public void DiffShowsTheChangedRowAndAcceptingItTakesTheRightItem()
+		{
+			ICFCImplementationObject left = TestHost.Import(Chart(), out MetaObject pou, "J13");
+			ICFCImplementationObject exported = TestHost.Import(Program.ExportChart(left, pou, new PLCopenXMLReporter()), out _, "J13");
+			ICFCImplementationObject right = TestHost.Import(Chart(stA: "x"), out _, "J13");
+
+			Assert.True(Equal(left, exported));
+			Assert.False(Equal(left, right));
+			CFCDiff diff = Diff(left, right);
+			Assert.Equal((0, 0, 1), (diff.Additions, diff.Deletions, diff.Changes));
+			int i = Rows(diff).Single(r => diff.GetDiffState(r) == DiffState.Different);
+			Assert.Equal("x", ((ICFCText)((ICFCElement)diff.GetDiffItem(i).RightItem).Texts[0]).Text);
+			diff.SetAcceptState(i, AcceptState.Accept, diff.VirtualLeftCFCImplementationObject);
+			Assert.Same(diff.GetDiffItem(i).RightItem, diff.GetVirtualLeftItem(i));
+			Assert.True(((ICFCModification)diff.GetVirtualLeftItem(i)).Accepted);
+		}
+
+		[Fact]
+		public void MovesTextsExtraBoxesRemovedConnectionsAndCommentsCount()
+		{
+			ICFCImplementationObject chart = TestHost.Import(Chart(), out _, "Base");
+			ICFCImplementationObject moved = TestHost.Import(Chart(nOutX: 200), out _, "Moved");
+			ICFCImplementationObject extra = TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0)), out _, "Extra");
+			ICFCImplementationObject note = TestHost.Import(Chart(stExtra: "<comment localId='8'><position x='0' y='90'/><content>other</content></comment>"), out _, "Note");
+			ICFCImplementationObject cut = TestHost.Import(Chart(), out _, "Cut");
+			cut.Items.Remove(cut.Items.OfType<ICFCConnection>().First(c => ((ICFCText)((ICFCElement)c.SourcePin.OwningList.Owner).Texts[0]).Text == "b"));
+
+			CFCDiff diff = Diff(chart, moved);
+			Assert.Equal("c", ((ICFCText)((ICFCElement)diff.GetDiffItem(Rows(diff).Single(r => diff.GetDiffState(r) == DiffState.Different)).LeftItem).Texts[0]).Text);
+			Assert.Equal((0, 1, 0), (Diff(chart, extra).Additions, Diff(chart, extra).Deletions, Diff(chart, extra).Changes));
+			Assert.Equal((1, 0, 0), (Diff(extra, chart).Additions, Diff(extra, chart).Deletions, Diff(extra, chart).Changes));
+			Assert.False(Equal(chart, cut));
+			Assert.Equal((1, 1, 0), (Diff(chart, cut).Additions, Diff(chart, cut).Deletions, Diff(chart, cut).Changes));
+			ICFCImplementationObject noted = TestHost.Import(Chart(stExtra: "<comment localId='8'><position x='0' y='90'/><content>note</content></comment>"), out _, "Noted");
+			Assert.Equal(1, Diff(noted, note).Changes);
+			Assert.Equal(0, Diff(noted, note, bIgnoreComments: true).Changes);
+		}
+
+		[Fact]
+		public void PagesCompareOneByOneAndAcceptingAllOfAPageAcceptsThePage()
+		{
+			ICFCImplementationObject left = TestHost.Import(Pages("Second", "e"), out _, "Pages");
+			ICFCImplementationObject right = TestHost.Import(Pages("Renamed", "x"), out _, "Pages");
+
+			Assert.False(Equal(left, right));
+			CFCDiff diff = Diff(left, right);
+			int[] changed = Rows(diff).Where(r => diff.GetDiffState(r) == DiffState.Different).ToArray();
+			Assert.Equal(changed.Length, changed.Select(r => diff.GetDiffItem(r)).Distinct().Count());
+			Assert.Contains(changed, r => diff.GetDiffItem(r).RightItem is ICFCText text && text.Text == "Renamed");
+			Assert.Contains(changed, r => diff.GetDiffItem(r).RightItem is CFCOutputElement);
+			Assert.DoesNotContain(changed, r => diff.GetDiffItem(r).RightItem is ICFCText text && text.Text == "First");
+			ICFCImplementationObject merged = diff.VirtualLeftCFCImplementationObject;
+			long nPage = right.Items.OfType<ICFCPage>().Last().Id;
+			int nPageRow = Rows(diff).First(r => diff.GetDiffItem(r).LeftItem is ICFCPage page && page.Id == nPage);
+			foreach (int r in changed)
+			{
+				Assert.False(((ICFCModification)merged.Find(nPage)).Accepted);
+				diff.SetAcceptState(r, AcceptState.Accept, merged);
+			}
+			Assert.Equal(AcceptState.Accept, diff.GetAcceptState(nPageRow));
+			Assert.True(((ICFCModification)merged.Find(nPage)).Accepted);
+		}
+
+		[Fact]
+		public void ExecutionOrderIsComparedAsEachChartRunsIt()
+		{
+			ICFCImplementationObject chart = TestHost.Import(Chart(), out _, "Order");
+			ICFCImplementationObject late = TestHost.Import(Chart(nAddOrder: 3), out _, "Late");
+			ICFCImplementationObject text = TestHost.Import(Chart(stA: "x"), out _, "Order");
+
+			CFCDiff diff = Diff(chart, late);
+			Assert.False(Equal(chart, late));
+			Assert.Equal(2, diff.Changes);
+			Assert.All(Rows(diff).Where(r => diff.GetDiffState(r) == DiffState.Different), r => Assert.True(diff.OnlyExecutionOrderChanged(diff.GetDiffItem(r))));
+			diff = Diff(chart, text);
+			Assert.False(diff.OnlyExecutionOrderChanged(diff.GetDiffItem(Rows(diff).Single(r => diff.GetDiffState(r) == DiffState.Different))));
+
+			// A chart made by the factory is ordered by data flow: ADD runs before c whatever its stored order.
+			Assert.True(Equal(TestHost.Import(Chart(), out _, "Order"), DataFlow(Chart(nAddOrder: 3))));
+			Assert.False(Equal(DataFlow(Chart()), TestHost.Import(Chart(nAddOrder: 3), out _, "Late")));
+		}
+
+		static ICFCImplementationObject DataFlow(string stXml)
+		{
+			ICFCImplementationObject impl = TestHost.Import(stXml, out MetaObject pou, "DataFlow");
+			new CFCImplementationObjectFactory().ObjectCreated(Program.Project.Handle, pou.ObjectGuid);
+			return impl;
+		}
+
+		static bool Equal(ICFCImplementationObject left, ICFCImplementationObject right) =>
+			new CFCImplementationObjectComparer().CheckEquality((IEmbeddedObject)left, (IEmbeddedObject)right, false, false, false);
+
+		static CFCDiff Diff(ICFCImplementationObject left, ICFCImplementationObject right, bool bIgnoreComments = false)
+		{
+			CFCDiff diff = new CFCDiff();
+			diff.Initialize(left, right, false, bIgnoreComments, true);
+			diff.Calculate();
+			return diff;
+		}
+
+		static int[] Rows(CFCDiff diff) => Enumerable.Range(0, diff.VirtualItemCount).ToArray();
+
+		/// <summary>Inputs a and b into ADD into c; optional extra elements.</summary>
+		static string Chart(string stA = "a", int nOutX = 180, int nAddOrder = 1, string stExtra = "") => "<CFC>" + In(1, stA, 10) + In(2, "b", 40)
+			+ Line(3, 1) + Line(4, 2) + Box(5, nAddOrder, 3, 4) + Line(6, 5)
+			+ $"<outVariable localId='7' executionOrderId='2'><position x='{nOutX}' y='10'/>{Point(6)}<expression>c</expression></outVariable>" + stExtra + "</CFC>";
+
+		/// <summary>Page First holds a into c, the second page b into the named output.</summary>
+		static string Pages(string stSecond, string stOut) => "<CFC page-oriented='true'>" + Page(100, "First", 0) + Page(101, stSecond, 1)
+			+ In(1, "a", 10, OnPage(100)) + Line(2, 1) + Out(3, 0, 2, "c", OnPage(100)) + In(4, "b", 10, OnPage(101)) + Line(5, 4) + Out(6, 1, 5, stOut, OnPage(101)) + "</CFC>";
+
+		static string In(int id, string stExpr, int y, string stData = "") =>
+			$"<inVariable localId='{id}'><position x='10' y='{y}'/><connectionPointOut/><expression>{stExpr}</expression>{stData}</inVariable>";
+
+		static string Out(int id, int nOrder, int from, string stExpr, string stData) =>
+			$"<outVariable localId='{id}' executionOrderId='{nOrder}'><position x='100' y='10'/>{Point(from)}<expression>{stExpr}</expression>{stData}</outVariable>";
+
+		static string Line(int id, int from) => $"<connector localId='{id}'>{Point(from)}</connector>";
+
+		static string Point(int from) => $"<connectionPointIn><connection refLocalId='{from}'/></connectionPointIn>";
+
+		/// <summary>An ADD box at (80, 10 * id) fed by the two connectors (0: unconnected).</summary>
+		static string Box(int id, int nOrder, int from1, int from2) => $"<block localId='{id}' typeName='ADD' executionOrderId='{nOrder}'><position x='80' y='{10 * id}'/><inputVariables>"
+			+ string.Concat(new[] { from1, from2 }.Select(f => "<variable formalParameter=''><connectionPointIn>" + (f == 0 ? "" : $"<connection refLocalId='{f}'/>") + "</connectionPointIn></variable>"))
+			+ "</inputVariables><outputVariables><variable formalParameter=''><connectionPointOut/></variable></outputVariables>"
+			+ Data("cfccalltype", "<CallType>operator</CallType>") + "</block>";
+
+		static string Data(string stKind, string stXml) => $"<addData><data name='http://www.3s-software.com/plcopenxml/{stKind}' handleUnknown='implementation'>{stXml}</data></addData>";
+
+		static string Page(int id, string stName, int nIndex) =>
+			$"<vendorElement localId='{id}'>" + Data("cfcpage", $"<page name='{stName}' description='' marginwidth='10' width='800' height='600' index='{nIndex}'/>") + "</vendorElement>";
+
+		static string OnPage(int nPage) => Data("cfcpageinfo", $"<pageInfo pageId='{nPage}' pageArea='content'/>");
+	}
+}

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using ELREVIA.PLCopenXMLCommon;
+using Example;
+using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.CFCObject.PLCopenXML;
+using PELTELOR.ElreVia.PLCopenXML;
+using PELTELOR.ElreVia.POUObject;
+using Xunit;
+
+namespace CFCObject.Tests
+{
+	/// <summary>J10 PLCopen XML import and J9 export, with the paths the import reports or refuses.</summary>
+	public class PLCopenXMLTests
+	{
+		[Fact]
+		public void ImportBuildsTheChartInExecutionOrderWithConnectedPins()
+		{
+			string xml = "<CFC>" + In(1, "a") + In(2, "b") + Line(3, 1) + Line(4, 2)
+				+ "<block localId='5' typeName='ADD' executionOrderId='1'>" + Inputs(("", 3), ("", 4)) + Outputs("") + AddData(CallType("operator")) + "</block>"
+				+ Line(6, 5) + Out(7, 2, 6, "c") + In(8, "T#1s") + Line(9, 1) + Line(10, 8)
+				+ "<block localId='11' typeName='TON' instanceName='t1' executionOrderId='3'>" + Inputs(("IN", 9), ("PT", 10)) + Outputs("Q", "ET")
+				+ AddData(CallType("functionblock")) + "</block>"
+				+ Line(12, 11, "Q") + "<jump localId='13' label='L1' executionOrderId='4'>" + Point(12) + "</jump>"
+				+ Line(14, 2) + "<return localId='15' executionOrderId='5'>" + Point(14) + "</return>"
+				+ "<label localId='16' label='L1' executionOrderId='6'/><comment localId='17'><content>note</content></comment>"
+				+ Line(18, 1) + Vendor(19, "selector", Inputs(("POINT", 18)) + Outputs("X", "Y"))
+				+ Line(20, 19, "Y") + Line(21, 19, "X") + Vendor(22, "composer", Inputs(("X", 21), ("Y", 20)) + Outputs("POINT"), " executionOrderId='7'")
+				+ Line(23, 22, "POINT") + Out(24, 8, 23, "p") + Line(25, 2) + Vendor(26, "sourceConnectionMark", Inputs(("M", 25)))
+				+ Vendor(27, "sinkConnectionMark", Outputs("M")) + Line(28, 27, "M") + Out(29, 9, 28, "d") + "</CFC>";
+			ICFCImplementationObject impl = TestHost.Import(xml, out _, "J10");
+
+			Assert.IsType<CFCImplementationObject>(impl);
+			Assert.Equal(new[] { "ADD", "c", "IN PT Q ET TON t1", "L1", "RETURN", "L1", "X Y POINT", "p", "d" },
+				impl.Items.OfType<ICFCElement>().Where(e => impl.GetExecutionOrder(e) >= 0).Select(Name));
+			Assert.Equal(new[] { "M", "M", "POINT X Y", "T#1s", "a", "b", "note" },
+				impl.Items.OfType<ICFCElement>().Where(e => impl.GetExecutionOrder(e) < 0).Select(Name).OrderBy(s => s, StringComparer.Ordinal));
+			ICFCElement add = impl.Items.OfType<CFCBoxElement>().First();
+			ICFCElement ton = impl.Items.OfType<CFCBoxElement>().Last();
+			Assert.Equal(KindOfCall.Operator, add.KindOfCall);
+			Assert.All(add.Texts.Cast<ICFCText>().Take(3), t => Assert.False(t.Modifiable));
+			Assert.Equal(KindOfCall.FunctionBlock, ton.KindOfCall);
+			Assert.True(((ICFCText)ton.Texts[5]).Modifiable);
+			Assert.Equal(new[] { "ADD > c:0", "IN PT Q ET TON t1 > L1:0", "M > d:0", "POINT X Y > X Y POINT:0", "POINT X Y > X Y POINT:1", "T#1s > IN PT Q ET TON t1:1",
+					"X Y POINT > p:0", "a > ADD:0", "a > IN PT Q ET TON t1:0", "a > POINT X Y:0", "b > ADD:1", "b > M:0", "b > RETURN:0" },
+				impl.Items.OfType<ICFCConnection>().Select(c => Name(c.SourcePin.OwningList.Owner) + " > " + Name(c.DestinationPin.OwningList.Owner) + ":"
+					+ ((ICFCElement)c.DestinationPin.OwningList.Owner).Inputs.IndexOf(c.DestinationPin)).OrderBy(s => s, StringComparer.Ordinal));
+		}
+
+		[Fact]
+		public void ExportRoundTripKeepsTextPagesAndPlacement()
+		{
+			string xml = "<CFC page-oriented='true'>" + Page(1, "Second", 100, 70, 12, 1) + Page(2, "Main", 80, 60, 10, 0)
+				+ In(3, "a", OnPage(2, "leftMargin")) + In(4, "b", OnPage(2, "content")) + Line(5, 3) + Line(6, 4)
+				+ "<block localId='7' typeName='ADD' executionOrderId='1'>" + Inputs(("", 5), ("", 6)) + Outputs("")
+				+ AddData(CallType("operator") + OnPage(2, "content")) + "</block>"
+				+ Line(8, 7) + Out(9, 2, 8, "c", OnPage(2, "rightMargin"))
+				+ In(10, "x", OnPage(1, "contentLeft")) + Line(11, 10) + Out(12, 3, 11, "y", OnPage(1, "contentRight"))
+				+ "<label localId='13' label='L1' executionOrderId='4'>" + AddData(OnPage(1, "content")) + "</label></CFC>";
+			ICFCImplementationObject impl = TestHost.Import(xml, out var pou, "J9");
+			PLCopenXMLReporter reporter = new PLCopenXMLReporter();
+			string stFirst = Program.ExportChart(impl, pou, reporter);
+			impl = TestHost.Import(stFirst, out pou, "J9");
+			string stSecond = Program.ExportChart(impl, pou, reporter);
+
+			Assert.Equal(stFirst, stSecond);
+			Assert.Empty(reporter.Warnings);
+			Assert.Contains("<ST>", stFirst);
+			Assert.Contains("<xhtml xmlns=\"http://www.w3.org/1999/xhtml\" />", stFirst);
+			Assert.Contains("<CFC page-oriented=\"true\">", stFirst);
+			Assert.IsType<PageOrientedCFCImplementationObject>(impl);
+			Assert.Equal(new[] { "Main 80x60 10", "Second 100x70 12" },
+				impl.Items.OfType<ICFCPage>().Select(p => p.Name.Text + " " + p.Bounds.Width + "x" + p.Bounds.Height + " " + p.MarginWidth));
+			Assert.Equal(new[] { "ADD Main Content", "L1 Second Content", "a Main LeftMargin", "b Main Content", "c Main RightMargin", "x Second ContentLeft", "y Second ContentRight" },
+				impl.Items.OfType<ICFCElement2>().Select(e => Name(e) + " " + e.OwningPage?.Name.Text + " " + e.PageArea).OrderBy(s => s, StringComparer.Ordinal));
+		}
+
+		[Fact]
+		public void ElementsTheCodeDoesNotBuildAreReported()
+		{
+			PLCopenXMLReporter reporter = ImportReporting("<CFC>" + In(1, "a") + Line(2, 1)
+				+ "<inOutVariable localId='3'>" + Point(2) + "<connectionPointOut/><expression>io</expression></inOutVariable>"
+				+ "<continuation localId='4' name='X'><connectionPointOut/></continuation><actionBlock localId='5'><connectionPointIn/></actionBlock>"
+				+ "<error localId='6'/><step localId='7' name='S'/><transition localId='8'/></CFC>", out ICFCImplementationObject impl);
+
+			Assert.Equal(new[] { Strings.ImportWarning_CFC_InOutVariableIgnored, Strings.ImportWarning_CFC_ContinuationIgnored,
+				Strings.ImportWarning_CFC_ActionBlockIgnored, Strings.ImportWarning_CFC_ErrorIgnored }, reporter.Warnings);
+			// The CFC body knows no step or transition; the connector that only the ignored
+			// inOutVariable uses is left over.
+			Assert.Equal(new[] { string.Format(Strings.ImportError_CFC_UnknownElement, "step", 7), string.Format(Strings.ImportError_CFC_UnknownElement, "transition", 8),
+				string.Format(Strings.ImportError_CFC_ElementNotImported, "Connector", 2) }, reporter.Errors);
+			Assert.Equal("a", Name(Assert.Single(impl.Items)));
+		}
+
+		[Fact]
+		public void RepeatedLocalIdsAndLadderElementsAreRefused()
+		{
+			PLCopenXMLReporter reporter = ImportReporting("<CFC>" + In(1, "a") + In(1, "b") + "</CFC>", out ICFCImplementationObject impl);
+			Assert.Equal(new[] { string.Format(Strings.ImportError_LocalIdNotUnique, 1) }, reporter.Errors);
+			Assert.Equal("a", Name(Assert.Single(impl.Items)));
+
+			// The CFC body does not parse ladder elements: the import reports them as unknown, and
+			// the factory refuses each one that is handed to it.
+			string xml = "<CFC><coil localId='1'/><contact localId='2'/><leftPowerRail localId='3'/><rightPowerRail localId='4'/></CFC>";
+			reporter = ImportReporting(xml, out impl);
+			Assert.Equal(new[] { "coil", "contact", "leftPowerRail", "rightPowerRail" }.Select((n, i) => string.Format(Strings.ImportError_CFC_UnknownElement, n, i + 1)), reporter.Errors);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml);
+			CFCImplementationPartFactory factory = new CFCImplementationPartFactory(new CFC(doc.DocumentElement, reporter), new CFCImplementationObject(),
+				new List<ulong>(), new Dictionary<ulong, ICFCItem>(), new Dictionary<long, ulong>(), new List<ulong>(), 0, null, reporter);
+			XmlElement[] e = doc.DocumentElement.ChildNodes.OfType<XmlElement>().ToArray();
+			foreach (GraphicalObjectBase gob in new GraphicalObjectBase[] { new Coil(e[0], reporter, false), new Contact(e[1], reporter, false),
+				new LeftPowerRail(e[2], reporter, false), new RightPowerRail(e[3], reporter, false) })
+				Assert.Throws<NotSupportedException>(() => gob.CreateImplementationPart(factory));
+		}
+
+		static PLCopenXMLReporter ImportReporting(string stXml, out ICFCImplementationObject impl)
+		{
+			Program.Start();
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(stXml);
+			PLCopenXMLReporter reporter = new PLCopenXMLReporter();
+			impl = (ICFCImplementationObject)new PLCopenXMLBodyImporter().ImportBody(doc.DocumentElement, new HostPou(), reporter);
+			return reporter;
+		}
+
+		/// <summary>The element's non-empty texts.</summary>
+		static string Name(object element) => string.Join(" ", ((ICFCElement)element).Texts.Cast<ICFCText>().Select(t => t.Text).Where(s => s != ""));
+
+		static string In(int id, string stExpr, string stData = "") => $"<inVariable localId='{id}'><connectionPointOut/><expression>{stExpr}</expression>{AddData(stData)}</inVariable>";
+
+		static string Out(int id, int nOrder, int from, string stExpr, string stData = "") =>
+			$"<outVariable localId='{id}' executionOrderId='{nOrder}'>{Point(from)}<expression>{stExpr}</expression>{AddData(stData)}</outVariable>";
+
+		/// <summary>A connector: the CFC connection from an element's output.</summary>
+		static string Line(int id, int from, string stPin = "") => $"<connector localId='{id}'><connectionPointIn><connection refLocalId='{from}' formalParameter='{stPin}'/></connectionPointIn></connector>";
+
+		static string Point(int from) => $"<connectionPointIn><connection refLocalId='{from}'/></connectionPointIn>";
+
+		static string Inputs(params (string stName, int from)[] vars) => "<inputVariables>" + string.Concat(vars.Select((v, i) =>
+			$"<variable formalParameter='{v.stName}'><connectionPointIn><relPosition x='0' y='{i}'/><connection refLocalId='{v.from}'/></connectionPointIn></variable>")) + "</inputVariables>";
+
+		static string Outputs(params string[] names) => "<outputVariables>" + string.Concat(names.Select((n, i) =>
+			$"<variable formalParameter='{n}'><connectionPointOut><relPosition x='0' y='{i}'/></connectionPointOut></variable>")) + "</outputVariables>";
+
+		static string Data(string stKind, string stXml) => $"<data name='http://www.3s-software.com/plcopenxml/{stKind}' handleUnknown='implementation'>{stXml}</data>";
+
+		static string AddData(string stData) => stData == "" ? "" : "<addData>" + stData + "</addData>";
+
+		static string CallType(string stType) => Data("cfccalltype", $"<CallType>{stType}</CallType>");
+
+		static string Vendor(int id, string stType, string stParts, string stAttributes = "") =>
+			$"<vendorElement localId='{id}'{stAttributes}>{stParts}{AddData(Data("cfcelementtype", $"<ElementType>{stType}</ElementType>"))}</vendorElement>";
+
+		static string Page(int id, string stName, int nWidth, int nHeight, int nMargin, int nIndex) => $"<vendorElement localId='{id}'>"
+			+ AddData(Data("cfcpage", $"<page name='{stName}' description='' marginwidth='{nMargin}' width='{nWidth}' height='{nHeight}' index='{nIndex}'/>")) + "</vendorElement>";
+
+		static string OnPage(int nPage, string stArea) => Data("cfcpageinfo", $"<pageInfo pageId='{nPage}' pageArea='{stArea}'/>");
+	}
+}

@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Example;
+using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.LanguageModelUtilities;
+using PELTELOR.ElreVia.POUObject;
+using PELTELOR.ElreVia.Refactoring;
+using Xunit;
+
+namespace CFCObject.Tests
+{
+	/// <summary>J11: the refactoring service hands an operation with the cross references to the chart, which runs its visitor.</summary>
+	public class RefactoringTests
+	{
+		static string In(int id, string text, int y = 2) => $"<inVariable localId=\"{id}\"><position x=\"1\" y=\"{y}\"/><connectionPointOut/><expression>{text}</expression></inVariable>";
+
+		static string Out(int id, int from, string text, string pin = null, int y = 2) => $"<connector localId=\"{id + 100}\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"{from}\"{(pin == null ? "" : $" formalParameter=\"{pin}\"")}/></connectionPointIn></connector>"
+			+ $"<outVariable localId=\"{id}\" executionOrderId=\"{id}\"><position x=\"12\" y=\"{y}\"/><connectionPointIn><connection refLocalId=\"{id + 100}\"/></connectionPointIn><expression>{text}</expression></outVariable>";
+
+		/// <summary>A TON box t1 at y 6; ins and outs are (pin, source id or 0) and pin names.</summary>
+		static string Ton(int id, (string pin, int from)[] ins, params string[] outs) =>
+			string.Concat(ins.Where(i => i.from > 0).Select(i => $"<connector localId=\"{i.from + 200}\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"{i.from}\"/></connectionPointIn></connector>"))
+			+ $"<block localId=\"{id}\" typeName=\"TON\" instanceName=\"t1\" executionOrderId=\"{id}\"><position x=\"5\" y=\"6\"/><inputVariables>"
+			+ string.Concat(ins.Select(i => $"<variable formalParameter=\"{i.pin}\"><connectionPointIn>{(i.from > 0 ? $"<connection refLocalId=\"{i.from + 200}\"/>" : "")}</connectionPointIn></variable>"))
+			+ "</inputVariables><inOutVariables/><outputVariables>" + string.Concat(outs.Select(o => $"<variable formalParameter=\"{o}\"><connectionPointOut/></variable>"))
+			+ "</outputVariables><addData><data name=\"http://www.3s-software.com/plcopenxml/cfccalltype\" handleUnknown=\"implementation\"><CallType>functionblock</CallType></data></addData></block>";
+
+		static ICFCImplementationObject Import(out MetaObject pou, params string[] parts) => TestHost.Import("<CFC>" + string.Concat(parts) + "</CFC>", out pou, "Refactor");
+
+		static bool Refactor(MetaObject pou, object operation, params ICrossReferenceNode[] nodes) => Host.RefactoringService.Refactor(pou.ProjectHandle, pou.ObjectGuid, operation, nodes);
+
+		/// <summary>The chart as the service stored it.</summary>
+		static ICFCImplementationObject Stored(MetaObject pou) => (ICFCImplementationObject)((HostPou)Host.ObjectManager.GetObjectToRead(pou.ProjectHandle, pou.ObjectGuid).Object).Implementation;
+
+		static ICFCElement Element(ICFCImplementationObject impl, string text) => impl.Items.OfType<ICFCElement>().Single(e => e.Texts.Cast<ICFCText>().Any(t => t.Text == text));
+
+		static string Texts(ICFCElement element) => string.Join("|", element.Texts.Cast<ICFCText>().Select(t => t.Text));
+
+		static ICFCConnection[] Connections(ICFCImplementationObject impl) => impl.Items.OfType<ICFCConnection>().ToArray();
+
+		[Fact]
+		public void RenameChangesTheTextsThatUseTheVariableAndNoOther()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "a"), Out(3, 1, "c"), In(4, "ab", 4), Ton(6, new[] { ("IN", 4), ("PT", 0) }, "Q", "ET"), Out(8, 6, "a.x", "Q", 6));
+			Assert.True(Refactor(pou, new RenameVariableOperation("a", "speed"), Program.FindReferences(pou, impl, "a").ToArray()));
+			impl = Stored(pou);
+			Assert.Equal(new[] { "speed", "c", "ab", "IN|PT|Q|ET|TON|t1", "speed.x" }.OrderBy(s => s, System.StringComparer.Ordinal), impl.Items.OfType<ICFCElement>().Select(Texts).OrderBy(s => s, System.StringComparer.Ordinal));
+			Assert.True(Refactor(pou, new RenameVariableOperation("t1", "timer"), Program.FindReferences(pou, impl, "t1").ToArray()));
+			Assert.Equal("IN|PT|Q|ET|TON|timer", Texts(Element(Stored(pou), "TON")));
+		}
+
+		[Fact]
+		public void RenameAtABoxTakesTheTextsItsKindAllows()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, Ton(6, new[] { ("IN", 0), ("PT", 0) }, "Q", "ET"));
+			ICFCElement box = Element(impl, "TON");
+			// An instance rename (an input of the call) skips a pin of the same name; a declaration changes nothing.
+			Assert.False(Refactor(pou, new RenameVariableOperation("IN", "x"), Program.CreateNode(pou, box.Id, 0, "IN", AccessFlag.Declaration)));
+			Assert.False(Refactor(pou, new RenameVariableOperation("IN", "x"), Program.CreateNode(pou, box.Id, 0, "IN", AccessFlag.Input)));
+			Assert.True(Refactor(pou, new RenameVariableOperation("t1", "x"), Program.CreateNode(pou, box.Id, 0, "t1", AccessFlag.Input)));
+			Assert.Equal("IN|PT|Q|ET|TON|x", Texts(Element(Stored(pou), "TON")));
+			// A signature rename changes the type text only, a variable rename never does.
+			Assert.False(Refactor(pou, new RenameVariableOperation("TON", "TP"), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Read)));
+			Assert.True(Refactor(pou, new RenameSignatureOperation("TON", "TP"), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
+			Assert.Equal("IN|PT|Q|ET|TP|x", Texts(Element(Stored(pou), "TP")));
+		}
+
+		[Fact]
+		public void RemoveDeletesTheOutputItFeedsAndMarksAnInputThatReadsIt()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "a"), Out(3, 1, "c"), In(4, "b", 4), Out(5, 4, "b.x", null, 4));
+			long nConnection = ((AbstractCFCElement)Element(impl, "c")).GetInputConnection(0).Id;
+			Assert.True(Refactor(pou, new RemoveVariableOperation("c"), Program.FindReferences(pou, impl, "c").ToArray()));
+			impl = Stored(pou);
+			Assert.DoesNotContain(impl.Items.OfType<ICFCElement>(), e => Texts(e) == "c");
+			Assert.Null(impl.Find(nConnection));
+			Assert.True(Refactor(pou, new RemoveVariableOperation("b"), Program.FindReferences(pou, impl, "b").ToArray()));
+			impl = Stored(pou);
+			Assert.Equal(new[] { "_REFACTOR_", "a" }, impl.Items.OfType<ICFCElement>().Select(Texts).OrderBy(s => s, System.StringComparer.Ordinal));
+			Assert.Empty(Connections(impl));
+		}
+
+		[Fact]
+		public void RemoveKeepsAnOutputFedWithSideEffectsAndMarksIt()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "G(b)"), Out(3, 1, "y"));
+			Assert.True(Refactor(pou, new RemoveVariableOperation("y"), Program.FindReferences(pou, impl, "y").ToArray()));
+			impl = Stored(pou);
+			Assert.Equal(new[] { "G(b)", "_REFACTOR_" }, impl.Items.OfType<ICFCElement>().Select(Texts).OrderBy(s => s, System.StringComparer.Ordinal));
+			Assert.Single(Connections(impl));
+		}
+
+		[Fact]
+		public void RemoveOfABoxVariableDropsItsPinTextAndConnectionAndMarksTheInstance()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "start"), In(2, "T#5S", 4), Ton(6, new[] { ("IN", 1), ("PT", 2) }, "Q", "ET"));
+			Assert.True(Refactor(pou, new RemoveVariableOperation("PT"), Program.FindReferences(pou, impl, "PT").ToArray()));
+			impl = Stored(pou);
+			ICFCElement box = Element(impl, "TON");
+			Assert.Equal("IN|Q|ET|TON|t1", Texts(box));
+			Assert.Single(box.Inputs.Cast<ICFCPin>());
+			Assert.Single(Connections(impl));
+			Assert.True(Refactor(pou, new RemoveVariableOperation("t1"), Program.FindReferences(pou, impl, "t1").ToArray()));
+			Assert.Equal("IN|Q|ET|TON|_REFACTOR_", Texts(Element(Stored(pou), "TON")));
+		}
+
+		[Fact]
+		public void AddGivesTheCallAPinWithAnInputElementOnIt()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "start"), Ton(6, new[] { ("IN", 1), ("PT", 0) }, "Q", "ET"));
+			ICFCElement box = Element(impl, "TON");
+			Assert.True(Refactor(pou, new AddVariableOperation(new Variable("RST", null, VarFlag.Input), 2), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
+			impl = Stored(pou);
+			box = Element(impl, "TON");
+			Assert.Equal("IN|PT|RST|Q|ET|TON|t1", Texts(box));
+			ICFCElement element = Element(impl, "_REFACTOR_");
+			Assert.IsType<CFCInputElement>(element);
+			Assert.Equal(new Point(1, 10), element.Bounds.Location);
+			Assert.Equal(element.Outputs[0].Id, ((AbstractCFCElement)box).GetInputConnection(2).SourcePinId);
+		}
+
+		[Fact]
+		public void AddOfAnOutputGoesAfterENOAndFeedsAnOutputElement()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, Ton(6, new[] { ("EN", 0), ("IN", 0) }, "ENO", "Q"));
+			ICFCElement box = Element(impl, "TON");
+			Assert.True(Refactor(pou, new AddVariableOperation(new Variable("X", null, VarFlag.Output), 0), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
+			impl = Stored(pou);
+			box = Element(impl, "TON");
+			Assert.Equal("EN|IN|ENO|X|Q|TON|t1", Texts(box));
+			ICFCConnection connection = ((AbstractCFCElement)box).GetOutputConnections(1).Single();
+			Assert.Same(Element(impl, "_REFACTOR_").Inputs[0], connection.DestinationPin);
+		}
+
+		[Fact]
+		public void ReorderMovesPinsTextsAndAttachedElementsAndDropsRoutes()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "start", 8), In(2, "T#5S", 9), Ton(6, new[] { ("IN", 1), ("PT", 2) }, "Q", "ET"));
+			ICFCElement box = Element(impl, "TON");
+			long[] pins = box.Inputs.Cast<ICFCItem>().Select(p => p.Id).ToArray();
+			foreach (ICFCConnection connection in Connections(impl))
+				((ICFCRoutingImplementationObject)impl).RoutingPaths.AddPoint(new CFCRoutingConnection { ConnectionId = connection.Id, CorrespondingPageId = -1 }, new Point(3, 8), PointFlags.None, false, false);
+			IVariable[] variables = { new Variable("PT", null, VarFlag.Input), new Variable("IN", null, VarFlag.Input), new Variable("Q", null, VarFlag.Output), new Variable("ET", null, VarFlag.Output) };
+			Assert.True(Refactor(pou, new ReorderVariablesOperation(variables), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
+			impl = Stored(pou);
+			box = Element(impl, "TON");
+			Assert.Equal("PT|IN|Q|ET|TON|t1", Texts(box));
+			Assert.Equal(pins.Reverse(), box.Inputs.Cast<ICFCItem>().Select(p => p.Id));
+			Assert.Equal((8, 9), (Element(impl, "T#5S").Bounds.Y, Element(impl, "start").Bounds.Y));
+			Assert.Equal(0, ((ICFCRoutingImplementationObject)impl).RoutingPaths.Count);
+		}
+
+		[Fact]
+		public void ReorderKeepsENAndENOInFrontAndPutsTheirElementsOnTheirRows()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "go", 20), Ton(6, new[] { ("EN", 1), ("IN", 0), ("PT", 0) }, "ENO", "Q"), Out(7, 6, "ok", "ENO", 20));
+			ICFCElement box = Element(impl, "TON");
+			IVariable[] variables = { new Variable("PT", null, VarFlag.Input), new Variable("IN", null, VarFlag.Input), new Variable("Q", null, VarFlag.Output) };
+			Assert.True(Refactor(pou, new ReorderVariablesOperation(variables), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
+			impl = Stored(pou);
+			Assert.Equal("EN|PT|IN|ENO|Q|TON|t1", Texts(Element(impl, "TON")));
+			Assert.Equal((8, 8), (Element(impl, "go").Bounds.Y, Element(impl, "ok").Bounds.Y));
+		}
+	}
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.LanguageModelUtilities;
+using Xunit;
+
+namespace CFCObject.Tests
+{
+	/// <summary>J12: the chart reports the names only it knows to the IDE's cross-reference search.</summary>
+	public class XrefTests
+	{
+		/// <summary>A box XTON t1 with the input XIN connected, XPT open, the outputs XQ connected and XET open, and the parameter XPRE.</summary>
+		const string Chart = "<CFC>"
+			+ "<inVariable localId=\"1\"><position x=\"1\" y=\"2\"/><connectionPointOut/><expression>go</expression></inVariable>"
+			+ "<connector localId=\"2\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"1\"/></connectionPointIn></connector>"
+			+ "<block localId=\"3\" typeName=\"XTON\" instanceName=\"t1\" executionOrderId=\"1\"><position x=\"5\" y=\"2\"/><inputVariables>"
+			+ "<variable formalParameter=\"XIN\"><connectionPointIn><connection refLocalId=\"2\"/></connectionPointIn></variable>"
+			+ "<variable formalParameter=\"XPT\"><connectionPointIn/></variable></inputVariables><inOutVariables/><outputVariables>"
+			+ "<variable formalParameter=\"XQ\"><connectionPointOut/></variable><variable formalParameter=\"XET\"><connectionPointOut/></variable></outputVariables>"
+			+ "<addData><data name=\"http://www.3s-software.com/plcopenxml/cfccalltype\" handleUnknown=\"implementation\"><CallType>functionblock</CallType></data>"
+			+ "<data name=\"p\" handleUnknown=\"implementation\"><cfcBlockParameters><param identifier=\"XPRE\" value=\"5\"/></cfcBlockParameters></data></addData></block>"
+			+ "<connector localId=\"4\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"3\" formalParameter=\"XQ\"/></connectionPointIn></connector>"
+			+ "<outVariable localId=\"5\" executionOrderId=\"2\"><position x=\"9\" y=\"2\"/><connectionPointIn><connection refLocalId=\"4\"/></connectionPointIn><expression>done</expression></outVariable>"
+			+ "</CFC>";
+
+		static readonly Lazy<Signature> s_xton = new Lazy<Signature>(() =>
+		{
+			Signature signature = new Signature("XTON", "FUNCTION_BLOCK", new Variable("XIN", null, VarFlag.Input), new Variable("XPT", null, VarFlag.Input),
+				new Variable("XPRE", null, VarFlag.Input), new Variable("XQ", null, VarFlag.Output), new Variable("XET", null, VarFlag.Output));
+			Host.LanguageModelManager.RegisterSignature(signature);
+			return signature;
+		});
+
+		static ICFCImplementationObject Import(out MetaObject pou)
+		{
+			_ = s_xton.Value;
+			return TestHost.Import(Chart, out pou, "Xref");
+		}
+
+		/// <summary>The nodes in this POU, as the IDE's search for the name in the project gets them.</summary>
+		static CrossReferenceNode[] Search(MetaObject pou, string stName, CrossRefSearchType searchType = CrossRefSearchType.Implementation, CrossRefOccurence occurence = CrossRefOccurence.Implementation, CrossReferenceMatchType matchType = CrossReferenceMatchType.Exact)
+		{
+			return new CFCRefactoringSupport().GetAdditionalCrossReferences(stName, Guid.Empty, searchType, occurence, matchType, Example.Program.Application.ObjectGuid)
+				.Cast<CrossReferenceNode>().Where(n => n.AccessInfo.Position.ObjectGuid == pou.ObjectGuid).ToArray();
+		}
+
+		static long Id(ICrossReferenceNode node)
+		{
+			PositionHelper.SplitPosition(node.Position, out long nId, out short nOffset);
+			return nId;
+		}
+
+		static ICFCElement Box(ICFCImplementationObject impl) => impl.Items.OfType<CFCBoxElement>().Single();
+
+		[Fact]
+		public void AnOpenInputOfAFunctionBlockIsAWrite()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou);
+			CrossReferenceNode node = Assert.Single(Search(pou, "xpt"));
+			Assert.Equal((AccessFlag.Write, Box(impl).Texts[1].Id, 3), (node.AccessInfo.Access, Id(node), node.Length));
+			Assert.Same(s_xton.Value, node.Signature);
+			Assert.Equal("XPT", node.Variable.OrgName);
+		}
+
+		[Fact]
+		public void AnOpenOutputIsAReadAParameterAWriteAndAConnectedPinNothing()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou);
+			ICFCElement box = Box(impl);
+			CrossReferenceNode node = Assert.Single(Search(pou, "XET"));
+			Assert.Equal((AccessFlag.Read, box.Texts[3].Id), (node.AccessInfo.Access, Id(node)));
+			node = Assert.Single(Search(pou, "XPRE"));
+			Assert.Equal((AccessFlag.Write, box.Parameters[0].Id), (node.AccessInfo.Access, Id(node)));
+			Assert.Empty(Search(pou, "XIN"));
+			Assert.Empty(Search(pou, "XQ"));
+		}
+
+		[Fact]
+		public void NothingUnlessTheSearchIsForImplementationOccurrencesWithAnExactMatch()
+		{
+			Import(out MetaObject pou);
+			Assert.Empty(Search(pou, "XPT", occurence: 0));
+			Assert.Empty(Search(pou, "XPT", matchType: CrossReferenceMatchType.ExactTextMatch));
+			Assert.Empty(Search(pou, "XPT", searchType: CrossRefSearchType.Localization));
+		}
+
+		[Fact]
+		public void AComposerTypeIsAnInvocationInTheChartsObject()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou);
+			CFCComposerElement composer = new CFCComposerElement();
+			impl.Items.Add(composer);
+			((ICFCText)composer.Texts[0]).Text = "XPOINT";
+			CrossReferenceNode node = Assert.Single(Search(pou, "XPOINT", CrossRefSearchType.Localization));
+			Assert.Equal((AccessFlag.Invokation, composer.Id), (node.AccessInfo.Access, Id(node)));
+		}
+	}
+}
