@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -25,6 +26,9 @@ namespace Example
 		public static Project Project { get; private set; }
 
 		public static MetaObject Application { get; private set; }
+
+		/// <summary>The system instances the host made, for the calls the IDE makes of them.</summary>
+		public static List<ISystemInstanceRequiresInitialization> SystemInstances { get; } = new List<ISystemInstanceRequiresInitialization>();
 
 		static bool s_started;
 
@@ -67,7 +71,9 @@ namespace Example
 				.Where(t => t.GetCustomAttribute<SystemInterfaceAttribute>() != null && typeof(ISystemInstanceRequiresInitialization).IsAssignableFrom(t))
 				.OrderBy(t => t != typeof(CFCObjectServices)))
 			{
-				((ISystemInstanceRequiresInitialization)Activator.CreateInstance(type)).OnAllSystemInstancesAvailable();
+				ISystemInstanceRequiresInitialization instance = (ISystemInstanceRequiresInitialization)Activator.CreateInstance(type);
+				SystemInstances.Add(instance);
+				instance.OnAllSystemInstancesAvailable();
 			}
 		}
 

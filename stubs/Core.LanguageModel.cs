@@ -2,8 +2,8 @@
 // expression tree the compiler consumes, the builder that makes it, the ST scanner and parser, signatures,
 // variables, types and the pre-compile context. Here the builder makes nodes that print as ST text
 // (ToString); the host's compiler is not rebuilt, so the Parse... methods keep the given text in a node
-// (a leading position pragma "{p n}" gives the node its position) and the scanner splits ST into words,
-// literals and operators only. Signatures and pre-compile contexts hold what the host registered
+// (a leading position pragma "{p n}" gives the node its position, else it has -1) and the scanner splits
+// ST into words, literals and operators only. Signatures and pre-compile contexts hold what the host registered
 // (nothing by default). The manager also raises BeforeCompile, logs the language models put to it, and
 // finds the expression at a source position in the language model of the object there.
 using System;
@@ -741,7 +741,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 			if (string.IsNullOrWhiteSpace(stText))
 				return null;
 			Match m = s_positionPragma.Match(stText);
-			return new Expression(m.Success ? new ExprementPosition(long.Parse(m.Groups[1].Value)) : null, "{0}", stText.Substring(m.Length));
+			return new Expression(new ExprementPosition(m.Success ? long.Parse(m.Groups[1].Value) : -1), "{0}", stText.Substring(m.Length));
 		}
 
 		static SequenceStatement ParseSnippet(string stText)

@@ -1,7 +1,8 @@
 // Stand-in for the host IDE's input assistant (PELTELOR.ElreVia.InputAssistant): the categories and items of
-// the IntelliSense and "F2" dialog. The plug-in uses the host's categories and implements its own. Here: those
-// interfaces, the category flags, and the seven host categories as plain data (name, flags, settings) whose
-// listing of items comes with a later issue.
+// the IntelliSense and "F2" dialog, which ask an editor's items (the clients) for the categories that help to
+// fill them. The plug-in uses the host's categories and implements its own. Here: those interfaces, the category
+// flags, and the seven host categories as plain data: the name and flags each starts with, and the settings the
+// plug-in makes. Only the host's dialog lists their items, so they list none here.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -32,6 +33,12 @@ namespace PELTELOR.ElreVia.InputAssistant
 	public interface IInputAssistantItem2 : IInputAssistantItem
 	{
 		bool Selectable { get; }
+	}
+
+	/// <summary>An item of an editor that the input assistant asks for the categories that help to fill it.</summary>
+	public interface IInputAssistantClient
+	{
+		IInputAssistantCategory[] InputAssistantCategories { get; }
 	}
 
 	public interface IInputAssistantCategory
@@ -77,9 +84,19 @@ namespace PELTELOR.ElreVia.InputAssistant
 	{
 	}
 
-	/// <summary>Common part of the host's categories: name and flags.</summary>
+	/// <summary>
+	/// Common part of the host's categories: name and flags. Each starts with the host's name for it; instance
+	/// calls start hidden (DoesNotAppear) and structured types skipped when there is only one candidate, two
+	/// flags that the plug-in clears where it offers these categories.
+	/// </summary>
 	public abstract class InputAssistantCategory : IInputAssistantCategory2
 	{
+		protected InputAssistantCategory(string stName, CategoryFlags flags = CategoryFlags.None)
+		{
+			this.Name = stName;
+			this.Flags = flags;
+		}
+
 		public string Name { get; set; }
 
 		public bool EnableStructuredView { get; set; }
@@ -91,36 +108,45 @@ namespace PELTELOR.ElreVia.InputAssistant
 			Flags = bValue ? Flags | flag : Flags & ~flag;
 		}
 
-		public IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid) => throw new NotImplementedException();
+		public IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid) => throw new NotSupportedException("The host stand-in lists no items of its categories.");
 	}
 
 	public class StructuredTypesInputAssistantCategory : InputAssistantCategory, IStructuredTypesInputAssistantCategory
 	{
+		public StructuredTypesInputAssistantCategory() : base("Structured types", CategoryFlags.SkipIfOnlyOneCandidate) { }
+
 		public Operator[] POUTypes { get; set; }
 	}
 
 	public class POUsInputAssistantCategory : InputAssistantCategory, IPOUsInputAssistantCategory
 	{
+		public POUsInputAssistantCategory() : base("POUs") { }
 	}
 
 	public class VariablesInputAssistantCategory : InputAssistantCategory, IVariablesInputAssistantCategory
 	{
+		public VariablesInputAssistantCategory() : base("Variables") { }
 	}
 
 	public class InstanceCallsInputAssistantCategory : InputAssistantCategory, IInstanceCallsInputAssistantCategory
 	{
+		public InstanceCallsInputAssistantCategory() : base("Instance calls", CategoryFlags.DoesNotAppear) { }
+
 		public Func<IPreCompileContext, ISignature, ISignature, bool> CallbackSubSignature { get; set; }
 	}
 
 	public class FBDImplementationKeywordsInputAssistantCategory : InputAssistantCategory, IFBDImplementationKeywordsInputAssistantCategory
 	{
+		public FBDImplementationKeywordsInputAssistantCategory() : base("Keywords") { }
 	}
 
 	public class ConversionOperatorsInputAssistantCategory : InputAssistantCategory, IConversionOperatorsInputAssistantCategory
 	{
+		public ConversionOperatorsInputAssistantCategory() : base("Conversion operators") { }
 	}
 
 	public class LabelsInputAssistantCategory : InputAssistantCategory, ILabelsInputAssistantCategory
 	{
+		public LabelsInputAssistantCategory() : base("Labels") { }
 	}
 }

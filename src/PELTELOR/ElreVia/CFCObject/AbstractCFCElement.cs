@@ -236,12 +236,18 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		/// <summary>
 		/// Like <see cref="GetInputConnection"/>, but reports an input with more than one
-		/// connection in <paramref name="exc"/> and returns <c>null</c> for it.
+		/// connection in <paramref name="exc"/> and returns <c>null</c> for it. Such an input, or
+		/// one fed from a pin that does not exist, tags the object for the repair of connections.
 		/// </summary>
 		internal ICFCConnection GetInputConnectionChecked(int nIndex, out CorruptedDataException exc)
 		{
 			exc = null;
 			List<ICFCConnection> connections = FindConnections(this.Inputs, nIndex, false);
+			IMetaObject mo = connections.Count > 1 || connections.Exists(c => c.SourcePin == null) ? this.Object.OwnerObject?.MetaObject : null;
+			if (mo != null)
+			{
+				CFCCheckAndRepairConnections.AddAutoRepairConnectionCandidate(mo.ProjectHandle, mo.ObjectGuid, connections.ConvertAll(c => c.Id).ToArray());
+			}
 			if (connections.Count > 1)
 			{
 				exc = new CorruptedDataException(this, Strings.ErrorMoreThanOneInputConnections);

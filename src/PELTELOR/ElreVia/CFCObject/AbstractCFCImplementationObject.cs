@@ -138,7 +138,8 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		/// <summary>
 		/// Orders a clone by data flow and waits for it, because the callers read
-		/// OrderedImplementationObject right afterwards; it stays null if the ordering fails.
+		/// OrderedImplementationObject right afterwards; it stays null if the ordering fails. A new
+		/// order flags the owner object for a language-model update at the next compile.
 		/// </summary>
 		public void OrderByDataFlow()
 		{
@@ -158,6 +159,10 @@ namespace PELTELOR.ElreVia.CFCObject
 					done.Set();
 				});
 				done.Wait();
+			}
+			if (synchronizer.OrderedImplementationObject != null && this.OwnerObject != null && this.OwnerObject.MetaObject != null)
+			{
+				CFCObjectServices.Singleton.ForceLMUpdateForObject(this.OwnerObject.MetaObject.ProjectHandle, this.OwnerObject.MetaObject.ObjectGuid);
 			}
 		}
 

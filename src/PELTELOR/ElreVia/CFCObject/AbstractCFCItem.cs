@@ -13,7 +13,7 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// Holds the id, the bounds and the list the item lives in, raises <see cref="ItemChanged"/>
 	/// and compares by id.
 	/// </summary>
-	public abstract class AbstractCFCItem : GenericObject2, ICFCItem2, ICFCItem4, ICFCItem5, ICanProvideStructuredLanguageModel, ICFCModification
+	public abstract class AbstractCFCItem : GenericObject2, ICFCItem2, ICFCItem4, ICFCItem5, ICanProvideStructuredLanguageModel, ICFCModification, IInputAssistantClient
 	{
 		#region Members
 

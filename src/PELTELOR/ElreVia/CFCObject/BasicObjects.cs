@@ -1499,21 +1499,21 @@ namespace PELTELOR.ElreVia.CFCObject
                         {
                             if (bQualified)
                             {
-                                // Qualified names depend on the kind of call: FB and Property use
-                                // the box name, Prg uses the instance, and other calls use the
-                                // bare pin text. For example, an FB box "first" with pin text "Q0"
-                                // gives "first.Q0".
+                                // Qualified names depend on the kind of call: Prg and Property use
+                                // the box name, FB uses the instance, as GetExpression reads them,
+                                // and other calls use the bare pin text. For example, an FB box
+                                // with instance "first" and pin text "Q0" gives "first.Q0".
                                 if (elem is CFCBoxElement)
                                 {
                                     CFCBoxElement boxElement = elem as CFCBoxElement;
                                     switch (boxElement.KindOfCall)
                                     {
-                                        case KindOfCall.FB:
+                                        case KindOfCall.Prg:
                                         case KindOfCall.Property:
                                             // The null-conditional means a pin without text yields
                                             // "first." with the name part only, not an exception.
                                             return boxElement.Name + "." + Common.GetTextForPin(pinChild)?.Text;
-                                        case KindOfCall.Prg:
+                                        case KindOfCall.FB:
                                             return boxElement.Instance + "." + Common.GetTextForPin(pinChild)?.Text;
                                         default:
                                             return Common.GetTextForPin(pinChild)?.Text;
