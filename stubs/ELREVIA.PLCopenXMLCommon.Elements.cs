@@ -193,7 +193,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		public ulong ExecutionOrderId => _executionOrderId;
 
 		/// <summary>The text of the block's ".../cfccalltype" data block; null when it has none.</summary>
-		public string CFCCallType => AddData?["http://www.3s-software.com/plcopenxml/cfccalltype"]?.DocumentElement?.InnerText;
+		public string CFCCallType => AddData?.GetAll((stName, stHandle, doc) => stName.EndsWith("/cfccalltype") ? doc : null).FirstOrDefault(doc => doc != null)?.DocumentElement?.InnerText;
 
 		protected override string Tag => "block";
 

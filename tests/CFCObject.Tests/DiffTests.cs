@@ -139,7 +139,7 @@ namespace CFCObject.Tests
 			+ "</inputVariables><outputVariables><variable formalParameter=''><connectionPointOut/></variable></outputVariables>"
 			+ Data("cfccalltype", "<CallType>operator</CallType>") + "</block>";
 
-		static string Data(string stKind, string stXml) => $"<addData><data name='http://www.3s-software.com/plcopenxml/{stKind}' handleUnknown='implementation'>{stXml}</data></addData>";
+		static string Data(string stKind, string stXml) => $"<addData><data name='{TestHost.DataNs}{stKind}' handleUnknown='implementation'>{stXml}</data></addData>";
 
 		static string Page(int id, string stName, int nIndex) =>
 			$"<vendorElement localId='{id}'>" + Data("cfcpage", $"<page name='{stName}' description='' marginwidth='10' width='800' height='600' index='{nIndex}'/>") + "</vendorElement>";

@@ -22,11 +22,11 @@ namespace CFCObject.Tests
 		static string Vendor(int nId, string stType, (string stName, int nFrom)[] inputs, params string[] outputs) =>
 			$"<vendorElement localId='{nId}'><position x='5' y='{nId}'/><inputVariables>{string.Concat(inputs.Select(i => $"<variable formalParameter='{i.stName}'><connectionPointIn><connection refLocalId='{i.nFrom}'/></connectionPointIn></variable>"))}</inputVariables>"
 			+ $"<outputVariables>{string.Concat(outputs.Select(o => $"<variable formalParameter='{o}'><connectionPointOut/></variable>"))}</outputVariables>"
-			+ $"<addData><data name='http://www.3s-software.com/plcopenxml/cfcelementtype' handleUnknown='implementation'><ElementType>{stType}</ElementType></data></addData></vendorElement>";
+			+ $"<addData><data name='{TestHost.DataNs}cfcelementtype' handleUnknown='implementation'><ElementType>{stType}</ElementType></data></addData></vendorElement>";
 
 		/// <summary>TON t1 fed by go, with the parameter PT.</summary>
-		const string Box = "<block localId='3' typeName='TON' instanceName='t1' executionOrderId='1'><position x='5' y='1'/><inputVariables><variable formalParameter='IN'><connectionPointIn><connection refLocalId='2'/></connectionPointIn></variable></inputVariables>"
-			+ "<inOutVariables/><outputVariables><variable formalParameter='Q'><connectionPointOut/></variable></outputVariables><addData><data name='http://www.3s-software.com/plcopenxml/cfccalltype' handleUnknown='implementation'><CallType>functionblock</CallType></data>"
+		static readonly string Box = "<block localId='3' typeName='TON' instanceName='t1' executionOrderId='1'><position x='5' y='1'/><inputVariables><variable formalParameter='IN'><connectionPointIn><connection refLocalId='2'/></connectionPointIn></variable></inputVariables>"
+			+ "<inOutVariables/><outputVariables><variable formalParameter='Q'><connectionPointOut/></variable></outputVariables><addData><data name='" + TestHost.DataNs + "cfccalltype' handleUnknown='implementation'><CallType>functionblock</CallType></data>"
 			+ "<data name='p' handleUnknown='implementation'><cfcBlockParameters><p identifier='PT' value='T#3s'/></cfcBlockParameters></data></addData></block>";
 
 		static ICFCImplementationObject Import(string stName, out MetaObject pou, params string[] parts) => TestHost.Import("<CFC>" + string.Concat(parts) + "</CFC>", out pou, stName);

@@ -145,7 +145,7 @@ namespace CFCObject.Tests
 		static string Outputs(params string[] names) => "<outputVariables>" + string.Concat(names.Select((n, i) =>
 			$"<variable formalParameter='{n}'><connectionPointOut><relPosition x='0' y='{i}'/></connectionPointOut></variable>")) + "</outputVariables>";
 
-		static string Data(string stKind, string stXml) => $"<data name='http://www.3s-software.com/plcopenxml/{stKind}' handleUnknown='implementation'>{stXml}</data>";
+		static string Data(string stKind, string stXml) => $"<data name='{TestHost.DataNs}{stKind}' handleUnknown='implementation'>{stXml}</data>";
 
 		static string AddData(string stData) => stData == "" ? "" : "<addData>" + stData + "</addData>";
 

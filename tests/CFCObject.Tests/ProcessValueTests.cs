@@ -34,7 +34,7 @@ namespace CFCObject.Tests
 		static string Box(int nId, string stType, string stInstance, string stCallType, string stIn, int nFrom, bool bNegated, string stOut) =>
 			$"<block localId='{nId}' typeName='{stType}'{(stInstance == null ? "" : $" instanceName='{stInstance}'")} executionOrderId='{nId}'><position x='5' y='{nId}'/><inputVariables><variable formalParameter='{stIn}'{(bNegated ? " negated='true'" : "")}>"
 			+ $"<connectionPointIn><connection refLocalId='{nFrom}'/></connectionPointIn></variable></inputVariables><inOutVariables/><outputVariables><variable formalParameter='{stOut}'><connectionPointOut/></variable></outputVariables>"
-			+ $"<addData><data name='http://www.3s-software.com/plcopenxml/cfccalltype' handleUnknown='implementation'><CallType>{stCallType}</CallType></data></addData></block>";
+			+ $"<addData><data name='{TestHost.DataNs}cfccalltype' handleUnknown='implementation'><CallType>{stCallType}</CallType></data></addData></block>";
 
 		/// <summary>Imports the chart of a POU that declares the variables (name, type) and registers them as `values` does.</summary>
 		static ICFCImplementationObject Import(string stName, out MetaObject pou, (string stName, string stType)[] variables, params string[] parts)

@@ -27,7 +27,7 @@ namespace CFCObject.Tests
 			+ $"<block localId=\"{id}\" typeName=\"TON\" instanceName=\"t1\" executionOrderId=\"{id}\"><position x=\"5\" y=\"6\"/><inputVariables>"
 			+ string.Concat(ins.Select(i => $"<variable formalParameter=\"{i.pin}\"><connectionPointIn>{(i.from > 0 ? $"<connection refLocalId=\"{i.from + 200}\"/>" : "")}</connectionPointIn></variable>"))
 			+ "</inputVariables><inOutVariables/><outputVariables>" + string.Concat(outs.Select(o => $"<variable formalParameter=\"{o}\"><connectionPointOut/></variable>"))
-			+ "</outputVariables><addData><data name=\"http://www.3s-software.com/plcopenxml/cfccalltype\" handleUnknown=\"implementation\"><CallType>functionblock</CallType></data></addData></block>";
+			+ "</outputVariables><addData><data name=\"" + TestHost.DataNs + "cfccalltype\" handleUnknown=\"implementation\"><CallType>functionblock</CallType></data></addData></block>";
 
 		static ICFCImplementationObject Import(out MetaObject pou, params string[] parts) => TestHost.Import("<CFC>" + string.Concat(parts) + "</CFC>", out pou, "Refactor");
 

@@ -1,6 +1,7 @@
 using System.IO;
 using Example;
 using PELTELOR.ElreVia.CFCObject;
+using PELTELOR.ElreVia.CFCObject.PLCopenXML;
 using PELTELOR.ElreVia.Core.Objects;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -11,6 +12,9 @@ namespace CFCObject.Tests
 	static class TestHost
 	{
 		static int s_nFile;
+
+		/// <summary>The namespace of the chart's addData names (the part before "cfcelementtype").</summary>
+		public static readonly string DataNs = Namespaces.CFCElementType.Replace("cfcelementtype", "");
 
 		/// <summary>Imports a chart given as XML (with a &lt;CFC&gt; element) into a new POU named name.</summary>
 		public static ICFCImplementationObject Import(string stXml, out MetaObject pou, string stName = null)
