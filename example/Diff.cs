@@ -14,8 +14,6 @@ namespace Example
 		/// </summary>
 		static void Command_diff(string[] args)
 		{
-			if (args.Length != 2)
-				throw new ArgumentException("diff takes LEFT and RIGHT");
 			ICFCImplementationObject left = ImportChart(args[0], out _);
 			ICFCImplementationObject right = ImportChart(args[1], out _);
 			Console.WriteLine("Equal: " + new CFCImplementationObjectComparer().CheckEquality((IEmbeddedObject)left, (IEmbeddedObject)right, false, false, false));

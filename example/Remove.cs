@@ -24,10 +24,10 @@ namespace Example
 				table.AddPoint(route, start, PointFlags.None, false, false);
 				table.AddPoint(route, PinPosition(connection.DestinationPin), PointFlags.None, false, false);
 			}
-			PrintItemsAndRoutes("Before:", impl);
 			long nId = long.Parse(args[1]);
 			if (impl.Find(nId) == null)
 				throw new ArgumentException("The chart has no item " + nId + ".");
+			PrintItemsAndRoutes("Before:", impl);
 			CFCRemoveActionService remove = new CFCRemoveActionService();
 			remove.Initialize(impl, new long[] { nId }, true, false);
 			Console.WriteLine("Removed: " + string.Join(", ", (long[])remove.Redo(impl)));

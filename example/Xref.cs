@@ -35,8 +35,7 @@ namespace Example
 			{
 				SourcePosition position = (SourcePosition)node.AccessInfo.Position;
 				PositionHelper.SplitPosition(position.Position, out long nId, out short nOffset);
-				IMetaObject mo = Host.ObjectManager.GetObjectToRead(position.ProjectHandle, position.ObjectGuid);
-				Console.WriteLine(node.Text + " " + node.AccessInfo.Access + " in " + (mo != null ? mo.Name : "(no object)") + " at " + nId + (node.Signature != null ? " (" + node.Signature.OrgName + "." + node.Variable.OrgName + ")" : ""));
+				Console.WriteLine(node.Text + " " + node.AccessInfo.Access + " in " + Host.ObjectManager.GetObjectToRead(position.ProjectHandle, position.ObjectGuid).Name + " at " + nId + (node.Signature != null ? " (" + node.Signature.OrgName + "." + node.Variable.OrgName + ")" : ""));
 			}
 		}
 	}

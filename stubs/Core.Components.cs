@@ -19,7 +19,7 @@ namespace PELTELOR.ElreVia.Core.Components
 		/// <summary>The attribute declared on the object's own type, or null if it has none.</summary>
 		public static TypeGuidAttribute FromObject(object o)
 		{
-			return o == null ? null : (TypeGuidAttribute)GetCustomAttribute(o.GetType(), typeof(TypeGuidAttribute), false);
+			return (TypeGuidAttribute)GetCustomAttribute(o.GetType(), typeof(TypeGuidAttribute), false);
 		}
 	}
 
@@ -29,10 +29,7 @@ namespace PELTELOR.ElreVia.Core.Components
 	{
 		public SystemInterfaceAttribute(string stName)
 		{
-			this.Name = stName;
 		}
-
-		public string Name { get; }
 	}
 
 	/// <summary>The version of the storage format that introduced a type or member.</summary>
@@ -41,10 +38,7 @@ namespace PELTELOR.ElreVia.Core.Components
 	{
 		public StorageVersionAttribute(string stVersion)
 		{
-			this.Version = new Version(stVersion);
 		}
-
-		public Version Version { get; }
 	}
 
 	/// <summary>A system instance the host calls once, after it created all of them.</summary>

@@ -2,9 +2,9 @@
 // expression tree the compiler consumes, the builder that makes it, the ST scanner and parser, signatures,
 // variables, types and the pre-compile context. Here the builder makes nodes that print as ST text
 // (ToString); the host's compiler is not rebuilt, so the Parse... methods keep the given text in a node
-// (a leading position pragma "{p n}" gives the node its position, else it has -1) and the scanner splits
-// ST into words, literals and operators only. Signatures and pre-compile contexts hold what the host registered
-// (nothing by default). The manager also raises BeforeCompile, logs the language models put to it, and
+// (a leading position pragma "{p n}" gives the node its position) and the scanner splits ST into words,
+// literals and operators only. Signatures and pre-compile contexts hold what the host registered (nothing by
+// default). The manager also raises BeforeCompile, logs the language models put to it, and
 // finds the expression at a source position in the language model of the object there.
 using System;
 using System.Collections;
@@ -500,7 +500,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
 		public IVariable Variable { get; }
 
-		public IType Type => this.Variable?.Type;
+		public IType Type => this.Variable.Type;
 	}
 
 	/// <summary>A word, literal or operator of ST text.</summary>
@@ -519,7 +519,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
 	/// <summary>
 	/// Splits ST text into words, literals and operators, skipping white space, comments and pragmas.
-	/// The words that open a POU and the word operators are operator tokens.
+	/// FUNCTION, which opens a function, and the word operators are operator tokens.
 	/// </summary>
 	public class Scanner : IScanner
 	{
@@ -527,9 +527,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
 		static readonly Dictionary<string, Operator> s_keywords = new Dictionary<string, Operator>(StringComparer.OrdinalIgnoreCase)
 		{
-			{ "FUNCTION", Operator.Function }, { "FUNCTION_BLOCK", Operator.FunctionBlock }, { "PROGRAM", Operator.Unknown }, { "METHOD", Operator.Unknown },
-			{ "PROPERTY", Operator.Unknown }, { "INTERFACE", Operator.Unknown }, { "AND", Operator.Unknown }, { "OR", Operator.Unknown },
-			{ "XOR", Operator.Unknown }, { "NOT", Operator.UNot }, { "MOD", Operator.Unknown }
+			{ "FUNCTION", Operator.Function }, { "AND", Operator.Unknown }, { "OR", Operator.Unknown }, { "XOR", Operator.Unknown }, { "NOT", Operator.UNot }, { "MOD", Operator.Unknown }
 		};
 
 		readonly string _stText;

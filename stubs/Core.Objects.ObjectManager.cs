@@ -96,8 +96,6 @@ namespace PELTELOR.ElreVia.Core.Objects
 
 		public void AddProperty(object property)
 		{
-			if (!this.IsToModify)
-				throw new InvalidOperationException("The object is not open for modification.");
 			_properties[TypeGuidAttribute.FromObject(property).Guid] = property;
 		}
 
@@ -140,7 +138,7 @@ namespace PELTELOR.ElreVia.Core.Objects
 
 		public Guid[] GetAllObjects(int nProjectHandle)
 		{
-			return _projects.TryGetValue(nProjectHandle, out Project project) ? project.Objects.Keys.ToArray() : Array.Empty<Guid>();
+			return _projects[nProjectHandle].Objects.Keys.ToArray();
 		}
 
 		public bool ExistsObject(int nProjectHandle, Guid objectGuid)
@@ -184,16 +182,16 @@ namespace PELTELOR.ElreVia.Core.Objects
 			if (!(mo is MetaObject copy) || !copy.IsToModify)
 				return;
 			copy.IsToModify = false;
-			if (bSuccess && _projects.TryGetValue(copy.ProjectHandle, out Project project) && project.Objects.ContainsKey(copy.ObjectGuid))
+			if (bSuccess)
 			{
-				project.Objects[copy.ObjectGuid] = copy;
+				_projects[copy.ProjectHandle].Objects[copy.ObjectGuid] = copy;
 				this.ObjectModified?.Invoke(this, new ObjectModifiedEventArgs(copy.ProjectHandle, copy.ObjectGuid));
 			}
 		}
 
 		MetaObject Find(int nProjectHandle, Guid objectGuid)
 		{
-			return _projects.TryGetValue(nProjectHandle, out Project project) && project.Objects.TryGetValue(objectGuid, out MetaObject mo) ? mo : null;
+			return _projects[nProjectHandle].Objects.TryGetValue(objectGuid, out MetaObject mo) ? mo : null;
 		}
 	}
 }

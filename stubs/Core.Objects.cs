@@ -1,7 +1,8 @@
 // Stand-in for the host IDE's object model (PELTELOR.ElreVia.Core.Objects): the contracts of
-// projects, objects, meta objects and the object manager, the storage and duplication attributes
-// that GenericObject2 follows, and the archive interfaces the plug-in names. The working classes
-// are in Core.Objects.GenericObject2.cs and Core.Objects.ObjectManager.cs.
+// projects, objects, meta objects and the object manager, the storage attributes the plug-in
+// marks its members with, the duplication attribute that GenericObject2.Clone follows, and the
+// archive interfaces the plug-in names. The working classes are in Core.Objects.GenericObject2.cs
+// and Core.Objects.ObjectManager.cs.
 using System;
 
 namespace PELTELOR.ElreVia.Core.Objects
@@ -39,10 +40,7 @@ namespace PELTELOR.ElreVia.Core.Objects
 	{
 		public DefaultSerializationAttribute(string stName)
 		{
-			this.Name = stName;
 		}
-
-		public string Name { get; }
 	}
 
 	/// <summary>The value a member has when the archive does not hold it.</summary>
@@ -51,10 +49,7 @@ namespace PELTELOR.ElreVia.Core.Objects
 	{
 		public StorageDefaultValueAttribute(object value)
 		{
-			this.Value = value;
 		}
-
-		public object Value { get; }
 	}
 
 	/// <summary>The member may be missing in the archive.</summary>
@@ -170,12 +165,12 @@ namespace PELTELOR.ElreVia.Core.Objects
 
 		public Guid ObjectGuid { get; }
 
-		/// <summary>The reason of the first Cancel call, or null.</summary>
+		/// <summary>The reason given to Cancel, or null.</summary>
 		public Exception CancelReason { get; private set; }
 
 		public void Cancel(Exception reason)
 		{
-			this.CancelReason ??= reason ?? new OperationCanceledException();
+			this.CancelReason = reason;
 		}
 	}
 

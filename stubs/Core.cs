@@ -50,15 +50,13 @@ namespace PELTELOR.ElreVia.Core
 
 		public event PrimaryProjectSwitchedEventHandler AfterPrimaryProjectSwitched;
 
-		/// <summary>Setting another project raises Before..., PrimaryProjectSwitched and After... in that order.</summary>
+		/// <summary>Setting a project raises Before..., PrimaryProjectSwitched and After... in that order.</summary>
 		public IProject PrimaryProject
 		{
 			get { return _primary; }
 			set
 			{
 				IProject old = _primary;
-				if (old == value)
-					return;
 				this.BeforePrimaryProjectSwitched?.Invoke(old, value);
 				_primary = value;
 				this.PrimaryProjectSwitched?.Invoke(old, value);
@@ -99,7 +97,7 @@ namespace PELTELOR.ElreVia.Core
 	{
 		/// <summary>
 		/// The icon embedded in the assembly of type under stResourceName; null if there is no such
-		/// resource, or off Windows, where System.Drawing cannot make icons.
+		/// resource, or where System.Drawing cannot make icons.
 		/// </summary>
 		public Icon GetIcon(Type type, string stResourceName)
 		{

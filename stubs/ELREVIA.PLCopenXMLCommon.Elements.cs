@@ -1,10 +1,11 @@
 // Stand-in for the host IDE's PLCopen XML object model (ELREVIA.PLCopenXMLCommon), part 2 of 2.
-// Here: one class a PLCopen TC6 body element. Each reads itself from its XmlElement, writes itself
-// with Dump(XmlWriter) under the TC6 element and attribute names, and hands itself to the matching
-// IImplementationPartFactory<T> overload. The elements that CFC builds (block, inVariable,
-// outVariable, label, jump, return, comment, connector, vendorElement) are modelled in full; the
-// others keep their XML as read and write it back unchanged. The global class Action is the
-// <action> element (global so that it wins over System.Action where both namespaces are imported).
+// Here: one class a PLCopen TC6 body element. Each reads from its XmlElement what the plug-in's
+// importer reads of it, writes itself with Dump(XmlWriter) under the TC6 element and attribute
+// names, and hands itself to the matching IImplementationPartFactory<T> overload. The elements
+// that CFC builds (block, inVariable, outVariable, label, jump, return, comment, connector,
+// vendorElement) write all they were built with; the others keep their XML as read and write it
+// back unchanged. The global class Action is the <action> element (global so that it wins over
+// System.Action where both namespaces are imported).
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -34,21 +35,17 @@ namespace ELREVIA.PLCopenXMLCommon
 			_executionOrderId = executionOrderId;
 		}
 
-		/// <summary>Reads the common parts. A missing localId is reported, a missing position reads as 0,0.</summary>
+		/// <summary>Reads the common parts; a missing position reads as 0,0.</summary>
 		/// <param name="bIgnoreAddData">True: the element's addData is not read.</param>
 		protected GraphicalObjectBase(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 		{
-			if (!element.HasAttribute("localId"))
-				reporter?.ReportError(string.Format("<{0}> has no localId.", element.LocalName));
-			LocalId = Xml.Parse(element, "localId", XmlConvert.ToUInt64, reporter);
-			Width = Xml.Parse(element, "width", XmlConvert.ToDouble, reporter);
-			Height = Xml.Parse(element, "height", XmlConvert.ToDouble, reporter);
-			_globalId = Xml.Attribute(element, "globalId");
-			_executionOrderId = Xml.Parse(element, "executionOrderId", XmlConvert.ToUInt64, reporter);
-			Position = Position.Read(element, "position", reporter) ?? new Position(0, 0);
+			LocalId = Xml.Parse(element, "localId", XmlConvert.ToUInt64);
+			Width = Xml.Parse(element, "width", XmlConvert.ToDouble);
+			Height = Xml.Parse(element, "height", XmlConvert.ToDouble);
+			_executionOrderId = Xml.Parse(element, "executionOrderId", XmlConvert.ToUInt64);
+			Position = Position.Read(element, "position") ?? new Position(0, 0);
 			if (!bIgnoreAddData)
 				AddData = AddData.Read(element);
-			_documentation = Xml.Text(element, "documentation");
 		}
 
 		public ulong LocalId { get; }
@@ -120,7 +117,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		{
 			_source = element;
 			foreach (XmlElement point in element.SelectNodes(".//*[local-name()='connectionPointIn']"))
-				_inputs.Add(new ConnectionPointIn(point, reporter));
+				_inputs.Add(new ConnectionPointIn(point));
 			_bHasConnectionPoints = element.SelectSingleNode(".//*[starts-with(local-name(), 'connectionPoint')]") != null;
 		}
 
@@ -148,9 +145,9 @@ namespace ELREVIA.PLCopenXMLCommon
 		protected BoxObjectBase(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 			: base(element, reporter, bIgnoreAddData)
 		{
-			InputVariables = Xml.Variables(element, "inputVariables", v => new BoxInputVariable(v, reporter));
-			InOutVariables = Xml.Variables(element, "inOutVariables", v => new BoxInOutVariable(v, reporter));
-			OutputVariables = Xml.Variables(element, "outputVariables", v => new BoxOutputVariable(v, reporter));
+			InputVariables = Xml.Variables(element, "inputVariables", v => new BoxInputVariable(v));
+			InOutVariables = Xml.Variables(element, "inOutVariables", v => new BoxInOutVariable(v));
+			OutputVariables = Xml.Variables(element, "outputVariables", v => new BoxOutputVariable(v));
 		}
 
 		public IList<BoxInputVariable> InputVariables { get; }
@@ -222,7 +219,6 @@ namespace ELREVIA.PLCopenXMLCommon
 		public VendorElement(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 			: base(element, reporter, bIgnoreAddData)
 		{
-			_alternativeText = Xml.Text(element, "alternativeText");
 		}
 
 		public ulong ExecutionOrder => _executionOrderId;
@@ -259,11 +255,8 @@ namespace ELREVIA.PLCopenXMLCommon
 		public InVariable(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 			: base(element, reporter, bIgnoreAddData)
 		{
-			_out = ConnectionPointOut.Read(element, reporter);
 			Expression = Xml.Child(element, "expression")?.InnerText ?? string.Empty;
 			Negated = Xml.Flag(element, "negated");
-			_edge = Xml.Modifier<EdgeModifier>(element, "edge");
-			_storage = Xml.Modifier<StorageModifier>(element, "storage");
 		}
 
 		public string Expression { get; }
@@ -302,11 +295,10 @@ namespace ELREVIA.PLCopenXMLCommon
 		public OutVariable(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 			: base(element, reporter, bIgnoreAddData)
 		{
-			ConnectionPointIn = ConnectionPointIn.Read(element, reporter);
+			ConnectionPointIn = ConnectionPointIn.Read(element);
 			Expression = Xml.Child(element, "expression")?.InnerText ?? string.Empty;
 			Negated = Xml.Flag(element, "negated");
-			_edge = Xml.Modifier<EdgeModifier>(element, "edge");
-			Storage = Xml.Modifier<StorageModifier>(element, "storage");
+			Storage = Xml.Storage(element);
 		}
 
 		public ConnectionPointIn ConnectionPointIn { get; }
@@ -371,7 +363,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		public Jump(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 			: base(element, reporter, bIgnoreAddData)
 		{
-			ConnectionPointIn = ConnectionPointIn.Read(element, reporter);
+			ConnectionPointIn = ConnectionPointIn.Read(element);
 			Label = element.GetAttribute("label");
 		}
 
@@ -403,7 +395,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		public Return(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 			: base(element, reporter, bIgnoreAddData)
 		{
-			ConnectionPointIn = ConnectionPointIn.Read(element, reporter);
+			ConnectionPointIn = ConnectionPointIn.Read(element);
 		}
 
 		public ConnectionPointIn ConnectionPointIn { get; }
@@ -435,8 +427,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		public Connector(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData)
 			: base(element, reporter, bIgnoreAddData)
 		{
-			_in = ConnectionPointIn.Read(element, reporter);
-			_name = element.GetAttribute("name");
+			_in = ConnectionPointIn.Read(element);
 		}
 
 		/// <summary>The connections of its connectionPointIn; null when it has none.</summary>

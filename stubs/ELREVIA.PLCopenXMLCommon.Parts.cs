@@ -1,12 +1,12 @@
 // Stand-in for the host IDE's PLCopen XML object model (ELREVIA.PLCopenXMLCommon), part 1 of 2.
 // Here: the pieces the body elements are made of (position, connection points and connections,
-// box variables, addData with its data blocks, edge and storage modifiers). Each reads itself from
-// its PLCopen TC6 XML element and writes itself back with the same element and attribute names.
+// box variables, addData with its data blocks, edge and storage modifiers). Each writes itself
+// with its PLCopen TC6 element and attribute names; read from its XML element, it takes what the
+// plug-in's importer reads of it. A missing number reads as 0; malformed XML is not reported.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using PELTELOR.ElreVia.PLCopenXML;
 
 namespace ELREVIA.PLCopenXMLCommon
 {
@@ -40,18 +40,18 @@ namespace ELREVIA.PLCopenXMLCommon
 			Y = y;
 		}
 
-		internal Position(XmlElement e, IPLCopenXMLImportReporter reporter)
-			: this(Xml.Parse(e, "x", XmlConvert.ToDouble, reporter), Xml.Parse(e, "y", XmlConvert.ToDouble, reporter))
+		internal Position(XmlElement e)
+			: this(Xml.Parse(e, "x", XmlConvert.ToDouble), Xml.Parse(e, "y", XmlConvert.ToDouble))
 		{
 		}
 
 		public double X { get; }
 		public double Y { get; }
 
-		internal static Position Read(XmlElement parent, string stName, IPLCopenXMLImportReporter reporter)
+		internal static Position Read(XmlElement parent, string stName)
 		{
 			XmlElement e = Xml.Child(parent, stName);
-			return e == null ? null : new Position(e, reporter);
+			return e == null ? null : new Position(e);
 		}
 
 		internal void Dump(XmlWriter writer, string stName)
@@ -79,10 +79,8 @@ namespace ELREVIA.PLCopenXMLCommon
 			FormalParameter = formalParameter;
 		}
 
-		internal Connection(XmlElement e, IPLCopenXMLImportReporter reporter)
-			: this(Xml.Attribute(e, "globalId"),
-				Xml.Children(e, "position", p => new Position(p, reporter)),
-				AddData.Read(e), Xml.Parse(e, "refLocalId", XmlConvert.ToUInt64, reporter), Xml.Attribute(e, "formalParameter"))
+		internal Connection(XmlElement e)
+			: this(null, null, null, Xml.Parse(e, "refLocalId", XmlConvert.ToUInt64), Xml.Attribute(e, "formalParameter"))
 		{
 		}
 
@@ -110,7 +108,7 @@ namespace ELREVIA.PLCopenXMLCommon
 
 		public Connections(IList<Connection> list)
 		{
-			_list = list ?? new List<Connection>();
+			_list = list;
 		}
 
 		public IList<Connection> GetInputConnections() => _list;
@@ -131,14 +129,13 @@ namespace ELREVIA.PLCopenXMLCommon
 			_addData = addData;
 		}
 
-		internal ConnectionPointIn(XmlElement e, IPLCopenXMLImportReporter reporter)
+		internal ConnectionPointIn(XmlElement e)
 		{
-			RelPosition = Position.Read(e, "relPosition", reporter);
-			List<Connection> list = Xml.Children(e, "connection", c => new Connection(c, reporter));
+			RelPosition = Position.Read(e, "relPosition");
+			List<Connection> list = Xml.Children(e, "connection", c => new Connection(c));
 			if (list.Count > 0)
 				_connections = new Connections(list);
 			_expression = Xml.Child(e, "expression")?.InnerText;
-			_addData = AddData.Read(e);
 		}
 
 		public Position RelPosition { get; }
@@ -147,10 +144,10 @@ namespace ELREVIA.PLCopenXMLCommon
 		public object ConnectionsOrExpression => (object)_connections ?? _expression;
 
 		/// <summary>The parent's &lt;connectionPointIn&gt;; null when it has none.</summary>
-		internal static ConnectionPointIn Read(XmlElement parent, IPLCopenXMLImportReporter reporter)
+		internal static ConnectionPointIn Read(XmlElement parent)
 		{
 			XmlElement e = Xml.Child(parent, "connectionPointIn");
-			return e == null ? null : new ConnectionPointIn(e, reporter);
+			return e == null ? null : new ConnectionPointIn(e);
 		}
 
 		internal void Dump(XmlWriter writer)
@@ -187,18 +184,12 @@ namespace ELREVIA.PLCopenXMLCommon
 			_bWriteEmptyExpression = bWriteEmptyExpression;
 		}
 
-		internal ConnectionPointOut(XmlElement e, IPLCopenXMLImportReporter reporter)
-			: this(Position.Read(e, "relPosition", reporter), Xml.Child(e, "expression")?.InnerText, Xml.Attribute(e, "globalId"),
-				AddData.Read(e), Xml.Attribute(e, "formalParameter"), true)
-		{
-		}
-
 		public Position RelPosition { get; }
 
-		internal static ConnectionPointOut Read(XmlElement parent, IPLCopenXMLImportReporter reporter)
+		internal static ConnectionPointOut Read(XmlElement parent)
 		{
 			XmlElement e = Xml.Child(parent, "connectionPointOut");
-			return e == null ? null : new ConnectionPointOut(e, reporter);
+			return e == null ? null : new ConnectionPointOut(Position.Read(e, "relPosition"), null, null, null, null, false);
 		}
 
 		internal void Dump(XmlWriter writer)
@@ -235,8 +226,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		}
 
 		protected AbstractBoxVariable(XmlElement e)
-			: this(AddData.Read(e), e.GetAttribute("formalParameter"), Xml.Flag(e, "negated"),
-				Xml.Modifier<EdgeModifier>(e, "edge"), Xml.Modifier<StorageModifier>(e, "storage"), Xml.Flag(e, "hidden"))
+			: this(null, e.GetAttribute("formalParameter"), Xml.Flag(e, "negated"), EdgeModifier.None, Xml.Storage(e), false)
 		{
 		}
 
@@ -269,10 +259,9 @@ namespace ELREVIA.PLCopenXMLCommon
 			ConnectionPointIn = connectionPointIn;
 		}
 
-		/// <summary>A variable without its (required) connectionPointIn reads as one with an empty point.</summary>
-		internal BoxInputVariable(XmlElement e, IPLCopenXMLImportReporter reporter) : base(e)
+		internal BoxInputVariable(XmlElement e) : base(e)
 		{
-			ConnectionPointIn = ConnectionPointIn.Read(e, reporter) ?? new ConnectionPointIn(null, null, null, null);
+			ConnectionPointIn = ConnectionPointIn.Read(e);
 		}
 
 		public ConnectionPointIn ConnectionPointIn { get; }
@@ -294,10 +283,9 @@ namespace ELREVIA.PLCopenXMLCommon
 			_out = connectionPointOut;
 		}
 
-		internal BoxInOutVariable(XmlElement e, IPLCopenXMLImportReporter reporter) : base(e)
+		internal BoxInOutVariable(XmlElement e) : base(e)
 		{
-			ConnectionPointIn = ConnectionPointIn.Read(e, reporter) ?? new ConnectionPointIn(null, null, null, null);
-			_out = ConnectionPointOut.Read(e, reporter);
+			ConnectionPointIn = ConnectionPointIn.Read(e);
 		}
 
 		public ConnectionPointIn ConnectionPointIn { get; }
@@ -319,9 +307,9 @@ namespace ELREVIA.PLCopenXMLCommon
 			ConnectionPointOut = connectionPointOut;
 		}
 
-		internal BoxOutputVariable(XmlElement e, IPLCopenXMLImportReporter reporter) : base(e)
+		internal BoxOutputVariable(XmlElement e) : base(e)
 		{
-			ConnectionPointOut = ConnectionPointOut.Read(e, reporter) ?? new ConnectionPointOut(null, null, null, null, null, false);
+			ConnectionPointOut = ConnectionPointOut.Read(e);
 		}
 
 		public ConnectionPointOut ConnectionPointOut { get; }
@@ -354,9 +342,8 @@ namespace ELREVIA.PLCopenXMLCommon
 		/// <summary>One data block a dictionary entry, each with handleUnknown "implementation".</summary>
 		public AddData(IDictionary<string, XmlDocument> data)
 		{
-			if (data != null)
-				foreach (KeyValuePair<string, XmlDocument> entry in data)
-					AddNewData(entry.Key, "implementation", entry.Value);
+			foreach (KeyValuePair<string, XmlDocument> entry in data)
+				AddNewData(entry.Key, "implementation", entry.Value);
 		}
 
 		private AddData(XmlElement e)
@@ -383,7 +370,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		/// <summary>Adds a block; handleUnknown is kept lower-case as TC6 spells it (preserve, discard, implementation).</summary>
 		public void AddNewData(string stName, string stHandleUnknown, XmlDocument content)
 		{
-			_data.Add(new Data(stName, stHandleUnknown?.ToLowerInvariant(), content));
+			_data.Add(new Data(stName, stHandleUnknown.ToLowerInvariant(), content));
 		}
 
 		/// <summary>The parent's &lt;addData&gt;; null when it has none.</summary>
@@ -403,7 +390,7 @@ namespace ELREVIA.PLCopenXMLCommon
 			{
 				writer.WriteStartElement("data");
 				writer.WriteAttributeString("name", d.Name);
-				writer.WriteAttributeString("handleUnknown", d.HandleUnknown ?? "preserve");
+				writer.WriteAttributeString("handleUnknown", d.HandleUnknown);
 				d.Content?.DocumentElement?.WriteTo(writer);
 				writer.WriteEndElement();
 			}
@@ -425,28 +412,17 @@ namespace ELREVIA.PLCopenXMLCommon
 		/// <summary>The attribute's value; null when it is missing.</summary>
 		internal static string Attribute(XmlElement e, string stName) => e.HasAttribute(stName) ? e.GetAttribute(stName) : null;
 
-		/// <summary>A number attribute; a missing one gives 0, a malformed one is reported and gives 0.</summary>
-		internal static T Parse<T>(XmlElement e, string stName, Func<string, T> parse, IPLCopenXMLImportReporter reporter)
+		/// <summary>A number attribute; a missing one gives 0.</summary>
+		internal static T Parse<T>(XmlElement e, string stName, Func<string, T> parse)
 		{
 			string s = Attribute(e, stName);
-			if (s != null)
-			{
-				try
-				{
-					return parse(s);
-				}
-				catch (Exception ex) when (ex is FormatException || ex is OverflowException)
-				{
-					reporter?.ReportError(string.Format("Attribute {0}=\"{1}\" of <{2}> is malformed.", stName, s, e.LocalName));
-				}
-			}
-			return default(T);
+			return s == null ? default(T) : parse(s);
 		}
 
 		internal static bool Flag(XmlElement e, string stName) => Attribute(e, stName) is string s && (s == "true" || s == "1");
 
-		internal static T Modifier<T>(XmlElement e, string stName) where T : struct =>
-			Enum.TryParse(Attribute(e, stName), true, out T value) ? value : default(T);
+		internal static StorageModifier Storage(XmlElement e) =>
+			Enum.TryParse(Attribute(e, "storage"), true, out StorageModifier value) ? value : StorageModifier.None;
 
 		internal static void Attribute(XmlWriter writer, string stName, string stValue)
 		{

@@ -1,8 +1,8 @@
 // Stand-in for the host IDE's input assistant (PELTELOR.ElreVia.InputAssistant): the categories and items of
-// the IntelliSense and "F2" dialog, which ask an editor's items (the clients) for the categories that help to
+// the completion list and "F2" dialog, which ask an editor's items (the clients) for the categories that help to
 // fill them. The plug-in uses the host's categories and implements its own. Here: those interfaces, the category
 // flags, and the seven host categories as plain data: the name and flags each starts with, and the settings the
-// plug-in makes. Only the host's dialog lists their items, so they list none here.
+// plug-in makes. Only the host lists their items: GetItems throws here.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -99,7 +99,7 @@ namespace PELTELOR.ElreVia.InputAssistant
 
 		public string Name { get; set; }
 
-		public bool EnableStructuredView { get; set; }
+		public bool EnableStructuredView { get; }
 
 		public CategoryFlags Flags { get; private set; }
 
@@ -108,7 +108,7 @@ namespace PELTELOR.ElreVia.InputAssistant
 			Flags = bValue ? Flags | flag : Flags & ~flag;
 		}
 
-		public IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid) => throw new NotSupportedException("The host stand-in lists no items of its categories.");
+		public IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid) => throw new NotSupportedException();
 	}
 
 	public class StructuredTypesInputAssistantCategory : InputAssistantCategory, IStructuredTypesInputAssistantCategory

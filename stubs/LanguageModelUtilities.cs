@@ -141,9 +141,9 @@ namespace PELTELOR.ElreVia.LanguageModelUtilities
 		public IVariable Variable { get; }
 		public ISignature Signature { get; }
 		public CrossReferenceMatchType MatchType { get; }
-		public bool Shadowed { get; set; }
-		public string ShadowedOldText { get; set; }
-		public string ShadowedNewText { get; set; }
+		public bool Shadowed { get; }
+		public string ShadowedOldText { get; }
+		public string ShadowedNewText { get; }
 
 		SourcePosition Place => (SourcePosition)AccessInfo.Position;
 

@@ -1,6 +1,6 @@
 // Stand-in for the host IDE's object plug-ins (implementation objects, POUs, actions, methods,
 // property accessors, transitions, applications, devices, global variable lists): the contracts
-// the plug-in implements or tests types against, and plain project objects of each kind that the
+// the plug-in implements or tests types against, and plain POUs, applications and GVLs that the
 // host adds to a project with ObjectManager.AddObject; a POU gives the compiler its language model
 // (its declaration, then what its implementation contributes).
 using System;
@@ -97,19 +97,11 @@ namespace PELTELOR.ElreVia.POUObject
 			return clone;
 		}
 	}
-
-	public class HostAction : HostPou, IActionObject
-	{
-	}
 }
 
 namespace PELTELOR.ElreVia.MethodObject
 {
 	public interface IPOUMethodObject
-	{
-	}
-
-	public class HostMethod : POUObject.HostPou, IPOUMethodObject
 	{
 	}
 }
@@ -119,19 +111,11 @@ namespace PELTELOR.ElreVia.PropertyObject
 	public interface IPropertyAccessorObject
 	{
 	}
-
-	public class HostPropertyAccessor : POUObject.HostPou, IPropertyAccessorObject
-	{
-	}
 }
 
 namespace PELTELOR.ElreVia.TransitionObject
 {
 	public interface ITransitionObject
-	{
-	}
-
-	public class HostTransition : POUObject.HostPou, ITransitionObject
 	{
 	}
 }
@@ -150,10 +134,6 @@ namespace PELTELOR.ElreVia.ApplicationObject
 namespace PELTELOR.ElreVia.DeviceObject
 {
 	public interface IDeviceObject
-	{
-	}
-
-	public class HostDevice : HostObject, IDeviceObject
 	{
 	}
 }

@@ -1,20 +1,20 @@
 // Stand-in for host IDE namespaces that the plug-in only imports (no type of them is used), and
-// for System.Runtime.Remoting.Messaging, which .NET 10 lacks: one empty type each, so that the
+// for System.Runtime.Remoting.Messaging, which this runtime lacks: one empty type each, so that the
 // using directives compile.
-namespace PELTELOR.ElreVia.Core.Messages { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Core.UndoRedo { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Core.Commands { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Core.PLCopenXmlSupport { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Core.Resources { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Core.Order { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Core.IOMapping { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Core.Compilation { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.ActionObject { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.VarDeclObject { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.Compiler { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.CompilerControlData { public static class NamespacePlaceholder { } }
-namespace PELTELOR.ElreVia.PLCopenXml { public static class NamespacePlaceholder { } }
-namespace Declarations { public static class NamespacePlaceholder { } }
-namespace Expressions { public static class NamespacePlaceholder { } }
-namespace LanguageModel { public static class NamespacePlaceholder { } }
-namespace System.Runtime.Remoting.Messaging { public static class NamespacePlaceholder { } }
+namespace PELTELOR.ElreVia.Core.Messages { class P { } }
+namespace PELTELOR.ElreVia.Core.UndoRedo { class P { } }
+namespace PELTELOR.ElreVia.Core.Commands { class P { } }
+namespace PELTELOR.ElreVia.Core.PLCopenXmlSupport { class P { } }
+namespace PELTELOR.ElreVia.Core.Resources { class P { } }
+namespace PELTELOR.ElreVia.Core.Order { class P { } }
+namespace PELTELOR.ElreVia.Core.IOMapping { class P { } }
+namespace PELTELOR.ElreVia.Core.Compilation { class P { } }
+namespace PELTELOR.ElreVia.ActionObject { class P { } }
+namespace PELTELOR.ElreVia.VarDeclObject { class P { } }
+namespace PELTELOR.ElreVia.Compiler { class P { } }
+namespace PELTELOR.ElreVia.CompilerControlData { class P { } }
+namespace PELTELOR.ElreVia.PLCopenXml { class P { } }
+namespace Declarations { class P { } }
+namespace Expressions { class P { } }
+namespace LanguageModel { class P { } }
+namespace System.Runtime.Remoting.Messaging { class P { } }

@@ -6,7 +6,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.Core.Components;
 
 namespace PELTELOR.ElreVia.ProjectCompare
 {
@@ -89,7 +88,7 @@ namespace PELTELOR.ElreVia.ProjectCompare
 			List<object> leftRun = new List<object>(), rightRun = new List<object>();
 			for (int i = 0, j = 0; i < nLeft || j < nRight; )
 			{
-				if (i < nLeft && j < nRight && equal[i, j] && lcs[i, j] == lcs[i + 1, j + 1] + 1)
+				if (i < nLeft && j < nRight && equal[i, j])
 				{
 					Pair(items, leftRun, rightRun);
 					items.Add(new DiffItem(left[i++], right[j++], DiffState.Equal));

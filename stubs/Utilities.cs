@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Text;
 using PELTELOR.ElreVia.Core.Objects;
 
@@ -14,10 +13,6 @@ namespace PELTELOR.ElreVia.Utilities
 {
 	public class LList<T> : List<T>, ICloneable
 	{
-		public LList()
-		{
-		}
-
 		/// <summary>A new list with a deep copy of each item.</summary>
 		public object Clone()
 		{
@@ -73,16 +68,6 @@ namespace PELTELOR.ElreVia.Utilities
 		}
 	}
 
-	public static class CollectionUtilities
-	{
-		/// <summary>Appends each of items to list.</summary>
-		public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
-		{
-			foreach (T item in items)
-				list.Add(item);
-		}
-	}
-
 	/// <summary>A StringBuilder (which is sealed) behind the host's builder type.</summary>
 	public class LStringBuilder
 	{
@@ -96,12 +81,6 @@ namespace PELTELOR.ElreVia.Utilities
 		public LStringBuilder(string st)
 		{
 			_sb = new StringBuilder(st);
-		}
-
-		public LStringBuilder Append(object o)
-		{
-			_sb.Append(o);
-			return this;
 		}
 
 		public LStringBuilder Append(string st)
@@ -125,6 +104,16 @@ namespace PELTELOR.ElreVia.Utilities
 		public override string ToString()
 		{
 			return _sb.ToString();
+		}
+	}
+
+	public static class CollectionUtilities
+	{
+		/// <summary>Appends each of items to list.</summary>
+		public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
+		{
+			foreach (T item in items)
+				list.Add(item);
 		}
 	}
 
@@ -159,12 +148,11 @@ namespace PELTELOR.ElreVia.Utilities
 
 	/// <summary>
 	/// An immutable list of handlers whose targets are held weakly, so a subscription does not keep
-	/// its subscriber alive; handlers of collected targets are dropped. Combine and Remove return a
-	/// new instance, or null when no handler is left.
+	/// its subscriber alive; handlers of collected targets are dropped. CombineUnique and Remove
+	/// return a new instance, or null when no handler is left.
 	/// </summary>
 	public sealed class WeakMulticastDelegate
 	{
-		/// <summary>Target null: a static method.</summary>
 		readonly (WeakReference Target, MethodInfo Method)[] _handlers;
 
 		WeakMulticastDelegate((WeakReference, MethodInfo)[] handlers)
@@ -172,12 +160,7 @@ namespace PELTELOR.ElreVia.Utilities
 			_handlers = handlers;
 		}
 
-		public static WeakMulticastDelegate Combine(WeakMulticastDelegate d, Delegate value)
-		{
-			return Make(Live(d).Concat(Split(value)));
-		}
-
-		/// <summary>Like Combine, but a handler already in d is not added again.</summary>
+		/// <summary>Adds the handlers of value that d does not hold yet.</summary>
 		public static WeakMulticastDelegate CombineUnique(WeakMulticastDelegate d, Delegate value)
 		{
 			var handlers = Live(d).ToList();
@@ -195,41 +178,30 @@ namespace PELTELOR.ElreVia.Utilities
 			return Make(Live(d).Where(x => !removed.Any(h => Same(x, h))));
 		}
 
-		/// <summary>Calls each live handler with args; returns the last handler's result.</summary>
-		public object Invoke(object[] args)
+		/// <summary>Calls each live handler with args.</summary>
+		public void Invoke(object[] args)
 		{
-			object result = null;
 			foreach (var h in _handlers)
 			{
-				object target = h.Target?.Target;
-				if (h.Target != null && target == null)
-					continue;
-				try
-				{
-					result = h.Method.Invoke(target, args);
-				}
-				catch (TargetInvocationException e)
-				{
-					ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-				}
+				object target = h.Target.Target;
+				if (target != null)
+					h.Method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
 			}
-			return result;
 		}
 
 		static IEnumerable<(WeakReference Target, MethodInfo Method)> Live(WeakMulticastDelegate d)
 		{
-			return d == null ? Enumerable.Empty<(WeakReference, MethodInfo)>() : d._handlers.Where(h => h.Target == null || h.Target.IsAlive);
+			return d == null ? Enumerable.Empty<(WeakReference, MethodInfo)>() : d._handlers.Where(h => h.Target.IsAlive);
 		}
 
 		static IEnumerable<(WeakReference Target, MethodInfo Method)> Split(Delegate value)
 		{
-			return value == null ? Enumerable.Empty<(WeakReference, MethodInfo)>()
-				: value.GetInvocationList().Select(x => (x.Target == null ? null : new WeakReference(x.Target), x.Method));
+			return value.GetInvocationList().Select(x => (new WeakReference(x.Target), x.Method));
 		}
 
 		static bool Same((WeakReference Target, MethodInfo Method) a, (WeakReference Target, MethodInfo Method) b)
 		{
-			return a.Method == b.Method && a.Target?.Target == b.Target?.Target;
+			return a.Method == b.Method && a.Target.Target == b.Target.Target;
 		}
 
 		static WeakMulticastDelegate Make(IEnumerable<(WeakReference, MethodInfo)> handlers)

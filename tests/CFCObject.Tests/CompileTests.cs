@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Example;
 using PELTELOR.ElreVia.CFCObject;
-using PELTELOR.ElreVia.CFCObject.PLCopenXML;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
@@ -34,7 +33,7 @@ namespace CFCObject.Tests
 
 		static long Id(object item) => ((ICFCItem)item).Id;
 
-		static string Data(string stKind, string stXml) => $"<addData><data name='{Namespaces.CFCElementType.Replace("cfcelementtype", stKind)}' handleUnknown='implementation'>{stXml}</data></addData>";
+		static string Data(string stKind, string stXml) => $"<addData><data name='{TestHost.DataNs}{stKind}' handleUnknown='implementation'>{stXml}</data></addData>";
 
 		/// <summary>A box of the call type whose inputs are fed by the connectors given (0: open).</summary>
 		static string Block(int id, string stType, string stCallType, int nOrder, string stInstance, (string stName, int from)[] inputs, params string[] outputs) =>
@@ -43,19 +42,19 @@ namespace CFCObject.Tests
 			+ "</inputVariables><inOutVariables/><outputVariables>" + string.Concat(outputs.Select((s, i) => $"<variable formalParameter='{s}'><connectionPointOut><relPosition x='3' y='{i}'/></connectionPointOut></variable>"))
 			+ "</outputVariables>" + Data("cfccalltype", $"<CallType>{stCallType}</CallType>") + "</block>";
 
-		static string Pin(int id, int from, string stPin) => $"<connector localId='{id}' name=''><position x='0' y='0'/><connectionPointIn><connection refLocalId='{from}' formalParameter='{stPin}'/></connectionPointIn></connector>";
-
 		static string Vendor(int id, string stType, string stName, int nOrder, string stInputs, string stOutputs) =>
 			$"<vendorElement localId='{id}'{(nOrder > 0 ? $" executionOrderId='{nOrder}'" : "")}><position x='5' y='{id}'/><alternativeText><xhtml xmlns='http://www.w3.org/1999/xhtml'>{stName}</xhtml></alternativeText>"
 			+ $"<inputVariables>{stInputs}</inputVariables><inOutVariables/><outputVariables>{stOutputs}</outputVariables>{Data("cfcelementtype", $"<ElementType>{stType}</ElementType>")}</vendorElement>";
 
 		static string Var(string stName, int from) => $"<variable formalParameter='{stName}'>" + (from < 0 ? "<connectionPointOut/>" : $"<connectionPointIn><connection refLocalId='{from}'/></connectionPointIn>") + "</variable>";
 
+		/// <summary>Inputs a and b into ADD into output c.</summary>
+		static readonly string[] s_add = { Chart.In(1, "a", 1, 2), Chart.In(2, "b", 1, 4), Chart.Con(3, 1), Chart.Con(4, 2), Chart.Box(5, "ADD", 5, 2, 1, 3, 4), Chart.Con(8, 5), Chart.Out(9, "c", 10, 2, 2, 8) };
+
 		[Fact]
 		public void AddBoxComputesIntoItsImplicitVariableThatTheOutputReads()
 		{
-			string[] statements = Compile("AddC", out ICFCImplementationObject impl, out string[] declarations,
-				Chart.In(1, "a", 1, 2), Chart.In(2, "b", 1, 4), Chart.Con(3, 1), Chart.Con(4, 2), Chart.Box(5, "ADD", 5, 2, 1, 3, 4), Chart.Con(8, 5), Chart.Out(9, "c", 10, 2, 2, 8));
+			string[] statements = Compile("AddC", out ICFCImplementationObject impl, out string[] declarations, s_add);
 			CFCBoxElement box = impl.Items.OfType<CFCBoxElement>().Single();
 			string stVar = "AddC__ImpVar__" + Id(box.Outputs[0]);
 			Assert.Equal(new[] { "VAR_TEMP {attribute 'hide'} " + stVar + ": __LAZY; END_VAR" }, declarations);
@@ -84,8 +83,7 @@ namespace CFCObject.Tests
 			Host.CompilerVersionManager.Version = new Version(3, 5, 0, 0);
 			try
 			{
-				string[] statements = Compile("AddOld", out ICFCImplementationObject impl, out string[] declarations,
-					Chart.In(1, "a", 1, 2), Chart.In(2, "b", 1, 4), Chart.Con(3, 1), Chart.Con(4, 2), Chart.Box(5, "ADD", 5, 2, 1, 3, 4), Chart.Con(8, 5), Chart.Out(9, "c", 10, 2, 2, 8));
+				string[] statements = Compile("AddOld", out ICFCImplementationObject impl, out string[] declarations, s_add);
 				CFCBoxElement box = impl.Items.OfType<CFCBoxElement>().Single();
 				string stVar = "ImpVar__" + Id(box.Outputs[0]);
 				Assert.Equal($"VAR {{implicit on}} {{attribute 'hide'}} {stVar}: __LAZY; {{implicit off}} END_VAR", Regex.Replace(declarations.Single(), @"\s+", " "));
@@ -101,10 +99,10 @@ namespace CFCObject.Tests
 		public void EnEnoWrapsTheCallAndAnInstanceIsCalledAndRead()
 		{
 			string[] statements = Compile("Calls", out ICFCImplementationObject impl, out _,
-				Chart.In(1, "en", 1, 1), Chart.In(2, "a", 1, 2), Chart.In(3, "go", 1, 3), Chart.In(4, "T#2s", 1, 4), Pin(11, 1, "en"), Pin(12, 2, "a"), Pin(13, 3, "go"), Pin(14, 4, "T#2s"), Pin(15, 2, "a"),
-				Block(20, "ADD", "operator", 1, null, new[] { ("EN", 11), ("In1", 12), ("In2", 15) }, "ENO", "Out1"), Pin(21, 20, "ENO"), Pin(22, 20, ""),
+				Chart.In(1, "en", 1, 1), Chart.In(2, "a", 1, 2), Chart.In(3, "go", 1, 3), Chart.In(4, "T#2s", 1, 4), Chart.Con(11, 1, "en"), Chart.Con(12, 2, "a"), Chart.Con(13, 3, "go"), Chart.Con(14, 4, "T#2s"), Chart.Con(15, 2, "a"),
+				Block(20, "ADD", "operator", 1, null, new[] { ("EN", 11), ("In1", 12), ("In2", 15) }, "ENO", "Out1"), Chart.Con(21, 20, "ENO"), Chart.Con(22, 20, ""),
 				Chart.Out(23, "ok", 9, 1, 2, 21), Chart.Out(24, "c", 9, 2, 3, 22),
-				Block(30, "TON", "functionblock", 4, "t1", new[] { ("IN", 13), ("PT", 14) }, "Q", "ET"), Pin(31, 30, "Q"), Chart.Out(32, "q", 9, 3, 5, 31));
+				Block(30, "TON", "functionblock", 4, "t1", new[] { ("IN", 13), ("PT", 14) }, "Q", "ET"), Chart.Con(31, 30, "Q"), Chart.Out(32, "q", 9, 3, 5, 31));
 			CFCBoxElement add = impl.Items.OfType<CFCBoxElement>().First();
 			string stEno = "Calls__ImpVar__" + Id(add.Outputs[0]), stSum = "Calls__ImpVar__" + Id(add.Outputs[1]);
 			Assert.Equal(new[]
@@ -123,7 +121,7 @@ namespace CFCObject.Tests
 				Chart.In(4, "y", 1, 2), Chart.Con(5, 4), $"<return localId='6' executionOrderId='2'><position x='5' y='2'/><connectionPointIn><connection refLocalId='5'/></connectionPointIn></return>",
 				"<label localId='7' label='L1' executionOrderId='3'><position x='1' y='3'/></label>",
 				Chart.In(8, "s", 1, 4), Chart.Con(9, 8), Chart.Mark(10, "M", 5, 4, 9), Chart.Mark(11, "m", 7, 4, 0), Chart.Con(12, 11), Chart.Out(13, "d", 9, 4, 4, 12),
-				Chart.In(14, "pt", 1, 5), Chart.Con(15, 14), Vendor(16, "selector", "POINT", 0, Var("POINT", 15), Var("X", -1) + Var("Y", -1)), Pin(17, 16, "X"), Pin(18, 16, "Y"),
+				Chart.In(14, "pt", 1, 5), Chart.Con(15, 14), Vendor(16, "selector", "POINT", 0, Var("POINT", 15), Var("X", -1) + Var("Y", -1)), Chart.Con(17, 16, "X"), Chart.Con(18, 16, "Y"),
 				Vendor(19, "composer", "POINT", 5, Var("X", 17) + Var("Y", 18), Var("POINT", -1)), Chart.Con(20, 19), Chart.Out(21, "p", 9, 5, 6, 20));
 			string stVar = declarations.Single().Split(' ')[3].TrimEnd(':');
 			Assert.Equal(new[] { "VAR_TEMP {attribute 'hide'} " + stVar + ": POINT; END_VAR" }, declarations);

@@ -21,7 +21,7 @@ namespace CFCObject.Tests
 			Assert.True(Equal(left, exported));
 			Assert.False(Equal(left, right));
 			CFCDiff diff = Diff(left, right);
-			Assert.Equal((0, 0, 1), (diff.Additions, diff.Deletions, diff.Changes));
+			Assert.Equal((0, 0, 1), Counts(diff));
 			int i = Rows(diff).Single(r => diff.GetDiffState(r) == DiffState.Different);
 			Assert.Equal("x", ((ICFCText)((ICFCElement)diff.GetDiffItem(i).RightItem).Texts[0]).Text);
 			diff.SetAcceptState(i, AcceptState.Accept, diff.VirtualLeftCFCImplementationObject);
@@ -30,7 +30,7 @@ namespace CFCObject.Tests
 		}
 
 		[Fact]
-		public void MovesTextsExtraBoxesRemovedConnectionsAndCommentsCount()
+		public void MovesTextsExtraBoxesRemovedConnectionsCommentsAndParametersCount()
 		{
 			ICFCImplementationObject chart = TestHost.Import(Chart(), out _, "Base");
 			ICFCImplementationObject moved = TestHost.Import(Chart(nOutX: 200), out _, "Moved");
@@ -41,13 +41,16 @@ namespace CFCObject.Tests
 
 			CFCDiff diff = Diff(chart, moved);
 			Assert.Equal("c", ((ICFCText)((ICFCElement)diff.GetDiffItem(Rows(diff).Single(r => diff.GetDiffState(r) == DiffState.Different)).LeftItem).Texts[0]).Text);
-			Assert.Equal((0, 1, 0), (Diff(chart, extra).Additions, Diff(chart, extra).Deletions, Diff(chart, extra).Changes));
-			Assert.Equal((1, 0, 0), (Diff(extra, chart).Additions, Diff(extra, chart).Deletions, Diff(extra, chart).Changes));
+			Assert.Equal((0, 1, 0), Counts(Diff(chart, extra)));
+			Assert.Equal((1, 0, 0), Counts(Diff(extra, chart)));
 			Assert.False(Equal(chart, cut));
-			Assert.Equal((1, 1, 0), (Diff(chart, cut).Additions, Diff(chart, cut).Deletions, Diff(chart, cut).Changes));
+			Assert.Equal((1, 1, 0), Counts(Diff(chart, cut)));
 			ICFCImplementationObject noted = TestHost.Import(Chart(stExtra: "<comment localId='8'><position x='0' y='90'/><content>note</content></comment>"), out _, "Noted");
 			Assert.Equal(1, Diff(noted, note).Changes);
 			Assert.Equal(0, Diff(noted, note, bIgnoreComments: true).Changes);
+			ICFCImplementationObject k1 = TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0, "1")), out _, "K1");
+			Assert.True(Equal(k1, TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0, "1")), out _, "K1")));
+			Assert.Equal((0, 0, 1), Counts(Diff(k1, TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0, "2")), out _, "K2"))));
 		}
 
 		[Fact]
@@ -90,8 +93,8 @@ namespace CFCObject.Tests
 			Assert.False(diff.OnlyExecutionOrderChanged(diff.GetDiffItem(Rows(diff).Single(r => diff.GetDiffState(r) == DiffState.Different))));
 
 			// A chart made by the factory is ordered by data flow: ADD runs before c whatever its stored order.
-			Assert.True(Equal(TestHost.Import(Chart(), out _, "Order"), DataFlow(Chart(nAddOrder: 3))));
-			Assert.False(Equal(DataFlow(Chart()), TestHost.Import(Chart(nAddOrder: 3), out _, "Late")));
+			Assert.True(Equal(chart, DataFlow(Chart(nAddOrder: 3))));
+			Assert.False(Equal(DataFlow(Chart()), late));
 		}
 
 		static ICFCImplementationObject DataFlow(string stXml)
@@ -111,6 +114,8 @@ namespace CFCObject.Tests
 			diff.Calculate();
 			return diff;
 		}
+
+		static (int, int, int) Counts(CFCDiff diff) => (diff.Additions, diff.Deletions, diff.Changes);
 
 		static int[] Rows(CFCDiff diff) => Enumerable.Range(0, diff.VirtualItemCount).ToArray();
 
@@ -133,11 +138,11 @@ namespace CFCObject.Tests
 
 		static string Point(int from) => $"<connectionPointIn><connection refLocalId='{from}'/></connectionPointIn>";
 
-		/// <summary>An ADD box at (80, 10 * id) fed by the two connectors (0: unconnected).</summary>
-		static string Box(int id, int nOrder, int from1, int from2) => $"<block localId='{id}' typeName='ADD' executionOrderId='{nOrder}'><position x='80' y='{10 * id}'/><inputVariables>"
+		/// <summary>An ADD box at (80, 10 * id) fed by the two connectors (0: unconnected), with a parameter K if given.</summary>
+		static string Box(int id, int nOrder, int from1, int from2, string stK = null) => $"<block localId='{id}' typeName='ADD' executionOrderId='{nOrder}'><position x='80' y='{10 * id}'/><inputVariables>"
 			+ string.Concat(new[] { from1, from2 }.Select(f => "<variable formalParameter=''><connectionPointIn>" + (f == 0 ? "" : $"<connection refLocalId='{f}'/>") + "</connectionPointIn></variable>"))
 			+ "</inputVariables><outputVariables><variable formalParameter=''><connectionPointOut/></variable></outputVariables>"
-			+ Data("cfccalltype", "<CallType>operator</CallType>") + "</block>";
+			+ Data("cfccalltype", "<CallType>operator</CallType>" + (stK == null ? "" : $"</data><data name='p' handleUnknown='implementation'><cfcBlockParameters><p identifier='K' value='{stK}'/></cfcBlockParameters>")) + "</block>";
 
 		static string Data(string stKind, string stXml) => $"<addData><data name='{TestHost.DataNs}{stKind}' handleUnknown='implementation'>{stXml}</data></addData>";
 

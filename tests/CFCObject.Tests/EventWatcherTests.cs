@@ -66,7 +66,7 @@ namespace CFCObject.Tests
 			WithVersion(new Version(3, 5, 16, 0), () => Assert.Contains(pou.ObjectGuid, Updates(Compile)));
 			Assert.False(Property(pou));
 			MetaObject gvl = Host.ObjectManager.AddObject(Program.Project.Handle, Program.Application.ObjectGuid, "GVL_ConnectionMark", new HostGvl());
-			Assert.Throws<ApplicationException>(() => Host.ObjectManager.GetObjectToModify(gvl.ProjectHandle, gvl.ObjectGuid));
+			Assert.Equal(Strings.RCMErrInvalidEditOperationOfRoutedConnectionMarkGVL, Assert.Throws<ApplicationException>(() => Host.ObjectManager.GetObjectToModify(gvl.ProjectHandle, gvl.ObjectGuid)).Message);
 		}
 
 		/// <summary>Without the cache every implicit-order chart is refreshed; with it only one whose order was made anew.</summary>
@@ -122,7 +122,6 @@ namespace CFCObject.Tests
 			ICFCEventWatcher watcher = Program.SystemInstances.OfType<ICFCEventWatcher>().Single();
 			MetaObject gvl = Host.ObjectManager.AddObject(Program.Project.Handle, Program.Application.ObjectGuid, "GVL_ConnectionMark", new HostGvl());
 			MetaObject other = Host.ObjectManager.AddObject(Program.Project.Handle, Program.Application.ObjectGuid, "GVL", new HostGvl());
-			Assert.Equal(Strings.RCMErrInvalidEditOperationOfRoutedConnectionMarkGVL, Assert.Throws<ApplicationException>(() => Host.ObjectManager.GetObjectToModify(gvl.ProjectHandle, gvl.ObjectGuid)).Message);
 			Host.ObjectManager.SetObject(Host.ObjectManager.GetObjectToModify(other.ProjectHandle, other.ObjectGuid), true);
 			try
 			{

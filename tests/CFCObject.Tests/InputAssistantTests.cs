@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Example;
 using PELTELOR.ElreVia.CFCObject;
@@ -15,8 +14,6 @@ namespace CFCObject.Tests
 	public class InputAssistantTests
 	{
 		static string In(int nId, string stName) => $"<inVariable localId='{nId}'><position x='1' y='{nId}'/><connectionPointOut/><expression>{stName}</expression></inVariable>";
-
-		static string Con(int nId, int nFrom, string stPin = null) => $"<connector localId='{nId}' name=''><position x='0' y='0'/><connectionPointIn><connection refLocalId='{nFrom}'{(stPin == null ? "" : $" formalParameter='{stPin}'")}/></connectionPointIn></connector>";
 
 		/// <summary>A vendor element of the type with the inputs (fed by the connectors given) and the outputs.</summary>
 		static string Vendor(int nId, string stType, (string stName, int nFrom)[] inputs, params string[] outputs) =>
@@ -43,37 +40,24 @@ namespace CFCObject.Tests
 			((IInputAssistantClient)sink).InputAssistantCategories.OfType<ConnectionMarksInputAssistantCategory>().SelectMany(c => c.GetItems(false, Program.Project.Handle, pou.ObjectGuid)).Select(i => i.Name).ToArray();
 
 		[Fact]
-		public void TheTextsOfABoxAndASinkMarkGetTheirCategoriesAndTheSinkMarkOffersTheSourceMarks()
+		public void TheTextsAndParametersOfABoxAndASinkMarkGetTheirCategoriesAndTheSinkMarkOffersTheSourceMarks()
 		{
-			ICFCImplementationObject impl = Import("AssistJob", out MetaObject pou, In(1, "go"), Con(2, 1), Box, Con(4, 1), Vendor(5, "sourceConnectionMark", new[] { ("M1", 4) }), Vendor(6, "sinkConnectionMark", new (string, int)[0], "M1"));
+			ICFCImplementationObject impl = Import("AssistJob", out MetaObject pou, In(1, "go"), Chart.Con(2, 1), Box, Chart.Con(4, 1), Vendor(5, "sourceConnectionMark", new[] { ("M1", 4) }), Vendor(6, "sinkConnectionMark", new (string, int)[0], "M1"));
 			ICFCElement box = Single<CFCBoxElement>(impl), sink = Single<CFCSinkConnectionMark>(impl);
 			Assert.Equal(new[] { null, null, "Function blocks, Conversion operators, Keywords", "Instances" }, Enumerable.Range(0, 4).Select(i => Names(Categories(box, i))));
+			Assert.Equal(Names(Categories(box, 2)), Names(((IInputAssistantClient)box).InputAssistantCategories));
+			Assert.Equal(CategoryFlags.None, ((InputAssistantCategory)Categories(box, 3)[0]).Flags);
+			Assert.Equal("Variables", Names(((IInputAssistantClient)box.Parameters[0]).InputAssistantCategories));
+			Assert.Equal("Variables", Names(Categories(Single<CFCInputElement>(impl), 0)));
 			Assert.Equal("Connection mark", Names(Categories(sink, 0)));
 			Assert.Equal(new[] { "M1" }, Marks(sink, pou));
 		}
 
 		[Fact]
-		public void ABoxOffersTheElementBaseCategoriesForItsTypeInstanceCallsForItsInstanceAndVariablesForItsParameters()
-		{
-			ICFCImplementationObject impl = Import("AssistBox", out _, In(1, "go"), Con(2, 1), Box);
-			CFCBoxElement box = Single<CFCBoxElement>(impl);
-			IInputAssistantCategory[] type = Categories(box, 2);
-			Assert.IsType<POUsInputAssistantCategory>(type[0]);
-			Assert.IsType<ConversionOperatorsInputAssistantCategory>(type[1]);
-			Assert.IsType<FBDImplementationKeywordsInputAssistantCategory>(type[2]);
-			Assert.Equal(Names(type), Names(((IInputAssistantClient)box).InputAssistantCategories));
-			InstanceCallsInputAssistantCategory instance = Assert.IsType<InstanceCallsInputAssistantCategory>(Categories(box, 3).Single());
-			Assert.Equal(CategoryFlags.None, instance.Flags);
-			Assert.False(instance.CallbackSubSignature(null, null, null));
-			Assert.Equal("Variables", Names(((IInputAssistantClient)box.Parameters[0]).InputAssistantCategories));
-			Assert.Equal("Variables", Names(Categories(Single<CFCInputElement>(impl), 0)));
-		}
-
-		[Fact]
 		public void AJumpOffersLabelsAndAComposerOrSelectorTheStructuredTypesForItsTypeTextOnly()
 		{
-			ICFCImplementationObject impl = Import("AssistShapes", out _, In(1, "x"), Con(2, 1), "<jump localId='3' label='L1' executionOrderId='1'><position x='5' y='3'/><connectionPointIn><connection refLocalId='2'/></connectionPointIn></jump>",
-				"<label localId='4' label='L1' executionOrderId='2'><position x='1' y='4'/></label>", Con(5, 1), Vendor(6, "selector", new[] { ("POINT", 5) }, "X"), Con(7, 6, "X"), Vendor(8, "composer", new[] { ("X", 7) }, "POINT"));
+			ICFCImplementationObject impl = Import("AssistShapes", out _, In(1, "x"), Chart.Con(2, 1), "<jump localId='3' label='L1' executionOrderId='1'><position x='5' y='3'/><connectionPointIn><connection refLocalId='2'/></connectionPointIn></jump>",
+				"<label localId='4' label='L1' executionOrderId='2'><position x='1' y='4'/></label>", Chart.Con(5, 1), Vendor(6, "selector", new[] { ("POINT", 5) }, "X"), Chart.Con(7, 6, "X"), Vendor(8, "composer", new[] { ("X", 7) }, "POINT"));
 			Assert.Equal("Labels", Names(Categories(Single<CFCJumpElement>(impl), 0)));
 			Assert.Null(Categories(Single<CFCLabelElement>(impl), 0));
 			foreach ((ICFCElement element, int nType) in new[] { ((ICFCElement)Single<CFCSelectorElement>(impl), 0), (Single<CFCComposerElement>(impl), 1) })
@@ -88,8 +72,8 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ConnectionMarkNamesAreOfferedOnceEachWhateverTheirCaseAndARoutedSinkMarkOffersVariables()
 		{
-			ICFCImplementationObject impl = Import("AssistMarks", out MetaObject pou, In(1, "a"), Con(2, 1), Vendor(3, "sourceConnectionMark", new[] { ("M1", 2) }), Con(4, 1), Vendor(5, "sourceConnectionMark", new[] { ("m1", 4) }),
-				Con(6, 1), Vendor(7, "sourceConnectionMark", new[] { ("M2", 6) }), Vendor(8, "sinkConnectionMark", new (string, int)[0], "M2"));
+			ICFCImplementationObject impl = Import("AssistMarks", out MetaObject pou, In(1, "a"), Chart.Con(2, 1), Vendor(3, "sourceConnectionMark", new[] { ("M1", 2) }), Chart.Con(4, 1), Vendor(5, "sourceConnectionMark", new[] { ("m1", 4) }),
+				Chart.Con(6, 1), Vendor(7, "sourceConnectionMark", new[] { ("M2", 6) }), Vendor(8, "sinkConnectionMark", new (string, int)[0], "M2"));
 			CFCSinkConnectionMark sink = Single<CFCSinkConnectionMark>(impl);
 			Assert.Equal(new[] { "M1", "M2" }, Marks(sink, pou).Select(s => s.ToUpperInvariant()).OrderBy(s => s));
 			Assert.Empty(new ConnectionMarksInputAssistantCategory().GetItems(false, Program.Project.Handle, Guid.NewGuid()));

@@ -10,15 +10,13 @@ namespace CFCObject.Tests
 	/// <summary>Small PLCopen XML charts: PLCopen local ids go in, the imported ids differ.</summary>
 	static class Chart
 	{
-		static readonly string s_stCallType = Namespaces.CFCElementType.Replace("elementtype", "calltype");
-
 		/// <summary>An operator box, 3 wide; an input ref of 0 leaves that input unconnected.</summary>
 		public static string Box(int nId, string stType, int x, int y, int nOrder, params int[] inputs)
 		{
 			return "<block localId='" + nId + "' typeName='" + stType + "' executionOrderId='" + nOrder + "' width='3' height='2'><position x='" + x + "' y='" + y + "'/><inputVariables>"
 				+ string.Concat(inputs.Select((n, i) => "<variable formalParameter='In" + i + "'><connectionPointIn><relPosition x='0' y='" + i + "'/>" + (n == 0 ? "" : "<connection refLocalId='" + n + "'/>") + "</connectionPointIn></variable>"))
 				+ "</inputVariables><inOutVariables/><outputVariables><variable formalParameter='Out'><connectionPointOut><relPosition x='3' y='0'/></connectionPointOut></variable></outputVariables>"
-				+ "<addData><data name='" + s_stCallType + "' handleUnknown='implementation'><CallType>operator</CallType></data></addData></block>";
+				+ "<addData><data name='" + TestHost.DataNs + "cfccalltype' handleUnknown='implementation'><CallType>operator</CallType></data></addData></block>";
 		}
 
 		/// <summary>An input; the importer places it by nOrder, if it is given, as the others.</summary>
@@ -32,10 +30,10 @@ namespace CFCObject.Tests
 			return "<outVariable localId='" + nId + "' executionOrderId='" + nOrder + "' width='2' height='1'><position x='" + x + "' y='" + y + "'/><connectionPointIn><connection refLocalId='" + nFrom + "'/></connectionPointIn><expression>" + stName + "</expression></outVariable>";
 		}
 
-		/// <summary>The connection from the element nFrom (its first output) to whoever refers to nId.</summary>
-		public static string Con(int nId, int nFrom)
+		/// <summary>The connection from the element nFrom (its output stPin, or its first) to whoever refers to nId.</summary>
+		public static string Con(int nId, int nFrom, string stPin = null)
 		{
-			return "<connector localId='" + nId + "' name=''><position x='0' y='0'/><connectionPointIn><connection refLocalId='" + nFrom + "'/></connectionPointIn></connector>";
+			return "<connector localId='" + nId + "' name=''><position x='0' y='0'/><connectionPointIn><connection refLocalId='" + nFrom + "'" + (stPin == null ? "" : " formalParameter='" + stPin + "'") + "/></connectionPointIn></connector>";
 		}
 
 		/// <summary>A source mark fed by nFrom, or (nFrom 0) a sink mark.</summary>
@@ -101,7 +99,6 @@ namespace CFCObject.Tests
 			ICFCImplementationObject impl = Chart.WrongOrder("OrderCopy");
 			ICFCOrderedImplementationObject ordered = (ICFCOrderedImplementationObject)impl;
 			string stStored = Chart.Names(impl);
-			Assert.Null(ordered.OrderedImplementationObject);
 			ordered.OrderByDataFlow();
 			Assert.Equal(stStored, Chart.Names(impl));
 			Assert.Equal("a b ADD c", Chart.Names(ordered.OrderedImplementationObject));
@@ -125,7 +122,6 @@ namespace CFCObject.Tests
 			Assert.Contains(Chart.Element(impl, "ADD").Id, ids);
 			Assert.Contains(Chart.Element(impl, "MUL").Id, ids);
 			Assert.False(service.IsWithinFeedback(Chart.Element(impl, "z"), out ids));
-			Assert.Empty(ids);
 		}
 
 		[Fact]

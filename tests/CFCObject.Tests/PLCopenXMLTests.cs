@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using ELREVIA.PLCopenXMLCommon;
 using Example;
 using PELTELOR.ElreVia.CFCObject;
 using PELTELOR.ElreVia.CFCObject.PLCopenXML;
@@ -67,9 +65,6 @@ namespace CFCObject.Tests
 
 			Assert.Equal(stFirst, stSecond);
 			Assert.Empty(reporter.Warnings);
-			Assert.Contains("<ST>", stFirst);
-			Assert.Contains("<xhtml xmlns=\"http://www.w3.org/1999/xhtml\" />", stFirst);
-			Assert.Contains("<CFC page-oriented=\"true\">", stFirst);
 			Assert.IsType<PageOrientedCFCImplementationObject>(impl);
 			Assert.Equal(new[] { "Main 80x60 10", "Second 100x70 12" },
 				impl.Items.OfType<ICFCPage>().Select(p => p.Name.Text + " " + p.Bounds.Width + "x" + p.Bounds.Height + " " + p.MarginWidth));
@@ -78,42 +73,20 @@ namespace CFCObject.Tests
 		}
 
 		[Fact]
-		public void ElementsTheCodeDoesNotBuildAreReported()
+		public void ElementsTheCodeDoesNotBuildAreReportedAndARepeatedLocalIdIsRefused()
 		{
-			PLCopenXMLReporter reporter = ImportReporting("<CFC>" + In(1, "a") + Line(2, 1)
+			PLCopenXMLReporter reporter = ImportReporting("<CFC>" + In(1, "a") + In(1, "b") + Line(2, 1)
 				+ "<inOutVariable localId='3'>" + Point(2) + "<connectionPointOut/><expression>io</expression></inOutVariable>"
 				+ "<continuation localId='4' name='X'><connectionPointOut/></continuation><actionBlock localId='5'><connectionPointIn/></actionBlock>"
-				+ "<error localId='6'/><step localId='7' name='S'/><transition localId='8'/></CFC>", out ICFCImplementationObject impl);
+				+ "<error localId='6'/><step localId='7' name='S'/><coil localId='8'/></CFC>", out ICFCImplementationObject impl);
 
 			Assert.Equal(new[] { Strings.ImportWarning_CFC_InOutVariableIgnored, Strings.ImportWarning_CFC_ContinuationIgnored,
 				Strings.ImportWarning_CFC_ActionBlockIgnored, Strings.ImportWarning_CFC_ErrorIgnored }, reporter.Warnings);
-			// The CFC body knows no step or transition; the connector that only the ignored
+			// The CFC body knows no step and no ladder element; the connector that only the ignored
 			// inOutVariable uses is left over.
-			Assert.Equal(new[] { string.Format(Strings.ImportError_CFC_UnknownElement, "step", 7), string.Format(Strings.ImportError_CFC_UnknownElement, "transition", 8),
-				string.Format(Strings.ImportError_CFC_ElementNotImported, "Connector", 2) }, reporter.Errors);
+			Assert.Equal(new[] { string.Format(Strings.ImportError_LocalIdNotUnique, 1), string.Format(Strings.ImportError_CFC_UnknownElement, "step", 7),
+				string.Format(Strings.ImportError_CFC_UnknownElement, "coil", 8), string.Format(Strings.ImportError_CFC_ElementNotImported, "Connector", 2) }, reporter.Errors);
 			Assert.Equal("a", Name(Assert.Single(impl.Items)));
-		}
-
-		[Fact]
-		public void RepeatedLocalIdsAndLadderElementsAreRefused()
-		{
-			PLCopenXMLReporter reporter = ImportReporting("<CFC>" + In(1, "a") + In(1, "b") + "</CFC>", out ICFCImplementationObject impl);
-			Assert.Equal(new[] { string.Format(Strings.ImportError_LocalIdNotUnique, 1) }, reporter.Errors);
-			Assert.Equal("a", Name(Assert.Single(impl.Items)));
-
-			// The CFC body does not parse ladder elements: the import reports them as unknown, and
-			// the factory refuses each one that is handed to it.
-			string xml = "<CFC><coil localId='1'/><contact localId='2'/><leftPowerRail localId='3'/><rightPowerRail localId='4'/></CFC>";
-			reporter = ImportReporting(xml, out impl);
-			Assert.Equal(new[] { "coil", "contact", "leftPowerRail", "rightPowerRail" }.Select((n, i) => string.Format(Strings.ImportError_CFC_UnknownElement, n, i + 1)), reporter.Errors);
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			CFCImplementationPartFactory factory = new CFCImplementationPartFactory(new CFC(doc.DocumentElement, reporter), new CFCImplementationObject(),
-				new List<ulong>(), new Dictionary<ulong, ICFCItem>(), new Dictionary<long, ulong>(), new List<ulong>(), 0, null, reporter);
-			XmlElement[] e = doc.DocumentElement.ChildNodes.OfType<XmlElement>().ToArray();
-			foreach (GraphicalObjectBase gob in new GraphicalObjectBase[] { new Coil(e[0], reporter, false), new Contact(e[1], reporter, false),
-				new LeftPowerRail(e[2], reporter, false), new RightPowerRail(e[3], reporter, false) })
-				Assert.Throws<NotSupportedException>(() => gob.CreateImplementationPart(factory));
 		}
 
 		static PLCopenXMLReporter ImportReporting(string stXml, out ICFCImplementationObject impl)

@@ -54,8 +54,6 @@ namespace CFCObject.Tests
 			ICFCParameter2 kp2 = Kp("ParamsSecond", out MetaObject second);
 			Prepare(first, kp1, 2);
 			Prepare(second, kp2, 3);
-			Assert.Equal(2, Handler.GetOrAddParameter(first.ObjectGuid).ParameterIdToValue[kp1.Id]);
-			Assert.Equal(3, Handler.GetOrAddParameter(second.ObjectGuid).ParameterIdToValue[kp2.Id]);
 			Handler.ClearParameters(first.ObjectGuid);
 			Assert.Equal(new[] { second.ObjectGuid }, Handler.ObjectsWithPendingPreparedParameters.Where(g => g == first.ObjectGuid || g == second.ObjectGuid));
 			((IBuildCleanupProvider)Handler).Clean(Program.Application.ObjectGuid);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Example;
@@ -7,7 +6,6 @@ using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.LanguageModelUtilities;
-using PELTELOR.ElreVia.POUObject;
 using PELTELOR.ElreVia.Refactoring;
 using Xunit;
 
@@ -33,9 +31,6 @@ namespace CFCObject.Tests
 
 		static bool Refactor(MetaObject pou, object operation, params ICrossReferenceNode[] nodes) => Host.RefactoringService.Refactor(pou.ProjectHandle, pou.ObjectGuid, operation, nodes);
 
-		/// <summary>The chart as the service stored it.</summary>
-		static ICFCImplementationObject Stored(MetaObject pou) => (ICFCImplementationObject)((HostPou)Host.ObjectManager.GetObjectToRead(pou.ProjectHandle, pou.ObjectGuid).Object).Implementation;
-
 		static ICFCElement Element(ICFCImplementationObject impl, string text) => impl.Items.OfType<ICFCElement>().Single(e => e.Texts.Cast<ICFCText>().Any(t => t.Text == text));
 
 		static string Texts(ICFCElement element) => string.Join("|", element.Texts.Cast<ICFCText>().Select(t => t.Text));
@@ -47,10 +42,10 @@ namespace CFCObject.Tests
 		{
 			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "a"), Out(3, 1, "c"), In(4, "ab", 4), Ton(6, new[] { ("IN", 4), ("PT", 0) }, "Q", "ET"), Out(8, 6, "a.x", "Q", 6));
 			Assert.True(Refactor(pou, new RenameVariableOperation("a", "speed"), Program.FindReferences(pou, impl, "a").ToArray()));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			Assert.Equal(new[] { "speed", "c", "ab", "IN|PT|Q|ET|TON|t1", "speed.x" }.OrderBy(s => s, System.StringComparer.Ordinal), impl.Items.OfType<ICFCElement>().Select(Texts).OrderBy(s => s, System.StringComparer.Ordinal));
 			Assert.True(Refactor(pou, new RenameVariableOperation("t1", "timer"), Program.FindReferences(pou, impl, "t1").ToArray()));
-			Assert.Equal("IN|PT|Q|ET|TON|timer", Texts(Element(Stored(pou), "TON")));
+			Assert.Equal("IN|PT|Q|ET|TON|timer", Texts(Element(Program.StoredChart(pou), "TON")));
 		}
 
 		[Fact]
@@ -62,11 +57,11 @@ namespace CFCObject.Tests
 			Assert.False(Refactor(pou, new RenameVariableOperation("IN", "x"), Program.CreateNode(pou, box.Id, 0, "IN", AccessFlag.Declaration)));
 			Assert.False(Refactor(pou, new RenameVariableOperation("IN", "x"), Program.CreateNode(pou, box.Id, 0, "IN", AccessFlag.Input)));
 			Assert.True(Refactor(pou, new RenameVariableOperation("t1", "x"), Program.CreateNode(pou, box.Id, 0, "t1", AccessFlag.Input)));
-			Assert.Equal("IN|PT|Q|ET|TON|x", Texts(Element(Stored(pou), "TON")));
+			Assert.Equal("IN|PT|Q|ET|TON|x", Texts(Element(Program.StoredChart(pou), "TON")));
 			// A signature rename changes the type text only, a variable rename never does.
 			Assert.False(Refactor(pou, new RenameVariableOperation("TON", "TP"), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Read)));
 			Assert.True(Refactor(pou, new RenameSignatureOperation("TON", "TP"), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
-			Assert.Equal("IN|PT|Q|ET|TP|x", Texts(Element(Stored(pou), "TP")));
+			Assert.Equal("IN|PT|Q|ET|TP|x", Texts(Element(Program.StoredChart(pou), "TP")));
 		}
 
 		[Fact]
@@ -75,11 +70,11 @@ namespace CFCObject.Tests
 			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "a"), Out(3, 1, "c"), In(4, "b", 4), Out(5, 4, "b.x", null, 4));
 			long nConnection = ((AbstractCFCElement)Element(impl, "c")).GetInputConnection(0).Id;
 			Assert.True(Refactor(pou, new RemoveVariableOperation("c"), Program.FindReferences(pou, impl, "c").ToArray()));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			Assert.DoesNotContain(impl.Items.OfType<ICFCElement>(), e => Texts(e) == "c");
 			Assert.Null(impl.Find(nConnection));
 			Assert.True(Refactor(pou, new RemoveVariableOperation("b"), Program.FindReferences(pou, impl, "b").ToArray()));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			Assert.Equal(new[] { "_REFACTOR_", "a" }, impl.Items.OfType<ICFCElement>().Select(Texts).OrderBy(s => s, System.StringComparer.Ordinal));
 			Assert.Empty(Connections(impl));
 		}
@@ -89,7 +84,7 @@ namespace CFCObject.Tests
 		{
 			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "G(b)"), Out(3, 1, "y"));
 			Assert.True(Refactor(pou, new RemoveVariableOperation("y"), Program.FindReferences(pou, impl, "y").ToArray()));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			Assert.Equal(new[] { "G(b)", "_REFACTOR_" }, impl.Items.OfType<ICFCElement>().Select(Texts).OrderBy(s => s, System.StringComparer.Ordinal));
 			Assert.Single(Connections(impl));
 		}
@@ -99,13 +94,13 @@ namespace CFCObject.Tests
 		{
 			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "start"), In(2, "T#5S", 4), Ton(6, new[] { ("IN", 1), ("PT", 2) }, "Q", "ET"));
 			Assert.True(Refactor(pou, new RemoveVariableOperation("PT"), Program.FindReferences(pou, impl, "PT").ToArray()));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			ICFCElement box = Element(impl, "TON");
 			Assert.Equal("IN|Q|ET|TON|t1", Texts(box));
 			Assert.Single(box.Inputs.Cast<ICFCPin>());
 			Assert.Single(Connections(impl));
 			Assert.True(Refactor(pou, new RemoveVariableOperation("t1"), Program.FindReferences(pou, impl, "t1").ToArray()));
-			Assert.Equal("IN|Q|ET|TON|_REFACTOR_", Texts(Element(Stored(pou), "TON")));
+			Assert.Equal("IN|Q|ET|TON|_REFACTOR_", Texts(Element(Program.StoredChart(pou), "TON")));
 		}
 
 		[Fact]
@@ -114,7 +109,7 @@ namespace CFCObject.Tests
 			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "start"), Ton(6, new[] { ("IN", 1), ("PT", 0) }, "Q", "ET"));
 			ICFCElement box = Element(impl, "TON");
 			Assert.True(Refactor(pou, new AddVariableOperation(new Variable("RST", null, VarFlag.Input), 2), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			box = Element(impl, "TON");
 			Assert.Equal("IN|PT|RST|Q|ET|TON|t1", Texts(box));
 			ICFCElement element = Element(impl, "_REFACTOR_");
@@ -129,7 +124,7 @@ namespace CFCObject.Tests
 			ICFCImplementationObject impl = Import(out MetaObject pou, Ton(6, new[] { ("EN", 0), ("IN", 0) }, "ENO", "Q"));
 			ICFCElement box = Element(impl, "TON");
 			Assert.True(Refactor(pou, new AddVariableOperation(new Variable("X", null, VarFlag.Output), 0), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			box = Element(impl, "TON");
 			Assert.Equal("EN|IN|ENO|X|Q|TON|t1", Texts(box));
 			ICFCConnection connection = ((AbstractCFCElement)box).GetOutputConnections(1).Single();
@@ -146,7 +141,7 @@ namespace CFCObject.Tests
 				((ICFCRoutingImplementationObject)impl).RoutingPaths.AddPoint(new CFCRoutingConnection { ConnectionId = connection.Id, CorrespondingPageId = -1 }, new Point(3, 8), PointFlags.None, false, false);
 			IVariable[] variables = { new Variable("PT", null, VarFlag.Input), new Variable("IN", null, VarFlag.Input), new Variable("Q", null, VarFlag.Output), new Variable("ET", null, VarFlag.Output) };
 			Assert.True(Refactor(pou, new ReorderVariablesOperation(variables), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			box = Element(impl, "TON");
 			Assert.Equal("PT|IN|Q|ET|TON|t1", Texts(box));
 			Assert.Equal(pins.Reverse(), box.Inputs.Cast<ICFCItem>().Select(p => p.Id));
@@ -161,7 +156,7 @@ namespace CFCObject.Tests
 			ICFCElement box = Element(impl, "TON");
 			IVariable[] variables = { new Variable("PT", null, VarFlag.Input), new Variable("IN", null, VarFlag.Input), new Variable("Q", null, VarFlag.Output) };
 			Assert.True(Refactor(pou, new ReorderVariablesOperation(variables), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
-			impl = Stored(pou);
+			impl = Program.StoredChart(pou);
 			Assert.Equal("EN|PT|IN|ENO|Q|TON|t1", Texts(Element(impl, "TON")));
 			Assert.Equal((8, 8), (Element(impl, "go").Bounds.Y, Element(impl, "ok").Bounds.Y));
 		}

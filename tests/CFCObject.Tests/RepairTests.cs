@@ -29,9 +29,7 @@ namespace CFCObject.Tests
 			int nUpdates = Host.Engine.LanguageModelUpdates.Count;
 			Assert.True(Repair.TryRepairInvalidConnections(pou.ProjectHandle, pou.ObjectGuid, out int nProcessed));
 			Assert.Equal(1, nProcessed);
-			ICFCImplementationObject stored = Program.StoredChart(pou);
-			Assert.Single(stored.Items.OfType<ICFCConnection>());
-			Assert.All(stored.Items.OfType<ICFCConnection>(), c => Assert.NotNull(c.SourcePin));
+			Assert.NotNull(Assert.Single(Program.StoredChart(pou).Items.OfType<ICFCConnection>()).SourcePin);
 			Assert.Contains((pou.ProjectHandle, pou.ObjectGuid), Host.Engine.LanguageModelUpdates.Skip(nUpdates));
 			Assert.DoesNotContain(pou.ObjectGuid, Repair.GetObjectsWithInvalidConnections(pou.ProjectHandle));
 		}

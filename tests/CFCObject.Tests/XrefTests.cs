@@ -53,24 +53,15 @@ namespace CFCObject.Tests
 			return nId;
 		}
 
-		static ICFCElement Box(ICFCImplementationObject impl) => impl.Items.OfType<CFCBoxElement>().Single();
-
 		[Fact]
-		public void AnOpenInputOfAFunctionBlockIsAWrite()
+		public void OpenInputsAndParametersAreWritesOpenOutputsReadsAndConnectedPinsNothing()
 		{
-			ICFCImplementationObject impl = Import(out MetaObject pou);
+			ICFCElement box = Import(out MetaObject pou).Items.OfType<CFCBoxElement>().Single();
 			CrossReferenceNode node = Assert.Single(Search(pou, "xpt"));
-			Assert.Equal((AccessFlag.Write, Box(impl).Texts[1].Id, 3), (node.AccessInfo.Access, Id(node), node.Length));
+			Assert.Equal((AccessFlag.Write, box.Texts[1].Id, 3), (node.AccessInfo.Access, Id(node), node.Length));
 			Assert.Same(s_xton.Value, node.Signature);
 			Assert.Equal("XPT", node.Variable.OrgName);
-		}
-
-		[Fact]
-		public void AnOpenOutputIsAReadAParameterAWriteAndAConnectedPinNothing()
-		{
-			ICFCImplementationObject impl = Import(out MetaObject pou);
-			ICFCElement box = Box(impl);
-			CrossReferenceNode node = Assert.Single(Search(pou, "XET"));
+			node = Assert.Single(Search(pou, "XET"));
 			Assert.Equal((AccessFlag.Read, box.Texts[3].Id), (node.AccessInfo.Access, Id(node)));
 			node = Assert.Single(Search(pou, "XPRE"));
 			Assert.Equal((AccessFlag.Write, box.Parameters[0].Id), (node.AccessInfo.Access, Id(node)));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.LanguageModel;
@@ -31,15 +30,6 @@ namespace PELTELOR.ElreVia.CFCObject
 		[StorageDefaultValue(PageArea.Content)]
 		[DefaultDuplication(DuplicationMethod.Simple)]
 		private PageArea _pageArea = PageArea.Content;
-
-		#endregion
-
-		#region Construction
-
-		protected AbstractCFCElement()
-			: base()
-		{
-		}
 
 		#endregion
 

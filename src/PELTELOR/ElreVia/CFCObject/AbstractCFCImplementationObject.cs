@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
@@ -95,10 +94,6 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// </summary>
 		public int GetExecutionOrder(ICFCItem item)
 		{
-			if (item == null)
-			{
-				throw new ArgumentNullException("item");
-			}
 			if (this._executionOrder == null)
 			{
 				LDictionary<long, int> table = new LDictionary<long, int>();
@@ -143,11 +138,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// </summary>
 		public void OrderByDataFlow()
 		{
-			if (this._dataFlowSynchronizer == null)
-			{
-				this._dataFlowSynchronizer = new DataFlowSynchronizer();
-			}
-			DataFlowSynchronizer synchronizer = this._dataFlowSynchronizer;
+			DataFlowSynchronizer synchronizer = this._dataFlowSynchronizer = new DataFlowSynchronizer();
 			using (ManualResetEventSlim done = new ManualResetEventSlim())
 			{
 				synchronizer.UpdateDataFlow(this, delegate(Task<ICFCImplementationObject> task)
@@ -207,8 +198,8 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		/// <summary>
 		/// Adds the elements' declarations and their statements in execution order (the order of
-		/// Items). From 3.5.1.0 on the elements build them with the builder, for which alone they
-		/// are written; an older compiler parses the elements' texts.
+		/// Items). From 3.5.1.0 on the elements build them with the builder; an older compiler
+		/// parses the elements' texts.
 		/// </summary>
 		public void ContributeToLanguageModel(ILanguageModelBuilder builder, ISequenceStatement declarations, ISequenceStatement statements)
 		{

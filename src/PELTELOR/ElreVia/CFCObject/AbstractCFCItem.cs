@@ -1,6 +1,4 @@
-using System;
 using System.Drawing;
-using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.LanguageModel;
@@ -44,15 +42,6 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		#endregion
 
-		#region Construction
-
-		protected AbstractCFCItem()
-			: base()
-		{
-		}
-
-		#endregion
-
 		#region ICFCItem
 
 		public long Id
@@ -67,7 +56,7 @@ namespace PELTELOR.ElreVia.CFCObject
 			set { _owningList = value; }
 		}
 
-		public virtual Rectangle Bounds
+		public Rectangle Bounds
 		{
 			get { return _bounds; }
 			set { _bounds = value; }
@@ -113,7 +102,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		#region Events
 
-		protected virtual void OnItemChanged(CFCItemChangedEventArgs e)
+		protected void OnItemChanged(CFCItemChangedEventArgs e)
 		{
 			CFCItemChangedEventHandler handler = this.ItemChanged;
 			if (handler != null)

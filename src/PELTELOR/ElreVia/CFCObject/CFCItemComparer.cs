@@ -415,8 +415,8 @@ namespace PELTELOR.ElreVia.CFCObject
 			if ( !TextsEqual(leftParameter.Value, rightParameter.Value, bIgnoreWhitespace) )
 				return false;
 
-			// Only the class of the parameter type is compared, not the full type.
-			if ( !TextsEqual(leftParameter.Type.Class.ToString(), rightParameter.Type.Class.ToString(), bIgnoreWhitespace) )
+			// Only the class of the parameter type is compared, not the full type; an imported parameter has no type.
+			if ( !TextsEqual(leftParameter.Type?.Class.ToString(), rightParameter.Type?.Class.ToString(), bIgnoreWhitespace) )
 				return false;
 
 			return true;

@@ -1,6 +1,4 @@
-using System;
 using System.Collections;
-using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Utilities;
@@ -29,8 +27,6 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// </summary>
 		private object _owner;
 
-		private bool _bReadOnly;
-
 		private WeakMulticastDelegate _ehItemAdded = null;
 
 		private WeakMulticastDelegate _ehItemRemoved = null;
@@ -38,22 +34,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// <summary>
 		/// A shared empty list for elements without inputs or outputs. Nothing may be added to it.
 		/// </summary>
-		public static readonly CFCItemList Empty = new CFCItemList(true);
-
-		#endregion
-
-		#region Construction
-
-		public CFCItemList()
-			: base()
-		{
-		}
-
-		private CFCItemList(bool bReadOnly)
-			: this()
-		{
-			_bReadOnly = bReadOnly;
-		}
+		public static readonly CFCItemList Empty = new CFCItemList();
 
 		#endregion
 
@@ -71,9 +52,6 @@ namespace PELTELOR.ElreVia.CFCObject
 			{
 				// Replacing detaches the old item first, so listeners see a removal and then an addition.
 				ICFCItem old = _items[nIndex];
-				if (ReferenceEquals(old, value))
-					return;
-				CheckAdd(value);
 				_items[nIndex] = value;
 				Detach(old);
 				Attach(value);
@@ -88,14 +66,12 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		public void Add(ICFCItem item)
 		{
-			CheckAdd(item);
 			_items.Add(item);
 			Attach(item);
 		}
 
 		public void Insert(int nIndex, ICFCItem item)
 		{
-			CheckAdd(item);
 			_items.Insert(nIndex, item);
 			Attach(item);
 		}
@@ -167,8 +143,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		{
 			add
 			{
-				if (!_bReadOnly)
-					_ehItemAdded = WeakMulticastDelegate.CombineUnique(_ehItemAdded, value);
+				_ehItemAdded = WeakMulticastDelegate.CombineUnique(_ehItemAdded, value);
 			}
 			remove
 			{
@@ -180,8 +155,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		{
 			add
 			{
-				if (!_bReadOnly)
-					_ehItemRemoved = WeakMulticastDelegate.CombineUnique(_ehItemRemoved, value);
+				_ehItemRemoved = WeakMulticastDelegate.CombineUnique(_ehItemRemoved, value);
 			}
 			remove
 			{
@@ -199,7 +173,7 @@ namespace PELTELOR.ElreVia.CFCObject
 				_ehItemAdded.Invoke(new object[] { this, e });
 		}
 
-		protected virtual void OnItemRemoved(CFCItemEventArgs e)
+		private void OnItemRemoved(CFCItemEventArgs e)
 		{
 			if (_ehItemRemoved != null)
 				_ehItemRemoved.Invoke(new object[] { this, e });
@@ -208,19 +182,6 @@ namespace PELTELOR.ElreVia.CFCObject
 		#endregion
 
 		#region Privates
-
-		/// <summary>
-		/// An item may be in one list only; callers detach it (OwningList = null) before moving it.
-		/// </summary>
-		private void CheckAdd(ICFCItem item)
-		{
-			if (_bReadOnly)
-				throw new InvalidOperationException("Nothing may be added to CFCItemList.Empty.");
-			if (item == null)
-				throw new ArgumentNullException("item");
-			if (item.OwningList != null && item.OwningList != this)
-				throw new ArgumentException("The item is already held by another list.", "item");
-		}
 
 		private void Attach(ICFCItem item)
 		{

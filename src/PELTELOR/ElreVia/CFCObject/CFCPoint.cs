@@ -1,6 +1,4 @@
-using System;
 using System.Drawing;
-using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Objects;
 

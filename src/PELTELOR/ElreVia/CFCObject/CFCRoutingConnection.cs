@@ -1,5 +1,3 @@
-using System;
-using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Objects;
 
@@ -33,10 +31,6 @@ namespace PELTELOR.ElreVia.CFCObject
 		[DefaultDuplication(DuplicationMethod.Copy)]
 		private bool _bIsLocked;
 
-		public CFCRoutingConnection()
-		{
-		}
-
 		#region ICFCRoutingConnection2 Members
 
 		/// <summary>
@@ -64,7 +58,6 @@ namespace PELTELOR.ElreVia.CFCObject
 		public bool IsLocked
 		{
 			get { return this._bIsLocked; }
-			set { this._bIsLocked = value; }
 		}
 
 		#endregion

@@ -76,9 +76,6 @@ namespace PELTELOR.ElreVia.CFCObject
 
 		internal Lazy<ILanguageModelUtilities> LanguageModelUtilitiesProvider { get; } = new Lazy<ILanguageModelUtilities>(() => Host.LanguageModelUtilities);
 
-		/// <summary>
-		/// Its value is null when the host has no localization manager.
-		/// </summary>
 		internal Lazy<ILocalizationManager> LocalizationManagerProvider { get; } = new Lazy<ILocalizationManager>(() => Host.LocalizationManager);
 
 		internal Provider<IDiffEngine3> DiffEngineProvider { get; } = new Provider<IDiffEngine3>(() => Host.CreateDiffEngine());

@@ -22,28 +22,28 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public enum KindOfCall
 	{
-		None = 0,
-		Operator = 1,
-		Function = 2,
+		None,
+		Operator,
+		Function,
 		FunctionCall = Function,
-		Instance = 3,
+		Instance,
 		FunctionBlock = Instance,
 		FB = Instance,
-		Program = 4,
+		Program,
 		Prg = Program,
-		Action = 5,
-		InstanceAction = 6,
+		Action,
+		InstanceAction,
 		FunctionBlockAction = InstanceAction,
-		ProgramAction = 7,
-		Method = 8,
-		BaseMethodCall = 9,
+		ProgramAction,
+		Method,
+		BaseMethodCall,
 		Base = BaseMethodCall,
-		Property = 10,
-		LocalAction = 11,
-		LocalMethod = 12,
-		AssignmentKind = 13,
-		Neutral = 14,
-		FunctionVariableCall = 15
+		Property,
+		LocalAction,
+		LocalMethod,
+		AssignmentKind,
+		Neutral,
+		FunctionVariableCall
 	}
 
 	/// <summary>
@@ -51,11 +51,11 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public enum PinDirection
 	{
-		Input = 0,
+		Input,
 		In = Input,
-		Output = 1,
+		Output,
 		Out = Output,
-		InOut = 2,
+		InOut,
 		VariableOutput = InOut
 	}
 
@@ -74,11 +74,11 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public enum SetResetRef
 	{
-		None = 0,
-		Set = 1,
-		Reset = 2,
-		NonRetaining = 3,
-		Ref = 4
+		None,
+		Set,
+		Reset,
+		NonRetaining,
+		Ref
 	}
 
 	/// <summary>
@@ -86,12 +86,12 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public enum ProcessValueAccess
 	{
-		Full = 0,
-		Read = 1,
+		Full,
+		Read,
 		ReadOnly = Read,
-		BetweenReadAndWrite = 2,
+		BetweenReadAndWrite,
 		Value = BetweenReadAndWrite,
-		Reference = 3
+		Reference
 	}
 
 	/// <summary>
@@ -99,12 +99,12 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public enum PageArea
 	{
-		Content = 0,
-		ContentLeft = 1,
-		ContentRight = 2,
-		LeftMargin = 3,
+		Content,
+		ContentLeft,
+		ContentRight,
+		LeftMargin,
 		Left = LeftMargin,
-		RightMargin = 4,
+		RightMargin,
 		Right = RightMargin
 	}
 
@@ -113,7 +113,7 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public enum ParameterOrigin
 	{
-		Local = 0,
-		Prepared = 1
+		Local,
+		Prepared
 	}
 }

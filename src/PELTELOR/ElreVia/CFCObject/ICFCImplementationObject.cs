@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.ImplementationObject;
 
 namespace PELTELOR.ElreVia.CFCObject
@@ -8,7 +6,7 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// <summary>
 	/// The implementation of a chart: the top-level item list of a POU, action, method or transition.
 	/// </summary>
-	public interface ICFCImplementationObject : IImplementationObject, IEmbeddedObject, ICloneable
+	public interface ICFCImplementationObject : IImplementationObject, ICloneable
 	{
 		/// <summary>
 		/// The top-level items: elements, connections and pages.
@@ -30,8 +28,6 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public interface ICFCImplementationObject2 : ICFCImplementationObject
 	{
-		bool AutoSizeCanvas { get; set; }
-		Size CanvasSize { get; set; }
 	}
 
 	/// <summary>

@@ -30,22 +30,6 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public interface ICFCPointList : ICollection<ICFCPoint>
 	{
-		ICFCPoint this[int nIndex] { get; set; }
-		void RemoveAt(int nIndex);
-		void Insert(int nIndex, ICFCPoint point);
-		new void Remove(ICFCPoint point);
-		int IndexOf(int x, int y);
-		int IndexOf(ICFCPoint point);
-		bool Any(Func<ICFCPoint, bool> predicate);
-		ICFCPoint First(Func<ICFCPoint, bool> predicate);
-		ICFCPoint FirstOrDefault(Func<ICFCPoint, bool> predicate);
-		/// <summary>
-		/// The last point, or null if the list is empty.
-		/// </summary>
-		ICFCPoint Last();
-		ICFCPoint[] ToArray();
-		IEnumerable<ICFCPoint> Where(Func<ICFCPoint, bool> predicate);
-		int RemoveAll(Predicate<ICFCPoint> match);
 	}
 
 	/// <summary>
@@ -53,9 +37,6 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public interface ICFCLineSegment
 	{
-		ICFCPoint StartPoint { get; }
-		ICFCPoint EndPoint { get; }
-		Orientation Orientation { get; }
 	}
 
 	/// <summary>
@@ -133,7 +114,6 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// Removes the routes that have no control point.
 		/// </summary>
 		void Clear();
-		void CheckErrors();
 	}
 
 	public interface ICFCConnectionPathTable3 : ICFCConnectionPathTable
@@ -144,22 +124,12 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// </summary>
 		void CheckErrors(ICFCImplementationObject implementationObject);
 		void ClearBut(long[] itemIds);
-		void ClearConnectionPoints(IEnumerable<ICFCRoutingConnection> affectedConnections);
 	}
 
 	public interface ICFCConnectionPathTable4 : ICFCConnectionPathTable3
 	{
 		IEnumerable<ICFCPoint> GetControlpoints();
 		void CreateControlpoint(ICFCRoutingConnection connection, Point pointGrid);
-		void RemoveControlpoint(ICFCRoutingConnection connection, Point point);
-		void ClearControlpoints();
-		ICFCLineSegment GetLineSegment(Point pointGrid);
-		ICFCLineSegment GetLineSegment(Point pointGrid, long? pageId);
-		void ReplacePoint(IEnumerable<ICFCRoutingConnection> affectedConnections, ICFCPoint pointToBeReplaced, ICFCPoint point);
-		void InsertPoint(IEnumerable<ICFCRoutingConnection> affectedConnections, ICFCPoint pointBefore, ICFCPoint point);
-		void RemovePoint(IEnumerable<ICFCRoutingConnection> affectedConnections, ICFCPoint point);
-		ICFCPoint GetPointBefore(ICFCPoint point);
-		ICFCPoint GetPointAfter(ICFCPoint point);
 	}
 
 	#endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.PLCopenXML;
 using PELTELOR.ElreVia.ProjectCompare;
 
@@ -22,9 +21,6 @@ namespace PELTELOR.ElreVia.CFCObject
 	/// </summary>
 	public interface ICFCDiff
 	{
-		event EventHandler<ShadowItemEventArgs> ShadowItemCreated;
-		void Initialize(ICFCImplementationObject implObjLeft, ICFCImplementationObject implObjRight, bool bIgnoreWhitespace, bool bIgnoreComments, bool bOpposeChanges);
-		void Calculate();
 	}
 
 	#endregion
@@ -56,10 +52,6 @@ namespace PELTELOR.ElreVia.CFCObject
 
 	public interface ICFCProcessValueService
 	{
-		/// <summary>
-		/// Whether the source of the connection has a BOOL process value; expression names it.
-		/// </summary>
-		bool HasBooleanProcessValue(ICFCImplementationObject impl, ICFCConnection con, IPreCompileContext pcc, out string expression);
 	}
 
 	/// <summary>
@@ -68,7 +60,6 @@ namespace PELTELOR.ElreVia.CFCObject
 	public interface ICFCPreparedParameterHandler
 	{
 		IPendingPreparedParameters GetOrAddParameter(Guid objectGuid);
-		bool TryGetPendingPreparedParameters(Guid objectGuid, out IPendingPreparedParameters preparedParameters);
 		IEnumerable<Guid> ObjectsWithPendingPreparedParameters { get; }
 		void ClearParameters(Guid objectGuid);
 		void SavePreparedParameters();
@@ -88,16 +79,10 @@ namespace PELTELOR.ElreVia.CFCObject
 
 	public interface ICFCOrderByDataFlowService
 	{
-		void Initialize(ICFCImplementationObject implementationObject, long[] selectedPageIds);
-		ICFCImplementationObject OrderByDataFlow();
-		bool ExecutionOrdersAreEqual(ICFCImplementationObject firstImplementation, ICFCImplementationObject secondImplementation);
-		bool IsWithinFeedback(ICFCElement element, out IEnumerable<long> feedbackAffectedItems);
 	}
 
 	public interface ICFCLanguageModelHelper
 	{
-		IExpression GetDefinedInputValueExpression(string stDefinedValue, string stInputExpression);
-		IExpression GetDefinedInputValueExpression(ICFCPin inputPin, string stInputExpression);
 	}
 
 	public interface ICFCEventWatcher

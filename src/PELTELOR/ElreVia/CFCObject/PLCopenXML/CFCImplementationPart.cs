@@ -1,5 +1,3 @@
-using System;
-
 namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 {
 	/// <summary>
@@ -7,20 +5,15 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 	/// </summary>
 	class CFCImplementationPart
 	{
-		readonly ICFCItem _item;
-
 		internal CFCImplementationPart(ICFCItem item)
 		{
-			_item = item;
+			CFCItem = item;
 		}
 
 		/// <summary>
 		/// The item made of the element.
 		/// </summary>
-		internal ICFCItem CFCItem
-		{
-			get { return _item; }
-		}
+		internal ICFCItem CFCItem { get; }
 	}
 
 	/// <summary>
