@@ -58,6 +58,9 @@ namespace CFCObject.Tests
 		{
 			ICFCImplementationObject impl = NewChart(out CFCInputElement a, out _, out CFCConnection conn);
 			((ICFCText)a.Texts[0]).Text = "a";
+			impl.Items.Add(new CFCComposerElement());
+			impl.Items.Add(new CFCSelectorElement());
+			impl.Items.Add(new CFCSourceConnectionMark());
 			ICFCImplementationObject clone = (ICFCImplementationObject)impl.Clone();
 			Assert.Equal(impl.Items.Cast<ICFCItem>().Select(i => i.Id), clone.Items.Cast<ICFCItem>().Select(i => i.Id));
 			foreach (ICFCItem item in impl.Items)
