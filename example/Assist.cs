@@ -39,8 +39,8 @@ namespace Example
 			if (categories == null)
 				return "(none)";
 			return string.Join(", ", categories.Select(c => c.Name
-				+ (c is IStructuredTypesInputAssistantCategory && ((StructuredTypesInputAssistantCategory)c).POUTypes != null ? " of " + string.Join("/", ((StructuredTypesInputAssistantCategory)c).POUTypes) : "")
-				+ (c is InputAssistantCategory && ((InputAssistantCategory)c).Flags != CategoryFlags.None ? " [" + ((InputAssistantCategory)c).Flags + "]" : "")));
+				+ (c is StructuredTypesInputAssistantCategory structured && structured.POUTypes != null ? " of " + string.Join("/", structured.POUTypes) : "")
+				+ (c is InputAssistantCategory category && category.Flags != CategoryFlags.None ? " [" + category.Flags + "]" : "")));
 		}
 	}
 }

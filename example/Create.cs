@@ -23,7 +23,7 @@ namespace Example
 			Console.WriteLine("Description: " + factory.Description);
 			Console.WriteLine("IsAvailable: " + factory.IsAvailable);
 			MetaObject pou = CreateObject(factory);
-			ICFCImplementationObject impl = (ICFCImplementationObject)((IPOUObject)Host.ObjectManager.GetObjectToRead(Project.Handle, pou.ObjectGuid).Object).Implementation;
+			ICFCImplementationObject impl = StoredChart(pou);
 			Console.WriteLine("Implementation: " + impl.GetType().Name);
 			Console.WriteLine("HideNamespaces: " + ((AbstractCFCImplementationObject)impl).EditorConfiguration.HideNamespaces);
 			Console.WriteLine("Items: " + impl.Items.Count);

@@ -7,7 +7,6 @@ using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.LanguageModelUtilities;
-using PELTELOR.ElreVia.POUObject;
 using PELTELOR.ElreVia.Refactoring;
 
 namespace Example
@@ -106,8 +105,7 @@ namespace Example
 		{
 			Console.WriteLine("cross references: " + nodes.Count);
 			Console.WriteLine("changed: " + Host.RefactoringService.Refactor(pou.ProjectHandle, pou.ObjectGuid, operation, nodes));
-			IMetaObject stored = Host.ObjectManager.GetObjectToRead(pou.ProjectHandle, pou.ObjectGuid);
-			foreach (ICFCItem item in ((ICFCImplementationObject)((HostPou)stored.Object).Implementation).Items)
+			foreach (ICFCItem item in StoredChart(pou).Items)
 				Console.WriteLine(Describe(item) + (item is ICFCElement element ? " at " + element.Bounds.X + "," + element.Bounds.Y : ""));
 		}
 	}

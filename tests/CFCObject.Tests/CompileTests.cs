@@ -24,7 +24,7 @@ namespace CFCObject.Tests
 
 		static string[] Compile(string stName, out ICFCImplementationObject impl, out string[] declarations, params string[] parts)
 		{
-			impl = TestHost.Import("<CFC>" + string.Concat(parts) + "</CFC>", out MetaObject pou, stName);
+			impl = Chart.Import(stName, out MetaObject pou, parts);
 			return Lines(pou, out declarations);
 		}
 
@@ -33,28 +33,13 @@ namespace CFCObject.Tests
 
 		static long Id(object item) => ((ICFCItem)item).Id;
 
-		static string Data(string stKind, string stXml) => $"<addData><data name='{TestHost.DataNs}{stKind}' handleUnknown='implementation'>{stXml}</data></addData>";
-
-		/// <summary>A box of the call type whose inputs are fed by the connectors given (0: open).</summary>
-		static string Block(int id, string stType, string stCallType, int nOrder, string stInstance, (string stName, int from)[] inputs, params string[] outputs) =>
-			$"<block localId='{id}' typeName='{stType}'{(stInstance == null ? "" : $" instanceName='{stInstance}'")} executionOrderId='{nOrder}'><position x='5' y='{id}'/><inputVariables>"
-			+ string.Concat(inputs.Select((v, i) => $"<variable formalParameter='{v.stName}'><connectionPointIn><relPosition x='0' y='{i}'/>{(v.from == 0 ? "" : $"<connection refLocalId='{v.from}'/>")}</connectionPointIn></variable>"))
-			+ "</inputVariables><inOutVariables/><outputVariables>" + string.Concat(outputs.Select((s, i) => $"<variable formalParameter='{s}'><connectionPointOut><relPosition x='3' y='{i}'/></connectionPointOut></variable>"))
-			+ "</outputVariables>" + Data("cfccalltype", $"<CallType>{stCallType}</CallType>") + "</block>";
-
-		static string Vendor(int id, string stType, string stName, int nOrder, string stInputs, string stOutputs) =>
-			$"<vendorElement localId='{id}'{(nOrder > 0 ? $" executionOrderId='{nOrder}'" : "")}><position x='5' y='{id}'/><alternativeText><xhtml xmlns='http://www.w3.org/1999/xhtml'>{stName}</xhtml></alternativeText>"
-			+ $"<inputVariables>{stInputs}</inputVariables><inOutVariables/><outputVariables>{stOutputs}</outputVariables>{Data("cfcelementtype", $"<ElementType>{stType}</ElementType>")}</vendorElement>";
-
-		static string Var(string stName, int from) => $"<variable formalParameter='{stName}'>" + (from < 0 ? "<connectionPointOut/>" : $"<connectionPointIn><connection refLocalId='{from}'/></connectionPointIn>") + "</variable>";
-
-		/// <summary>Inputs a and b into ADD into output c.</summary>
-		static readonly string[] s_add = { Chart.In(1, "a", 1, 2), Chart.In(2, "b", 1, 4), Chart.Con(3, 1), Chart.Con(4, 2), Chart.Box(5, "ADD", 5, 2, 1, 3, 4), Chart.Con(8, 5), Chart.Out(9, "c", 10, 2, 2, 8) };
+		static string Vendor(int id, string stType, string stName, int nOrder, string stVariables) => Chart.Vendor(id, stType,
+			$"<position x='5' y='{id}'/><alternativeText><xhtml xmlns='http://www.w3.org/1999/xhtml'>{stName}</xhtml></alternativeText>{stVariables}", nOrder > 0 ? $" executionOrderId='{nOrder}'" : "");
 
 		[Fact]
 		public void AddBoxComputesIntoItsImplicitVariableThatTheOutputReads()
 		{
-			string[] statements = Compile("AddC", out ICFCImplementationObject impl, out string[] declarations, s_add);
+			string[] statements = Compile("AddC", out ICFCImplementationObject impl, out string[] declarations, Chart.Sum);
 			CFCBoxElement box = impl.Items.OfType<CFCBoxElement>().Single();
 			string stVar = "AddC__ImpVar__" + Id(box.Outputs[0]);
 			Assert.Equal(new[] { "VAR_TEMP {attribute 'hide'} " + stVar + ": __LAZY; END_VAR" }, declarations);
@@ -64,7 +49,7 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ElementsAreNumberedInItemsOrderAndCompiledInIt()
 		{
-			ICFCImplementationObject impl = TestHost.Import("<CFC>" + Chart.In(1, "a", 1, 2) + Chart.Con(2, 1) + Chart.Out(3, "c", 9, 2, 1, 2) + Chart.Con(4, 1) + Chart.Out(5, "d", 9, 4, 2, 4) + "</CFC>", out MetaObject pou, "Order4");
+			ICFCImplementationObject impl = Chart.Import("Order4", out MetaObject pou, Chart.In(1, "a", 1, 2), Chart.Con(2, 1), Chart.Out(3, "c", 9, 2, 1, 2), Chart.Con(4, 1), Chart.Out(5, "d", 9, 4, 2, 4));
 			ICFCItem input = impl.Items.OfType<CFCInputElement>().Single();
 			CFCOutputElement[] outputs = impl.Items.OfType<CFCOutputElement>().ToArray();
 			Assert.Equal(new[] { -1, 0, 1 }, new[] { input, outputs[0], outputs[1] }.Select(impl.GetExecutionOrder));
@@ -79,20 +64,14 @@ namespace CFCObject.Tests
 		[Fact]
 		public void AnOlderCompilerGetsTheElementsTextsParsed()
 		{
-			Version version = Host.CompilerVersionManager.Version;
-			Host.CompilerVersionManager.Version = new Version(3, 5, 0, 0);
-			try
+			TestHost.WithVersion(new Version(3, 5, 0, 0), () =>
 			{
-				string[] statements = Compile("AddOld", out ICFCImplementationObject impl, out string[] declarations, s_add);
+				string[] statements = Compile("AddOld", out ICFCImplementationObject impl, out string[] declarations, Chart.Sum);
 				CFCBoxElement box = impl.Items.OfType<CFCBoxElement>().Single();
 				string stVar = "ImpVar__" + Id(box.Outputs[0]);
 				Assert.Equal($"VAR {{implicit on}} {{attribute 'hide'}} {stVar}: __LAZY; {{implicit off}} END_VAR", Regex.Replace(declarations.Single(), @"\s+", " "));
 				Assert.Equal(new[] { $"{{p {box.Id}}}{stVar} := a + b;", $"{{p {impl.Items.OfType<CFCOutputElement>().Single().Id}}}c := {stVar};" }, statements);
-			}
-			finally
-			{
-				Host.CompilerVersionManager.Version = version;
-			}
+			});
 		}
 
 		[Fact]
@@ -100,9 +79,9 @@ namespace CFCObject.Tests
 		{
 			string[] statements = Compile("Calls", out ICFCImplementationObject impl, out _,
 				Chart.In(1, "en", 1, 1), Chart.In(2, "a", 1, 2), Chart.In(3, "go", 1, 3), Chart.In(4, "T#2s", 1, 4), Chart.Con(11, 1, "en"), Chart.Con(12, 2, "a"), Chart.Con(13, 3, "go"), Chart.Con(14, 4, "T#2s"), Chart.Con(15, 2, "a"),
-				Block(20, "ADD", "operator", 1, null, new[] { ("EN", 11), ("In1", 12), ("In2", 15) }, "ENO", "Out1"), Chart.Con(21, 20, "ENO"), Chart.Con(22, 20, ""),
+				Chart.Block(20, "ADD", "operator", 1, null, new[] { ("EN", 11), ("In1", 12), ("In2", 15) }, "ENO", "Out1"), Chart.Con(21, 20, "ENO"), Chart.Con(22, 20, ""),
 				Chart.Out(23, "ok", 9, 1, 2, 21), Chart.Out(24, "c", 9, 2, 3, 22),
-				Block(30, "TON", "functionblock", 4, "t1", new[] { ("IN", 13), ("PT", 14) }, "Q", "ET"), Chart.Con(31, 30, "Q"), Chart.Out(32, "q", 9, 3, 5, 31));
+				Chart.Block(30, "TON", "functionblock", 4, "t1", new[] { ("IN", 13), ("PT", 14) }, "Q", "ET"), Chart.Con(31, 30, "Q"), Chart.Out(32, "q", 9, 3, 5, 31));
 			CFCBoxElement add = impl.Items.OfType<CFCBoxElement>().First();
 			string stEno = "Calls__ImpVar__" + Id(add.Outputs[0]), stSum = "Calls__ImpVar__" + Id(add.Outputs[1]);
 			Assert.Equal(new[]
@@ -121,8 +100,8 @@ namespace CFCObject.Tests
 				Chart.In(4, "y", 1, 2), Chart.Con(5, 4), $"<return localId='6' executionOrderId='2'><position x='5' y='2'/><connectionPointIn><connection refLocalId='5'/></connectionPointIn></return>",
 				"<label localId='7' label='L1' executionOrderId='3'><position x='1' y='3'/></label>",
 				Chart.In(8, "s", 1, 4), Chart.Con(9, 8), Chart.Mark(10, "M", 5, 4, 9), Chart.Mark(11, "m", 7, 4, 0), Chart.Con(12, 11), Chart.Out(13, "d", 9, 4, 4, 12),
-				Chart.In(14, "pt", 1, 5), Chart.Con(15, 14), Vendor(16, "selector", "POINT", 0, Var("POINT", 15), Var("X", -1) + Var("Y", -1)), Chart.Con(17, 16, "X"), Chart.Con(18, 16, "Y"),
-				Vendor(19, "composer", "POINT", 5, Var("X", 17) + Var("Y", 18), Var("POINT", -1)), Chart.Con(20, 19), Chart.Out(21, "p", 9, 5, 6, 20));
+				Chart.In(14, "pt", 1, 5), Chart.Con(15, 14), Vendor(16, "selector", "POINT", 0, Chart.Inputs(("POINT", 15)) + Chart.Outputs("X", "Y")), Chart.Con(17, 16, "X"), Chart.Con(18, 16, "Y"),
+				Vendor(19, "composer", "POINT", 5, Chart.Inputs(("X", 17), ("Y", 18)) + Chart.Outputs("POINT")), Chart.Con(20, 19), Chart.Out(21, "p", 9, 5, 6, 20));
 			string stVar = declarations.Single().Split(' ')[3].TrimEnd(':');
 			Assert.Equal(new[] { "VAR_TEMP {attribute 'hide'} " + stVar + ": POINT; END_VAR" }, declarations);
 			Assert.Equal(new[]
@@ -138,7 +117,7 @@ namespace CFCObject.Tests
 			string[] statements = Compile("Errors", out ICFCImplementationObject impl, out _,
 				Chart.In(1, "a", 1, 1), Chart.Con(2, 1), Chart.Box(3, "FOO", 5, 1, 1, 2), Chart.Con(10, 1), Chart.Box(4, "SUB", 5, 3, 2, 10, 0), Chart.Con(5, 4), Chart.Out(6, "e", 9, 3, 3, 5),
 				"<outVariable localId='7' executionOrderId='4'><position x='9' y='5'/><connectionPointIn/><expression>f</expression></outVariable>",
-				Chart.Con(8, 1), Vendor(9, "composer", "1x", 5, Var("X", 8), Var("1x", -1)));
+				Chart.Con(8, 1), Vendor(9, "composer", "1x", 5, Chart.Inputs(("X", 8)) + Chart.Outputs("1x")));
 			long[] ids = impl.Items.OfType<CFCBoxElement>().Select(b => b.Id).ToArray();
 			Assert.Equal(new[]
 			{
@@ -151,8 +130,7 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ParametersAreSetByTheInitMethodOrInAFunctionBeforeTheCallAndRetainedOnesAddTheRetainFlag()
 		{
-			ICFCImplementationObject impl = TestHost.Import("<CFC>" + Chart.In(1, "go", 1, 1) + Chart.Con(2, 1) + Block(3, "TON", "functionblock", 1, "t1", new[] { ("IN", 2) }, "Q", "ET")
-				.Replace("</addData>", "<data name='p' handleUnknown='implementation'><cfcBlockParameters><p identifier='PT' value='T#3s'/></cfcBlockParameters></data></addData>") + "</CFC>", out MetaObject pou, "Retain");
+			Chart.Import("Retain", out MetaObject pou, Chart.In(1, "go", 1, 1), Chart.Con(2, 1), Chart.Parameter(Chart.Block(3, "TON", "functionblock", 1, "t1", new[] { ("IN", 2) }, "Q", "ET"), "PT", "T#3s"));
 			Lines(pou, out string[] declarations);
 			Assert.Equal(new[] { "VAR_TEMP {attribute 'hide'} __bInitParameters_Retain: BOOL := __InitializeParameters_Retain(); END_VAR" }, declarations);
 			Host.LanguageModelManager.GetOrAddPrecompileContext(Program.Application.ObjectGuid)

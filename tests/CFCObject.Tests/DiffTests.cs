@@ -14,9 +14,9 @@ namespace CFCObject.Tests
 		[Fact]
 		public void DiffShowsTheChangedRowAndAcceptingItTakesTheRightItem()
 		{
-			ICFCImplementationObject left = TestHost.Import(Chart(), out MetaObject pou, "J13");
+			ICFCImplementationObject left = TestHost.Import(Sum(), out MetaObject pou, "J13");
 			ICFCImplementationObject exported = TestHost.Import(Program.ExportChart(left, pou, new PLCopenXMLReporter()), out _, "J13");
-			ICFCImplementationObject right = TestHost.Import(Chart(stA: "x"), out _, "J13");
+			ICFCImplementationObject right = TestHost.Import(Sum(stA: "x"), out _, "J13");
 
 			Assert.True(Equal(left, exported));
 			Assert.False(Equal(left, right));
@@ -32,11 +32,11 @@ namespace CFCObject.Tests
 		[Fact]
 		public void MovesTextsExtraBoxesRemovedConnectionsCommentsAndParametersCount()
 		{
-			ICFCImplementationObject chart = TestHost.Import(Chart(), out _, "Base");
-			ICFCImplementationObject moved = TestHost.Import(Chart(nOutX: 200), out _, "Moved");
-			ICFCImplementationObject extra = TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0)), out _, "Extra");
-			ICFCImplementationObject note = TestHost.Import(Chart(stExtra: "<comment localId='8'><position x='0' y='90'/><content>other</content></comment>"), out _, "Note");
-			ICFCImplementationObject cut = TestHost.Import(Chart(), out _, "Cut");
+			ICFCImplementationObject chart = TestHost.Import(Sum(), out _, "Base");
+			ICFCImplementationObject moved = TestHost.Import(Sum(nOutX: 200), out _, "Moved");
+			ICFCImplementationObject extra = TestHost.Import(Sum(stExtra: Box(8, 3, 0, 0)), out _, "Extra");
+			ICFCImplementationObject note = TestHost.Import(Sum(stExtra: "<comment localId='8'><position x='0' y='90'/><content>other</content></comment>"), out _, "Note");
+			ICFCImplementationObject cut = TestHost.Import(Sum(), out _, "Cut");
 			cut.Items.Remove(cut.Items.OfType<ICFCConnection>().First(c => ((ICFCText)((ICFCElement)c.SourcePin.OwningList.Owner).Texts[0]).Text == "b"));
 
 			CFCDiff diff = Diff(chart, moved);
@@ -45,12 +45,12 @@ namespace CFCObject.Tests
 			Assert.Equal((1, 0, 0), Counts(Diff(extra, chart)));
 			Assert.False(Equal(chart, cut));
 			Assert.Equal((1, 1, 0), Counts(Diff(chart, cut)));
-			ICFCImplementationObject noted = TestHost.Import(Chart(stExtra: "<comment localId='8'><position x='0' y='90'/><content>note</content></comment>"), out _, "Noted");
+			ICFCImplementationObject noted = TestHost.Import(Sum(stExtra: "<comment localId='8'><position x='0' y='90'/><content>note</content></comment>"), out _, "Noted");
 			Assert.Equal(1, Diff(noted, note).Changes);
 			Assert.Equal(0, Diff(noted, note, bIgnoreComments: true).Changes);
-			ICFCImplementationObject k1 = TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0, "1")), out _, "K1");
-			Assert.True(Equal(k1, TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0, "1")), out _, "K1")));
-			Assert.Equal((0, 0, 1), Counts(Diff(k1, TestHost.Import(Chart(stExtra: Box(8, 3, 0, 0, "2")), out _, "K2"))));
+			ICFCImplementationObject k1 = TestHost.Import(Sum(stExtra: Box(8, 3, 0, 0, "1")), out _, "K1");
+			Assert.True(Equal(k1, TestHost.Import(Sum(stExtra: Box(8, 3, 0, 0, "1")), out _, "K1")));
+			Assert.Equal((0, 0, 1), Counts(Diff(k1, TestHost.Import(Sum(stExtra: Box(8, 3, 0, 0, "2")), out _, "K2"))));
 		}
 
 		[Fact]
@@ -81,9 +81,9 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ExecutionOrderIsComparedAsEachChartRunsIt()
 		{
-			ICFCImplementationObject chart = TestHost.Import(Chart(), out _, "Order");
-			ICFCImplementationObject late = TestHost.Import(Chart(nAddOrder: 3), out _, "Late");
-			ICFCImplementationObject text = TestHost.Import(Chart(stA: "x"), out _, "Order");
+			ICFCImplementationObject chart = TestHost.Import(Sum(), out _, "Order");
+			ICFCImplementationObject late = TestHost.Import(Sum(nAddOrder: 3), out _, "Late");
+			ICFCImplementationObject text = TestHost.Import(Sum(stA: "x"), out _, "Order");
 
 			CFCDiff diff = Diff(chart, late);
 			Assert.False(Equal(chart, late));
@@ -93,8 +93,8 @@ namespace CFCObject.Tests
 			Assert.False(diff.OnlyExecutionOrderChanged(diff.GetDiffItem(Rows(diff).Single(r => diff.GetDiffState(r) == DiffState.Different))));
 
 			// A chart made by the factory is ordered by data flow: ADD runs before c whatever its stored order.
-			Assert.True(Equal(chart, DataFlow(Chart(nAddOrder: 3))));
-			Assert.False(Equal(DataFlow(Chart()), late));
+			Assert.True(Equal(chart, DataFlow(Sum(nAddOrder: 3))));
+			Assert.False(Equal(DataFlow(Sum()), late));
 		}
 
 		static ICFCImplementationObject DataFlow(string stXml)
@@ -120,35 +120,27 @@ namespace CFCObject.Tests
 		static int[] Rows(CFCDiff diff) => Enumerable.Range(0, diff.VirtualItemCount).ToArray();
 
 		/// <summary>Inputs a and b into ADD into c; optional extra elements.</summary>
-		static string Chart(string stA = "a", int nOutX = 180, int nAddOrder = 1, string stExtra = "") => "<CFC>" + In(1, stA, 10) + In(2, "b", 40)
-			+ Line(3, 1) + Line(4, 2) + Box(5, nAddOrder, 3, 4) + Line(6, 5)
-			+ $"<outVariable localId='7' executionOrderId='2'><position x='{nOutX}' y='10'/>{Point(6)}<expression>c</expression></outVariable>" + stExtra + "</CFC>";
+		static string Sum(string stA = "a", int nOutX = 180, int nAddOrder = 1, string stExtra = "") => "<CFC>" + In(1, stA, 10) + In(2, "b", 40)
+			+ Chart.Con(3, 1) + Chart.Con(4, 2) + Box(5, nAddOrder, 3, 4) + Chart.Con(6, 5)
+			+ $"<outVariable localId='7' executionOrderId='2'><position x='{nOutX}' y='10'/>{Chart.Point(6)}<expression>c</expression></outVariable>" + stExtra + "</CFC>";
 
 		/// <summary>Page First holds a into c, the second page b into the named output.</summary>
-		static string Pages(string stSecond, string stOut) => "<CFC page-oriented='true'>" + Page(100, "First", 0) + Page(101, stSecond, 1)
-			+ In(1, "a", 10, OnPage(100)) + Line(2, 1) + Out(3, 0, 2, "c", OnPage(100)) + In(4, "b", 10, OnPage(101)) + Line(5, 4) + Out(6, 1, 5, stOut, OnPage(101)) + "</CFC>";
+		static string Pages(string stSecond, string stOut) => "<CFC page-oriented='true'>" + Chart.Page(100, "First", 800, 600, 10, 0) + Chart.Page(101, stSecond, 800, 600, 10, 1)
+			+ In(1, "a", 10, OnPage(100)) + Chart.Con(2, 1) + Out(3, 0, 2, "c", OnPage(100)) + In(4, "b", 10, OnPage(101)) + Chart.Con(5, 4) + Out(6, 1, 5, stOut, OnPage(101)) + "</CFC>";
 
 		static string In(int id, string stExpr, int y, string stData = "") =>
 			$"<inVariable localId='{id}'><position x='10' y='{y}'/><connectionPointOut/><expression>{stExpr}</expression>{stData}</inVariable>";
 
 		static string Out(int id, int nOrder, int from, string stExpr, string stData) =>
-			$"<outVariable localId='{id}' executionOrderId='{nOrder}'><position x='100' y='10'/>{Point(from)}<expression>{stExpr}</expression>{stData}</outVariable>";
+			$"<outVariable localId='{id}' executionOrderId='{nOrder}'><position x='100' y='10'/>{Chart.Point(from)}<expression>{stExpr}</expression>{stData}</outVariable>";
 
-		static string Line(int id, int from) => $"<connector localId='{id}'>{Point(from)}</connector>";
+		/// <summary>An ADD box at (5, id) fed by the two connectors (0: unconnected), with a parameter K if given.</summary>
+		static string Box(int id, int nOrder, int from1, int from2, string stK = null)
+		{
+			string stBox = Chart.Block(id, "ADD", "operator", nOrder, null, new[] { ("", from1), ("", from2) }, "");
+			return stK == null ? stBox : Chart.Parameter(stBox, "K", stK);
+		}
 
-		static string Point(int from) => $"<connectionPointIn><connection refLocalId='{from}'/></connectionPointIn>";
-
-		/// <summary>An ADD box at (80, 10 * id) fed by the two connectors (0: unconnected), with a parameter K if given.</summary>
-		static string Box(int id, int nOrder, int from1, int from2, string stK = null) => $"<block localId='{id}' typeName='ADD' executionOrderId='{nOrder}'><position x='80' y='{10 * id}'/><inputVariables>"
-			+ string.Concat(new[] { from1, from2 }.Select(f => "<variable formalParameter=''><connectionPointIn>" + (f == 0 ? "" : $"<connection refLocalId='{f}'/>") + "</connectionPointIn></variable>"))
-			+ "</inputVariables><outputVariables><variable formalParameter=''><connectionPointOut/></variable></outputVariables>"
-			+ Data("cfccalltype", "<CallType>operator</CallType>" + (stK == null ? "" : $"</data><data name='p' handleUnknown='implementation'><cfcBlockParameters><p identifier='K' value='{stK}'/></cfcBlockParameters>")) + "</block>";
-
-		static string Data(string stKind, string stXml) => $"<addData><data name='{TestHost.DataNs}{stKind}' handleUnknown='implementation'>{stXml}</data></addData>";
-
-		static string Page(int id, string stName, int nIndex) =>
-			$"<vendorElement localId='{id}'>" + Data("cfcpage", $"<page name='{stName}' description='' marginwidth='10' width='800' height='600' index='{nIndex}'/>") + "</vendorElement>";
-
-		static string OnPage(int nPage) => Data("cfcpageinfo", $"<pageInfo pageId='{nPage}' pageArea='content'/>");
+		static string OnPage(int nPage) => Chart.AddData(Chart.OnPage(nPage, "content"));
 	}
 }

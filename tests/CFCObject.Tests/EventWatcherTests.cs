@@ -17,7 +17,8 @@ namespace CFCObject.Tests
 		/// <summary>Inputs a and b into ADD into output c, stored in data-flow order.</summary>
 		static MetaObject Flow(string stName)
 		{
-			return (MetaObject)Chart.Import(stName, Chart.In(1, "a", 1, 2), Chart.In(2, "b", 1, 4), Chart.Box(5, "ADD", 5, 2, 3, 3, 4), Chart.Out(9, "c", 10, 2, 4, 8), Chart.Con(3, 1), Chart.Con(4, 2), Chart.Con(8, 5)).OwnerObject.MetaObject;
+			Chart.Import(stName, out MetaObject pou, Chart.Sum);
+			return pou;
 		}
 
 		/// <summary>As the IDE's property editor stores the chart's setting.</summary>
@@ -41,19 +42,6 @@ namespace CFCObject.Tests
 			return Host.Engine.LanguageModelUpdates.Skip(nFrom).Select(u => u.ObjectGuid).ToList();
 		}
 
-		static void WithVersion(Version version, System.Action action)
-		{
-			try
-			{
-				Host.CompilerVersionManager.Version = version;
-				action();
-			}
-			finally
-			{
-				Host.CompilerVersionManager.Version = new Version(3, 5, 17, 0);
-			}
-		}
-
 		static void Compile()
 		{
 			Host.LanguageModelManager.RaiseBeforeCompile(Program.Application.ObjectGuid);
@@ -63,7 +51,7 @@ namespace CFCObject.Tests
 		public void ACompilerChangeAndACompileRefreshTheChartAndTheMarkListIsGuarded()
 		{
 			MetaObject pou = Flow("EventsJob");
-			WithVersion(new Version(3, 5, 16, 0), () => Assert.Contains(pou.ObjectGuid, Updates(Compile)));
+			TestHost.WithVersion(new Version(3, 5, 16, 0), () => Assert.Contains(pou.ObjectGuid, Updates(Compile)));
 			Assert.False(Property(pou));
 			MetaObject gvl = Host.ObjectManager.AddObject(Program.Project.Handle, Program.Application.ObjectGuid, "GVL_ConnectionMark", new HostGvl());
 			Assert.Equal(Strings.RCMErrInvalidEditOperationOfRoutedConnectionMarkGVL, Assert.Throws<ApplicationException>(() => Host.ObjectManager.GetObjectToModify(gvl.ProjectHandle, gvl.ObjectGuid)).Message);
@@ -80,7 +68,7 @@ namespace CFCObject.Tests
 			MetaObject explicitPou = Flow("EventsExplicit" + stVersion);
 			SetProperty(implicitPou, false);
 			SetProperty(explicitPou, true);
-			WithVersion(new Version(stVersion), () =>
+			TestHost.WithVersion(new Version(stVersion), () =>
 			{
 				List<Guid> updates = Updates(Compile);
 				Assert.Equal(bAll, updates.Contains(implicitPou.ObjectGuid));
@@ -108,8 +96,8 @@ namespace CFCObject.Tests
 		{
 			MetaObject flow = Flow("EventsInOrder");
 			MetaObject wrong = (MetaObject)Chart.WrongOrder("EventsOutOfOrder").OwnerObject.MetaObject;
-			WithVersion(new Version(3, 5, 14, 0), () => Assert.Null(Property(flow)));
-			WithVersion(new Version(3, 5, 16, 0), () =>
+			TestHost.WithVersion(new Version(3, 5, 14, 0), () => Assert.Null(Property(flow)));
+			TestHost.WithVersion(new Version(3, 5, 16, 0), () =>
 			{
 				Assert.False(Property(flow));
 				Assert.Null(Property(wrong));

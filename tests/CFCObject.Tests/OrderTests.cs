@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using PELTELOR.ElreVia.CFCObject;
-using PELTELOR.ElreVia.CFCObject.PLCopenXML;
 using PELTELOR.ElreVia.Core.Objects;
 using Xunit;
 
@@ -13,10 +12,74 @@ namespace CFCObject.Tests
 		/// <summary>An operator box, 3 wide; an input ref of 0 leaves that input unconnected.</summary>
 		public static string Box(int nId, string stType, int x, int y, int nOrder, params int[] inputs)
 		{
-			return "<block localId='" + nId + "' typeName='" + stType + "' executionOrderId='" + nOrder + "' width='3' height='2'><position x='" + x + "' y='" + y + "'/><inputVariables>"
-				+ string.Concat(inputs.Select((n, i) => "<variable formalParameter='In" + i + "'><connectionPointIn><relPosition x='0' y='" + i + "'/>" + (n == 0 ? "" : "<connection refLocalId='" + n + "'/>") + "</connectionPointIn></variable>"))
-				+ "</inputVariables><inOutVariables/><outputVariables><variable formalParameter='Out'><connectionPointOut><relPosition x='3' y='0'/></connectionPointOut></variable></outputVariables>"
-				+ "<addData><data name='" + TestHost.DataNs + "cfccalltype' handleUnknown='implementation'><CallType>operator</CallType></data></addData></block>";
+			return "<block localId='" + nId + "' typeName='" + stType + "' executionOrderId='" + nOrder + "' width='3' height='2'><position x='" + x + "' y='" + y + "'/>"
+				+ Inputs(inputs.Select((n, i) => ("In" + i, n)).ToArray()) + "<inOutVariables/>" + Outputs("Out") + AddData(CallType("operator")) + "</block>";
+		}
+
+		/// <summary>A box of the call type at (5, id) whose inputs are fed by the connectors given (0: open).</summary>
+		public static string Block(int nId, string stType, string stCallType, int nOrder, string stInstance, (string stName, int nFrom)[] inputs, params string[] outputs)
+		{
+			return "<block localId='" + nId + "' typeName='" + stType + "'" + (stInstance == null ? "" : " instanceName='" + stInstance + "'") + " executionOrderId='" + nOrder + "'><position x='5' y='" + nId + "'/>"
+				+ Inputs(inputs) + "<inOutVariables/>" + Outputs(outputs) + AddData(CallType(stCallType)) + "</block>";
+		}
+
+		/// <summary>The block with the parameter stIdentifier := stValue added to its addData.</summary>
+		public static string Parameter(string stBlock, string stIdentifier, string stValue)
+		{
+			return stBlock.Replace("</addData>", "<data name='p' handleUnknown='implementation'><cfcBlockParameters><p identifier='" + stIdentifier + "' value='" + stValue + "'/></cfcBlockParameters></data></addData>");
+		}
+
+		/// <summary>A vendor element of the element type (composer, selector, sourceConnectionMark, ...) made of the parts.</summary>
+		public static string Vendor(int nId, string stType, string stParts, string stAttributes = "")
+		{
+			return "<vendorElement localId='" + nId + "'" + stAttributes + ">" + stParts + AddData(Data("cfcelementtype", "<ElementType>" + stType + "</ElementType>")) + "</vendorElement>";
+		}
+
+		/// <summary>The inputVariables, one a row; a variable fed by 0 is open.</summary>
+		public static string Inputs(params (string stName, int nFrom)[] vars)
+		{
+			return "<inputVariables>" + string.Concat(vars.Select((v, i) => "<variable formalParameter='" + v.stName + "'><connectionPointIn><relPosition x='0' y='" + i + "'/>"
+				+ (v.nFrom == 0 ? "" : "<connection refLocalId='" + v.nFrom + "'/>") + "</connectionPointIn></variable>")) + "</inputVariables>";
+		}
+
+		public static string Outputs(params string[] names)
+		{
+			return "<outputVariables>" + string.Concat(names.Select((s, i) => "<variable formalParameter='" + s + "'><connectionPointOut><relPosition x='3' y='" + i + "'/></connectionPointOut></variable>")) + "</outputVariables>";
+		}
+
+		/// <summary>A data block of the chart's addData; stKind names it (cfccalltype, cfcpage, ...).</summary>
+		public static string Data(string stKind, string stXml)
+		{
+			return "<data name='" + TestHost.DataNs + stKind + "' handleUnknown='implementation'>" + stXml + "</data>";
+		}
+
+		public static string CallType(string stType)
+		{
+			return Data("cfccalltype", "<CallType>" + stType + "</CallType>");
+		}
+
+		/// <summary>The addData of the data blocks; nothing for none.</summary>
+		public static string AddData(string stData)
+		{
+			return stData == "" ? "" : "<addData>" + stData + "</addData>";
+		}
+
+		/// <summary>A page vendor element.</summary>
+		public static string Page(int nId, string stName, int nWidth, int nHeight, int nMargin, int nIndex)
+		{
+			return "<vendorElement localId='" + nId + "'>" + AddData(Data("cfcpage", "<page name='" + stName + "' description='' marginwidth='" + nMargin + "' width='" + nWidth + "' height='" + nHeight + "' index='" + nIndex + "'/>")) + "</vendorElement>";
+		}
+
+		/// <summary>The data block that puts an element on the page's area.</summary>
+		public static string OnPage(int nPage, string stArea)
+		{
+			return Data("cfcpageinfo", "<pageInfo pageId='" + nPage + "' pageArea='" + stArea + "'/>");
+		}
+
+		/// <summary>The connectionPointIn fed by nFrom.</summary>
+		public static string Point(int nFrom)
+		{
+			return "<connectionPointIn><connection refLocalId='" + nFrom + "'/></connectionPointIn>";
 		}
 
 		/// <summary>An input; the importer places it by nOrder, if it is given, as the others.</summary>
@@ -25,9 +88,15 @@ namespace CFCObject.Tests
 			return "<inVariable localId='" + nId + (nOrder > 0 ? "' executionOrderId='" + nOrder : "") + "' width='2' height='1'><position x='" + x + "' y='" + y + "'/><connectionPointOut/><expression>" + stName + "</expression></inVariable>";
 		}
 
+		/// <summary>An input at (1, nId).</summary>
+		public static string In(int nId, string stName)
+		{
+			return In(nId, stName, 1, nId);
+		}
+
 		public static string Out(int nId, string stName, int x, int y, int nOrder, int nFrom)
 		{
-			return "<outVariable localId='" + nId + "' executionOrderId='" + nOrder + "' width='2' height='1'><position x='" + x + "' y='" + y + "'/><connectionPointIn><connection refLocalId='" + nFrom + "'/></connectionPointIn><expression>" + stName + "</expression></outVariable>";
+			return "<outVariable localId='" + nId + "' executionOrderId='" + nOrder + "' width='2' height='1'><position x='" + x + "' y='" + y + "'/>" + Point(nFrom) + "<expression>" + stName + "</expression></outVariable>";
 		}
 
 		/// <summary>The connection from the element nFrom (its output stPin, or its first) to whoever refers to nId.</summary>
@@ -39,18 +108,25 @@ namespace CFCObject.Tests
 		/// <summary>A source mark fed by nFrom, or (nFrom 0) a sink mark.</summary>
 		public static string Mark(int nId, string stName, int x, int y, int nFrom)
 		{
-			return "<vendorElement localId='" + nId + "'><position x='" + x + "' y='" + y + "'/>"
-				+ (nFrom != 0 ? "<inputVariables><variable formalParameter='" + stName + "'><connectionPointIn><connection refLocalId='" + nFrom + "'/></connectionPointIn></variable></inputVariables>"
-					: "<outputVariables><variable formalParameter='" + stName + "'><connectionPointOut/></variable></outputVariables>")
-				+ "<addData><data name='" + Namespaces.CFCElementType + "' handleUnknown='implementation'><ElementType>" + (nFrom != 0 ? "source" : "sink") + "ConnectionMark</ElementType></data></addData></vendorElement>";
+			return Vendor(nId, nFrom != 0 ? "sourceConnectionMark" : "sinkConnectionMark", "<position x='" + x + "' y='" + y + "'/>"
+				+ (nFrom != 0 ? "<inputVariables><variable formalParameter='" + stName + "'>" + Point(nFrom) + "</variable></inputVariables>"
+					: "<outputVariables><variable formalParameter='" + stName + "'><connectionPointOut/></variable></outputVariables>"));
 		}
 
 		public static ICFCImplementationObject Import(string stName, params string[] parts)
 		{
-			return TestHost.Import("<CFC>" + string.Concat(parts) + "</CFC>", out MetaObject pou, stName);
+			return Import(stName, out _, parts);
 		}
 
-		/// <summary>Inputs a (1,2) and b (1,4) into ADD (5,2) into output c (10,2), stored the wrong way round.</summary>
+		public static ICFCImplementationObject Import(string stName, out MetaObject pou, params string[] parts)
+		{
+			return TestHost.Import("<CFC>" + string.Concat(parts) + "</CFC>", out pou, stName);
+		}
+
+		/// <summary>Inputs a (1,2) and b (1,4) into ADD (5,2) into output c (10,2), stored in data-flow order.</summary>
+		public static readonly string[] Sum = { In(1, "a", 1, 2), In(2, "b", 1, 4), Con(3, 1), Con(4, 2), Box(5, "ADD", 5, 2, 1, 3, 4), Con(8, 5), Out(9, "c", 10, 2, 2, 8) };
+
+		/// <summary>The chart of Sum, stored the wrong way round.</summary>
 		public static ICFCImplementationObject WrongOrder(string stName)
 		{
 			return Import(stName, Out(9, "c", 10, 2, 1, 8), Box(5, "ADD", 5, 2, 2, 3, 4), In(2, "b", 1, 4, 3), In(1, "a", 1, 2, 4), Con(3, 1), Con(4, 2), Con(8, 5));
@@ -75,11 +151,12 @@ namespace CFCObject.Tests
 
 	public class OrderTests
 	{
-		static void Order(ICFCImplementationObject impl)
+		internal static OrderByDataFlowService Order(ICFCImplementationObject impl)
 		{
 			OrderByDataFlowService service = new OrderByDataFlowService();
 			service.Initialize(impl, null);
 			service.OrderByDataFlow();
+			return service;
 		}
 
 		[Fact]
@@ -114,9 +191,7 @@ namespace CFCObject.Tests
 			ICFCImplementationObject impl = Chart.Import("OrderFeedback" + stStart, Chart.Out(9, "z", 20, 2, 1, 19), Chart.Box(5, "ADD", 10, 2, 2, 13, 14), Chart.Box(6, "MUL", 5, 2, 3, 15, 16),
 				Chart.In(1, "x", 1, 2), Chart.In(2, "y", 1, 6), Chart.Con(13, 6), Chart.Con(14, 1), Chart.Con(15, 5), Chart.Con(16, 2), Chart.Con(19, 6));
 			((ICFCElement7)Chart.Element(impl, stStart)).IsFeedbackStart = true;
-			OrderByDataFlowService service = new OrderByDataFlowService();
-			service.Initialize(impl, null);
-			service.OrderByDataFlow();
+			OrderByDataFlowService service = Order(impl);
 			Assert.Equal(stExpected, Chart.Names(impl));
 			Assert.True(service.IsWithinFeedback(Chart.Element(impl, "ADD"), out IEnumerable<long> ids));
 			Assert.Contains(Chart.Element(impl, "ADD").Id, ids);

@@ -16,18 +16,18 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ImportBuildsTheChartInExecutionOrderWithConnectedPins()
 		{
-			string xml = "<CFC>" + In(1, "a") + In(2, "b") + Line(3, 1) + Line(4, 2)
-				+ "<block localId='5' typeName='ADD' executionOrderId='1'>" + Inputs(("", 3), ("", 4)) + Outputs("") + AddData(CallType("operator")) + "</block>"
-				+ Line(6, 5) + Out(7, 2, 6, "c") + In(8, "T#1s") + Line(9, 1) + Line(10, 8)
-				+ "<block localId='11' typeName='TON' instanceName='t1' executionOrderId='3'>" + Inputs(("IN", 9), ("PT", 10)) + Outputs("Q", "ET")
-				+ AddData(CallType("functionblock")) + "</block>"
-				+ Line(12, 11, "Q") + "<jump localId='13' label='L1' executionOrderId='4'>" + Point(12) + "</jump>"
-				+ Line(14, 2) + "<return localId='15' executionOrderId='5'>" + Point(14) + "</return>"
+			string xml = "<CFC>" + In(1, "a") + In(2, "b") + Chart.Con(3, 1) + Chart.Con(4, 2)
+				+ "<block localId='5' typeName='ADD' executionOrderId='1'>" + Chart.Inputs(("", 3), ("", 4)) + Chart.Outputs("") + Chart.AddData(Chart.CallType("operator")) + "</block>"
+				+ Chart.Con(6, 5) + Out(7, 2, 6, "c") + In(8, "T#1s") + Chart.Con(9, 1) + Chart.Con(10, 8)
+				+ "<block localId='11' typeName='TON' instanceName='t1' executionOrderId='3'>" + Chart.Inputs(("IN", 9), ("PT", 10)) + Chart.Outputs("Q", "ET")
+				+ Chart.AddData(Chart.CallType("functionblock")) + "</block>"
+				+ Chart.Con(12, 11, "Q") + "<jump localId='13' label='L1' executionOrderId='4'>" + Chart.Point(12) + "</jump>"
+				+ Chart.Con(14, 2) + "<return localId='15' executionOrderId='5'>" + Chart.Point(14) + "</return>"
 				+ "<label localId='16' label='L1' executionOrderId='6'/><comment localId='17'><content>note</content></comment>"
-				+ Line(18, 1) + Vendor(19, "selector", Inputs(("POINT", 18)) + Outputs("X", "Y"))
-				+ Line(20, 19, "Y") + Line(21, 19, "X") + Vendor(22, "composer", Inputs(("X", 21), ("Y", 20)) + Outputs("POINT"), " executionOrderId='7'")
-				+ Line(23, 22, "POINT") + Out(24, 8, 23, "p") + Line(25, 2) + Vendor(26, "sourceConnectionMark", Inputs(("M", 25)))
-				+ Vendor(27, "sinkConnectionMark", Outputs("M")) + Line(28, 27, "M") + Out(29, 9, 28, "d") + "</CFC>";
+				+ Chart.Con(18, 1) + Chart.Vendor(19, "selector", Chart.Inputs(("POINT", 18)) + Chart.Outputs("X", "Y"))
+				+ Chart.Con(20, 19, "Y") + Chart.Con(21, 19, "X") + Chart.Vendor(22, "composer", Chart.Inputs(("X", 21), ("Y", 20)) + Chart.Outputs("POINT"), " executionOrderId='7'")
+				+ Chart.Con(23, 22, "POINT") + Out(24, 8, 23, "p") + Chart.Con(25, 2) + Chart.Vendor(26, "sourceConnectionMark", Chart.Inputs(("M", 25)))
+				+ Chart.Vendor(27, "sinkConnectionMark", Chart.Outputs("M")) + Chart.Con(28, 27, "M") + Out(29, 9, 28, "d") + "</CFC>";
 			ICFCImplementationObject impl = TestHost.Import(xml, out _, "J10");
 
 			Assert.IsType<CFCImplementationObject>(impl);
@@ -50,13 +50,13 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ExportRoundTripKeepsTextPagesAndPlacement()
 		{
-			string xml = "<CFC page-oriented='true'>" + Page(1, "Second", 100, 70, 12, 1) + Page(2, "Main", 80, 60, 10, 0)
-				+ In(3, "a", OnPage(2, "leftMargin")) + In(4, "b", OnPage(2, "content")) + Line(5, 3) + Line(6, 4)
-				+ "<block localId='7' typeName='ADD' executionOrderId='1'>" + Inputs(("", 5), ("", 6)) + Outputs("")
-				+ AddData(CallType("operator") + OnPage(2, "content")) + "</block>"
-				+ Line(8, 7) + Out(9, 2, 8, "c", OnPage(2, "rightMargin"))
-				+ In(10, "x", OnPage(1, "contentLeft")) + Line(11, 10) + Out(12, 3, 11, "y", OnPage(1, "contentRight"))
-				+ "<label localId='13' label='L1' executionOrderId='4'>" + AddData(OnPage(1, "content")) + "</label></CFC>";
+			string xml = "<CFC page-oriented='true'>" + Chart.Page(1, "Second", 100, 70, 12, 1) + Chart.Page(2, "Main", 80, 60, 10, 0)
+				+ In(3, "a", Chart.OnPage(2, "leftMargin")) + In(4, "b", Chart.OnPage(2, "content")) + Chart.Con(5, 3) + Chart.Con(6, 4)
+				+ "<block localId='7' typeName='ADD' executionOrderId='1'>" + Chart.Inputs(("", 5), ("", 6)) + Chart.Outputs("")
+				+ Chart.AddData(Chart.CallType("operator") + Chart.OnPage(2, "content")) + "</block>"
+				+ Chart.Con(8, 7) + Out(9, 2, 8, "c", Chart.OnPage(2, "rightMargin"))
+				+ In(10, "x", Chart.OnPage(1, "contentLeft")) + Chart.Con(11, 10) + Out(12, 3, 11, "y", Chart.OnPage(1, "contentRight"))
+				+ "<label localId='13' label='L1' executionOrderId='4'>" + Chart.AddData(Chart.OnPage(1, "content")) + "</label></CFC>";
 			ICFCImplementationObject impl = TestHost.Import(xml, out var pou, "J9");
 			PLCopenXMLReporter reporter = new PLCopenXMLReporter();
 			string stFirst = Program.ExportChart(impl, pou, reporter);
@@ -75,8 +75,8 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ElementsTheCodeDoesNotBuildAreReportedAndARepeatedLocalIdIsRefused()
 		{
-			PLCopenXMLReporter reporter = ImportReporting("<CFC>" + In(1, "a") + In(1, "b") + Line(2, 1)
-				+ "<inOutVariable localId='3'>" + Point(2) + "<connectionPointOut/><expression>io</expression></inOutVariable>"
+			PLCopenXMLReporter reporter = ImportReporting("<CFC>" + In(1, "a") + In(1, "b") + Chart.Con(2, 1)
+				+ "<inOutVariable localId='3'>" + Chart.Point(2) + "<connectionPointOut/><expression>io</expression></inOutVariable>"
 				+ "<continuation localId='4' name='X'><connectionPointOut/></continuation><actionBlock localId='5'><connectionPointIn/></actionBlock>"
 				+ "<error localId='6'/><step localId='7' name='S'/><coil localId='8'/></CFC>", out ICFCImplementationObject impl);
 
@@ -102,34 +102,9 @@ namespace CFCObject.Tests
 		/// <summary>The element's non-empty texts.</summary>
 		static string Name(object element) => string.Join(" ", ((ICFCElement)element).Texts.Cast<ICFCText>().Select(t => t.Text).Where(s => s != ""));
 
-		static string In(int id, string stExpr, string stData = "") => $"<inVariable localId='{id}'><connectionPointOut/><expression>{stExpr}</expression>{AddData(stData)}</inVariable>";
+		static string In(int id, string stExpr, string stData = "") => $"<inVariable localId='{id}'><connectionPointOut/><expression>{stExpr}</expression>{Chart.AddData(stData)}</inVariable>";
 
 		static string Out(int id, int nOrder, int from, string stExpr, string stData = "") =>
-			$"<outVariable localId='{id}' executionOrderId='{nOrder}'>{Point(from)}<expression>{stExpr}</expression>{AddData(stData)}</outVariable>";
-
-		/// <summary>A connector: the CFC connection from an element's output.</summary>
-		static string Line(int id, int from, string stPin = "") => $"<connector localId='{id}'><connectionPointIn><connection refLocalId='{from}' formalParameter='{stPin}'/></connectionPointIn></connector>";
-
-		static string Point(int from) => $"<connectionPointIn><connection refLocalId='{from}'/></connectionPointIn>";
-
-		static string Inputs(params (string stName, int from)[] vars) => "<inputVariables>" + string.Concat(vars.Select((v, i) =>
-			$"<variable formalParameter='{v.stName}'><connectionPointIn><relPosition x='0' y='{i}'/><connection refLocalId='{v.from}'/></connectionPointIn></variable>")) + "</inputVariables>";
-
-		static string Outputs(params string[] names) => "<outputVariables>" + string.Concat(names.Select((n, i) =>
-			$"<variable formalParameter='{n}'><connectionPointOut><relPosition x='0' y='{i}'/></connectionPointOut></variable>")) + "</outputVariables>";
-
-		static string Data(string stKind, string stXml) => $"<data name='{TestHost.DataNs}{stKind}' handleUnknown='implementation'>{stXml}</data>";
-
-		static string AddData(string stData) => stData == "" ? "" : "<addData>" + stData + "</addData>";
-
-		static string CallType(string stType) => Data("cfccalltype", $"<CallType>{stType}</CallType>");
-
-		static string Vendor(int id, string stType, string stParts, string stAttributes = "") =>
-			$"<vendorElement localId='{id}'{stAttributes}>{stParts}{AddData(Data("cfcelementtype", $"<ElementType>{stType}</ElementType>"))}</vendorElement>";
-
-		static string Page(int id, string stName, int nWidth, int nHeight, int nMargin, int nIndex) => $"<vendorElement localId='{id}'>"
-			+ AddData(Data("cfcpage", $"<page name='{stName}' description='' marginwidth='{nMargin}' width='{nWidth}' height='{nHeight}' index='{nIndex}'/>")) + "</vendorElement>";
-
-		static string OnPage(int nPage, string stArea) => Data("cfcpageinfo", $"<pageInfo pageId='{nPage}' pageArea='{stArea}'/>");
+			$"<outVariable localId='{id}' executionOrderId='{nOrder}'>{Chart.Point(from)}<expression>{stExpr}</expression>{Chart.AddData(stData)}</outVariable>";
 	}
 }

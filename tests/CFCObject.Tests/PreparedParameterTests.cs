@@ -16,9 +16,7 @@ namespace CFCObject.Tests
 		/// <summary>Input x into the box CTRL ctrl1 with the parameter Kp = 1.0.</summary>
 		static ICFCParameter2 Kp(string stName, out MetaObject pou)
 		{
-			string stData = "<data name='params' handleUnknown='implementation'><cfcBlockParameters><parameter identifier='Kp' value='1.0'/></cfcBlockParameters></data></addData>";
-			ICFCImplementationObject impl = Chart.Import(stName, Chart.In(1, "x", 1, 2), Chart.Box(5, "CTRL", 5, 2, 2, 3).Replace("</addData>", stData), Chart.Con(3, 1));
-			pou = (MetaObject)impl.OwnerObject.MetaObject;
+			ICFCImplementationObject impl = Chart.Import(stName, out pou, Chart.In(1, "x", 1, 2), Chart.Parameter(Chart.Box(5, "CTRL", 5, 2, 2, 3), "Kp", "1.0"), Chart.Con(3, 1));
 			return (ICFCParameter2)Chart.Element(impl, "CTRL").Parameters[0];
 		}
 

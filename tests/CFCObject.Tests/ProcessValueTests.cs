@@ -24,15 +24,14 @@ namespace CFCObject.Tests
 			return signature;
 		});
 
-		static string In(int nId, string stName) => $"<inVariable localId='{nId}'><position x='1' y='{nId}'/><connectionPointOut/><expression>{stName}</expression></inVariable>";
-
-		static string Out(int nId, string stName, int nFrom) => $"<outVariable localId='{nId}' executionOrderId='{nId}'><position x='9' y='{nId}'/><connectionPointIn><connection refLocalId='{nFrom}'/></connectionPointIn><expression>{stName}</expression></outVariable>";
+		static string Out(int nId, string stName, int nFrom) => Chart.Out(nId, stName, 9, nId, nId, nFrom);
 
 		/// <summary>A box with one input, fed by nFrom, and one output.</summary>
-		static string Box(int nId, string stType, string stInstance, string stCallType, string stIn, int nFrom, bool bNegated, string stOut) =>
-			$"<block localId='{nId}' typeName='{stType}'{(stInstance == null ? "" : $" instanceName='{stInstance}'")} executionOrderId='{nId}'><position x='5' y='{nId}'/><inputVariables><variable formalParameter='{stIn}'{(bNegated ? " negated='true'" : "")}>"
-			+ $"<connectionPointIn><connection refLocalId='{nFrom}'/></connectionPointIn></variable></inputVariables><inOutVariables/><outputVariables><variable formalParameter='{stOut}'><connectionPointOut/></variable></outputVariables>"
-			+ $"<addData><data name='{TestHost.DataNs}cfccalltype' handleUnknown='implementation'><CallType>{stCallType}</CallType></data></addData></block>";
+		static string Box(int nId, string stType, string stInstance, string stCallType, string stIn, int nFrom, bool bNegated, string stOut)
+		{
+			string stBox = Chart.Block(nId, stType, stCallType, nId, stInstance, new[] { (stIn, nFrom) }, stOut);
+			return bNegated ? stBox.Replace($"formalParameter='{stIn}'", $"formalParameter='{stIn}' negated='true'") : stBox;
+		}
 
 		/// <summary>Imports the chart of a POU that declares the variables (name, type) and registers them as `values` does.</summary>
 		static ICFCImplementationObject Import(string stName, out MetaObject pou, (string stName, string stType)[] variables, params string[] parts)
@@ -61,7 +60,7 @@ namespace CFCObject.Tests
 		[Fact]
 		public void AConnectionFromAnInstanceWithAProcessValueHasItAndThePinItFeedsReadsIt()
 		{
-			ICFCImplementationObject impl = Import("PvJob", out _, new[] { ("v1", "PValve") }, In(1, "v1"), Chart.Con(2, 1), Out(3, "a", 2));
+			ICFCImplementationObject impl = Import("PvJob", out _, new[] { ("v1", "PValve") }, Chart.In(1, "v1"), Chart.Con(2, 1), Out(3, "a", 2));
 			Assert.Equal("v1.xOpen", ProcessValue(impl, Output(impl, "a")));
 			ICFCDefinedInputValuePin pin = (ICFCDefinedInputValuePin)Output(impl, "a").Inputs[0];
 			Assert.Equal("xOpen", pin.DefinedInputValue);
@@ -72,7 +71,7 @@ namespace CFCObject.Tests
 		public void OnlyAUserDefinedTypeWithABooleanProcessValueMemberGivesOne()
 		{
 			ICFCImplementationObject impl = Import("PvNone", out _, new[] { ("t1", "TON"), ("r1", "PRaw"), ("b", "BOOL") },
-				In(1, "t1"), Chart.Con(2, 1), Out(3, "a", 2), In(4, "r1"), Chart.Con(5, 4), Out(6, "c", 5), In(7, "b"), Chart.Con(8, 7), Out(9, "d", 8), In(10, "u"), Chart.Con(11, 10), Out(12, "e", 11));
+				Chart.In(1, "t1"), Chart.Con(2, 1), Out(3, "a", 2), Chart.In(4, "r1"), Chart.Con(5, 4), Out(6, "c", 5), Chart.In(7, "b"), Chart.Con(8, 7), Out(9, "d", 8), Chart.In(10, "u"), Chart.Con(11, 10), Out(12, "e", 11));
 			Assert.Equal(new string[4], new[] { "a", "c", "d", "e" }.Select(s => ProcessValue(impl, Output(impl, s))));
 			ICFCDefinedInputValuePin pin = (ICFCDefinedInputValuePin)Output(impl, "a").Inputs[0];
 			Assert.Equal("", pin.DefinedInputValue);
@@ -83,7 +82,7 @@ namespace CFCObject.Tests
 		public void TheOutputOfAnInstanceOrAProgramIsNamedAsTheCompileReadsIt()
 		{
 			ICFCImplementationObject impl = Import("PvOut", out MetaObject pou, new (string, string)[0],
-				In(1, "go"), Chart.Con(2, 1), Box(3, "Maker", "f1", "functionblock", "xIn", 2, false, "vOut"), Chart.Con(4, 3, "vOut"), Out(5, "a", 4),
+				Chart.In(1, "go"), Chart.Con(2, 1), Box(3, "Maker", "f1", "functionblock", "xIn", 2, false, "vOut"), Chart.Con(4, 3, "vOut"), Out(5, "a", 4),
 				Chart.Con(9, 1), Box(6, "Prog", null, "program", "xIn", 9, false, "vOut"), Chart.Con(7, 6, "vOut"), Out(8, "c", 7));
 			Variable vOut = new Variable("vOut", new HostType("PValve", TypeClass.Userdef), VarFlag.Output);
 			Host.LanguageModelManager.GetOrAddPrecompileContext(Program.Application.ObjectGuid).RegisterIdentifier(pou.ObjectGuid, "f1.vOut", new IdentifierInfo(new Signature("Maker", "FUNCTION_BLOCK", vOut), vOut));
@@ -95,7 +94,7 @@ namespace CFCObject.Tests
 		[Fact]
 		public void ADefinedInputValueIsTheMemberOfTheExpressionFromCompilerVersion3513()
 		{
-			ICFCImplementationObject impl = Import("PvDefined", out _, new (string, string)[0], In(1, "p"), Chart.Con(2, 1), Out(3, "a", 2), In(4, "q"), Chart.Con(5, 4), Out(6, "c", 5));
+			ICFCImplementationObject impl = Import("PvDefined", out _, new (string, string)[0], Chart.In(1, "p"), Chart.Con(2, 1), Out(3, "a", 2), Chart.In(4, "q"), Chart.Con(5, 4), Out(6, "c", 5));
 			ICFCDefinedInputValuePin pin = (ICFCDefinedInputValuePin)Output(impl, "a").Inputs[0];
 			pin.DefinedInputValue = "X";
 			CFCLanguageModelHelper helper = new CFCLanguageModelHelper();
@@ -103,22 +102,13 @@ namespace CFCObject.Tests
 			Assert.Equal("q", helper.GetDefinedInputValueExpression((ICFCPin)Output(impl, "c").Inputs[0], "q").ToString());
 			Assert.Equal("p.REAL1", helper.GetDefinedInputValueExpression("REAL1", "p").ToString());
 			Assert.Null(helper.GetDefinedInputValueExpression(pin, ""));
-			Version version = Host.CompilerVersionManager.Version;
-			Host.CompilerVersionManager.Version = new Version(3, 5, 12, 0);
-			try
-			{
-				Assert.Equal("p", helper.GetDefinedInputValueExpression(pin, "p").ToString());
-			}
-			finally
-			{
-				Host.CompilerVersionManager.Version = version;
-			}
+			TestHost.WithVersion(new Version(3, 5, 12, 0), () => Assert.Equal("p", helper.GetDefinedInputValueExpression(pin, "p").ToString()));
 		}
 
 		[Fact]
 		public void ANegatedStructuredValueIsAssignedMemberByMemberWithOnlyTheProcessValueNegated()
 		{
-			Import("PvSplit", out MetaObject pou, new[] { ("v1", "PValve") }, In(1, "v1"), Chart.Con(2, 1), Box(3, "Motor", "m1", "functionblock", "vIn", 2, true, "q"), Chart.Con(4, 1), Box(5, "Motor", "m2", "functionblock", "vIn", 4, false, "q"));
+			Import("PvSplit", out MetaObject pou, new[] { ("v1", "PValve") }, Chart.In(1, "v1"), Chart.Con(2, 1), Box(3, "Motor", "m1", "functionblock", "vIn", 2, true, "q"), Chart.Con(4, 1), Box(5, "Motor", "m2", "functionblock", "vIn", 4, false, "q"));
 			Program.GetLanguageModel(pou, out _, out ISequenceStatement statements);
 			Assert.Equal(new[] { "m1.vIn.xOpen := NOT(v1.xOpen);", "m1.vIn.xPos := v1.xPos;", "m1();", "m2(vIn := v1);" }, Program.Lines(statements).Where(s => !s.StartsWith("{assert")));
 		}

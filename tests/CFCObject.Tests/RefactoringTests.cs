@@ -14,20 +14,16 @@ namespace CFCObject.Tests
 	/// <summary>J11: the refactoring service hands an operation with the cross references to the chart, which runs its visitor.</summary>
 	public class RefactoringTests
 	{
-		static string In(int id, string text, int y = 2) => $"<inVariable localId=\"{id}\"><position x=\"1\" y=\"{y}\"/><connectionPointOut/><expression>{text}</expression></inVariable>";
+		static string In(int id, string text, int y = 2) => Chart.In(id, text, 1, y);
 
-		static string Out(int id, int from, string text, string pin = null, int y = 2) => $"<connector localId=\"{id + 100}\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"{from}\"{(pin == null ? "" : $" formalParameter=\"{pin}\"")}/></connectionPointIn></connector>"
-			+ $"<outVariable localId=\"{id}\" executionOrderId=\"{id}\"><position x=\"12\" y=\"{y}\"/><connectionPointIn><connection refLocalId=\"{id + 100}\"/></connectionPointIn><expression>{text}</expression></outVariable>";
+		/// <summary>An output element at (12, y) fed through the connector id + 100.</summary>
+		static string Out(int id, int from, string text, string pin = null, int y = 2) => Chart.Con(id + 100, from, pin) + Chart.Out(id, text, 12, y, id, id + 100);
 
-		/// <summary>A TON box t1 at y 6; ins and outs are (pin, source id or 0) and pin names.</summary>
-		static string Ton(int id, (string pin, int from)[] ins, params string[] outs) =>
-			string.Concat(ins.Where(i => i.from > 0).Select(i => $"<connector localId=\"{i.from + 200}\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"{i.from}\"/></connectionPointIn></connector>"))
-			+ $"<block localId=\"{id}\" typeName=\"TON\" instanceName=\"t1\" executionOrderId=\"{id}\"><position x=\"5\" y=\"6\"/><inputVariables>"
-			+ string.Concat(ins.Select(i => $"<variable formalParameter=\"{i.pin}\"><connectionPointIn>{(i.from > 0 ? $"<connection refLocalId=\"{i.from + 200}\"/>" : "")}</connectionPointIn></variable>"))
-			+ "</inputVariables><inOutVariables/><outputVariables>" + string.Concat(outs.Select(o => $"<variable formalParameter=\"{o}\"><connectionPointOut/></variable>"))
-			+ "</outputVariables><addData><data name=\"" + TestHost.DataNs + "cfccalltype\" handleUnknown=\"implementation\"><CallType>functionblock</CallType></data></addData></block>";
+		/// <summary>A TON box t1 at (5, id); ins and outs are (pin, source id or 0) and pin names; a source feeds it through the connector source + 200.</summary>
+		static string Ton(int id, (string pin, int from)[] ins, params string[] outs) => string.Concat(ins.Where(i => i.from > 0).Select(i => Chart.Con(i.from + 200, i.from)))
+			+ Chart.Block(id, "TON", "functionblock", id, "t1", ins.Select(i => (i.pin, i.from > 0 ? i.from + 200 : 0)).ToArray(), outs);
 
-		static ICFCImplementationObject Import(out MetaObject pou, params string[] parts) => TestHost.Import("<CFC>" + string.Concat(parts) + "</CFC>", out pou, "Refactor");
+		static ICFCImplementationObject Import(out MetaObject pou, params string[] parts) => Chart.Import("Refactor", out pou, parts);
 
 		static bool Refactor(MetaObject pou, object operation, params ICrossReferenceNode[] nodes) => Host.RefactoringService.Refactor(pou.ProjectHandle, pou.ObjectGuid, operation, nodes);
 

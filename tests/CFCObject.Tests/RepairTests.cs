@@ -15,9 +15,7 @@ namespace CFCObject.Tests
 		/// <summary>Inputs a and b into ADD; In1 is fed by a connector whose source does not exist (localId 99) when bDangling.</summary>
 		static ICFCImplementationObject Add(string stName, bool bDangling, out MetaObject pou)
 		{
-			ICFCImplementationObject impl = Chart.Import(stName, Chart.In(1, "a", 1, 2), Chart.In(2, "b", 1, 4), Chart.Box(5, "ADD", 5, 2, 3, 3, 4), Chart.Con(3, 1), Chart.Con(4, bDangling ? 99 : 2));
-			pou = (MetaObject)impl.OwnerObject.MetaObject;
-			return impl;
+			return Chart.Import(stName, out pou, Chart.In(1, "a", 1, 2), Chart.In(2, "b", 1, 4), Chart.Box(5, "ADD", 5, 2, 3, 3, 4), Chart.Con(3, 1), Chart.Con(4, bDangling ? 99 : 2));
 		}
 
 		[Fact]

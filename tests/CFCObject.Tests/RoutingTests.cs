@@ -84,9 +84,7 @@ namespace CFCObject.Tests
 			foreach (ICFCConnection connection in impl.Items.OfType<ICFCConnection>())
 				Route(table, connection.Id, new Point(0, (int)connection.Id), new Point(5, (int)connection.Id));
 			long nOther = Common.GetAssociatedConnections(impl, Chart.Element(impl, "e")).Single().Id;
-			OrderByDataFlowService service = new OrderByDataFlowService();
-			service.Initialize(impl, null);
-			service.OrderByDataFlow();
+			OrderTests.Order(impl);
 			Assert.Equal(4, table.Count);
 			CFCRemoveActionService remove = new CFCRemoveActionService();
 			remove.Initialize(impl, new long[] { nOther }, false, false);

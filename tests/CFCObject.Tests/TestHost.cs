@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using Example;
 using PELTELOR.ElreVia.CFCObject;
 using PELTELOR.ElreVia.CFCObject.PLCopenXML;
+using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Objects;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -25,6 +27,21 @@ namespace CFCObject.Tests
 			string stFile = Path.Combine(stDir, (stName ?? "PLC_PRG") + ".xml");
 			File.WriteAllText(stFile, stXml);
 			return Program.ImportChart(stFile, out pou);
+		}
+
+		/// <summary>Runs action with the host's compiler version set to version, then sets the version back.</summary>
+		public static void WithVersion(Version version, System.Action action)
+		{
+			Version old = Host.CompilerVersionManager.Version;
+			try
+			{
+				Host.CompilerVersionManager.Version = version;
+				action();
+			}
+			finally
+			{
+				Host.CompilerVersionManager.Version = old;
+			}
 		}
 	}
 }

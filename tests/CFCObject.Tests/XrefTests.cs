@@ -13,18 +13,8 @@ namespace CFCObject.Tests
 	public class XrefTests
 	{
 		/// <summary>A box XTON t1 with the input XIN connected, XPT open, the outputs XQ connected and XET open, and the parameter XPRE.</summary>
-		static readonly string Chart = "<CFC>"
-			+ "<inVariable localId=\"1\"><position x=\"1\" y=\"2\"/><connectionPointOut/><expression>go</expression></inVariable>"
-			+ "<connector localId=\"2\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"1\"/></connectionPointIn></connector>"
-			+ "<block localId=\"3\" typeName=\"XTON\" instanceName=\"t1\" executionOrderId=\"1\"><position x=\"5\" y=\"2\"/><inputVariables>"
-			+ "<variable formalParameter=\"XIN\"><connectionPointIn><connection refLocalId=\"2\"/></connectionPointIn></variable>"
-			+ "<variable formalParameter=\"XPT\"><connectionPointIn/></variable></inputVariables><inOutVariables/><outputVariables>"
-			+ "<variable formalParameter=\"XQ\"><connectionPointOut/></variable><variable formalParameter=\"XET\"><connectionPointOut/></variable></outputVariables>"
-			+ "<addData><data name=\"" + TestHost.DataNs + "cfccalltype\" handleUnknown=\"implementation\"><CallType>functionblock</CallType></data>"
-			+ "<data name=\"p\" handleUnknown=\"implementation\"><cfcBlockParameters><param identifier=\"XPRE\" value=\"5\"/></cfcBlockParameters></data></addData></block>"
-			+ "<connector localId=\"4\" name=\"\"><position x=\"0\" y=\"0\"/><connectionPointIn><connection refLocalId=\"3\" formalParameter=\"XQ\"/></connectionPointIn></connector>"
-			+ "<outVariable localId=\"5\" executionOrderId=\"2\"><position x=\"9\" y=\"2\"/><connectionPointIn><connection refLocalId=\"4\"/></connectionPointIn><expression>done</expression></outVariable>"
-			+ "</CFC>";
+		static readonly string[] s_chart = { Chart.In(1, "go", 1, 2), Chart.Con(2, 1), Chart.Parameter(Chart.Block(3, "XTON", "functionblock", 1, "t1", new[] { ("XIN", 2), ("XPT", 0) }, "XQ", "XET"), "XPRE", "5"),
+			Chart.Con(4, 3, "XQ"), Chart.Out(5, "done", 9, 2, 2, 4) };
 
 		static readonly Lazy<Signature> s_xton = new Lazy<Signature>(() =>
 		{
@@ -37,7 +27,7 @@ namespace CFCObject.Tests
 		static ICFCImplementationObject Import(out MetaObject pou)
 		{
 			_ = s_xton.Value;
-			return TestHost.Import(Chart, out pou, "Xref");
+			return Chart.Import("Xref", out pou, s_chart);
 		}
 
 		/// <summary>The nodes in this POU, as the IDE's search for the name in the project gets them.</summary>
