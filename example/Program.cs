@@ -64,7 +64,7 @@ namespace Example
 			if (s_started)
 				return;
 			s_started = true;
-			Project = Host.ObjectManager.CreateProject("Project");
+			Project = Host.ObjectManager.CreateProject();
 			Host.Engine.Projects.PrimaryProject = Project;
 			Application = Host.ObjectManager.AddObject(Project.Handle, Guid.Empty, "Application", new HostApplication());
 			foreach (Type type in typeof(CFCObjectServices).Assembly.GetTypes()

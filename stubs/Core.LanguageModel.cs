@@ -118,7 +118,6 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 	public interface IExprementPosition
 	{
 		long Position { get; }
-		short PositionOffset { get; }
 	}
 
 	/// <summary>Common base of expressions and statements; ToString() gives the ST text.</summary>
@@ -600,15 +599,6 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 		}
 
 		public long Position { get; }
-
-		public short PositionOffset
-		{
-			get
-			{
-				PositionHelper.SplitPosition(this.Position, out long _, out short nOffset);
-				return nOffset;
-			}
-		}
 	}
 
 	/// <summary>A node of the language model: a format and its parts, which ToString writes as ST text.</summary>

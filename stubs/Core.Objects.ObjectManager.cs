@@ -14,15 +14,12 @@ namespace PELTELOR.ElreVia.Core.Objects
 	{
 		internal readonly Dictionary<Guid, MetaObject> Objects = new Dictionary<Guid, MetaObject>();
 
-		internal Project(int nHandle, string stName)
+		internal Project(int nHandle)
 		{
 			this.Handle = nHandle;
-			this.Name = stName;
 		}
 
 		public int Handle { get; }
-
-		public string Name { get; }
 	}
 
 	/// <summary>Hands out 1, 2, 3, ...</summary>
@@ -118,9 +115,9 @@ namespace PELTELOR.ElreVia.Core.Objects
 
 		public event EventHandler<ObjectModifiedEventArgs> ObjectModified;
 
-		public Project CreateProject(string stName)
+		public Project CreateProject()
 		{
-			Project project = new Project(_projects.Count + 1, stName);
+			Project project = new Project(_projects.Count + 1);
 			_projects.Add(project.Handle, project);
 			return project;
 		}

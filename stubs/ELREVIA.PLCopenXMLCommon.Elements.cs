@@ -3,9 +3,10 @@
 // importer reads of it, writes itself with Dump(XmlWriter) under the TC6 element and attribute
 // names, and hands itself to the matching IImplementationPartFactory<T> overload. The elements
 // that CFC builds (block, inVariable, outVariable, label, jump, return, comment, connector,
-// vendorElement) write all they were built with; the others keep their XML as read and write it
-// back unchanged. The global class Action is the <action> element (global so that it wins over
-// System.Action where both namespaces are imported).
+// vendorElement) write all they were built with; the others that it reads keep their XML as read
+// and write it back unchanged. The LD and SFC elements are only named by the factory's overloads:
+// abstract, nothing makes them. The global class Action is the <action> element (global so that it
+// wins over System.Action where both namespaces are imported).
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -22,6 +23,8 @@ namespace ELREVIA.PLCopenXMLCommon
 		private readonly string _documentation;
 		private readonly string _globalId;
 		protected readonly ulong _executionOrderId;
+
+		protected GraphicalObjectBase() { }
 
 		protected GraphicalObjectBase(Position position, AddData addData, string documentation, ulong localId, double width, double height, string globalId, ulong executionOrderId)
 		{
@@ -234,11 +237,10 @@ namespace ELREVIA.PLCopenXMLCommon
 		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
 	}
 
-	/// <summary>&lt;inVariable negated edge storage executionOrderId&gt;: connectionPointOut, expression.</summary>
+	/// <summary>&lt;inVariable negated storage executionOrderId&gt;: connectionPointOut, expression.</summary>
 	public class InVariable : GraphicalObjectBase
 	{
 		private readonly ConnectionPointOut _out;
-		private readonly EdgeModifier _edge;
 		private readonly StorageModifier _storage;
 
 		public InVariable(Position position, AddData addData, string documentation, ulong localId, double width, double height, string globalId, ulong executionOrderId,
@@ -248,7 +250,6 @@ namespace ELREVIA.PLCopenXMLCommon
 			_out = connectionPointOut;
 			Expression = expression;
 			Negated = negated;
-			_edge = edge;
 			_storage = storage;
 		}
 
@@ -265,7 +266,7 @@ namespace ELREVIA.PLCopenXMLCommon
 
 		protected override string Tag => "inVariable";
 
-		protected override void DumpAttributes(XmlWriter writer) => Xml.Modifiers(writer, Negated, _edge, _storage);
+		protected override void DumpAttributes(XmlWriter writer) => Xml.Modifiers(writer, Negated, _storage);
 
 		protected override void DumpParts(XmlWriter writer)
 		{
@@ -276,10 +277,9 @@ namespace ELREVIA.PLCopenXMLCommon
 		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
 	}
 
-	/// <summary>&lt;outVariable negated edge storage executionOrderId&gt;: connectionPointIn, expression.</summary>
+	/// <summary>&lt;outVariable negated storage executionOrderId&gt;: connectionPointIn, expression.</summary>
 	public class OutVariable : GraphicalObjectBase
 	{
-		private readonly EdgeModifier _edge;
 
 		public OutVariable(Position position, AddData addData, string documentation, ulong localId, double width, double height, string globalId, ulong executionOrderId,
 			ConnectionPointIn connectionPointIn, string expression, bool negated, EdgeModifier edge, StorageModifier storage)
@@ -288,7 +288,6 @@ namespace ELREVIA.PLCopenXMLCommon
 			ConnectionPointIn = connectionPointIn;
 			Expression = expression;
 			Negated = negated;
-			_edge = edge;
 			Storage = storage;
 		}
 
@@ -311,7 +310,7 @@ namespace ELREVIA.PLCopenXMLCommon
 
 		protected override string Tag => "outVariable";
 
-		protected override void DumpAttributes(XmlWriter writer) => Xml.Modifiers(writer, Negated, _edge, Storage);
+		protected override void DumpAttributes(XmlWriter writer) => Xml.Modifiers(writer, Negated, Storage);
 
 		protected override void DumpParts(XmlWriter writer)
 		{
@@ -505,72 +504,32 @@ namespace ELREVIA.PLCopenXMLCommon
 	}
 
 	/// <summary>&lt;coil&gt; (LD).</summary>
-	public class Coil : KeptObjectBase
-	{
-		public Coil(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class Coil : GraphicalObjectBase { }
 
 	/// <summary>&lt;contact&gt; (LD).</summary>
-	public class Contact : KeptObjectBase
-	{
-		public Contact(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class Contact : GraphicalObjectBase { }
 
 	/// <summary>&lt;leftPowerRail&gt; (LD).</summary>
-	public class LeftPowerRail : KeptObjectBase
-	{
-		public LeftPowerRail(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class LeftPowerRail : GraphicalObjectBase { }
 
 	/// <summary>&lt;rightPowerRail&gt; (LD).</summary>
-	public class RightPowerRail : KeptObjectBase
-	{
-		public RightPowerRail(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class RightPowerRail : GraphicalObjectBase { }
 
 	/// <summary>&lt;step&gt; (SFC).</summary>
-	public class Step : KeptObjectBase
-	{
-		public Step(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class Step : GraphicalObjectBase { }
 
 	/// <summary>&lt;jumpStep&gt; (SFC).</summary>
-	public class JumpStep : KeptObjectBase
-	{
-		public JumpStep(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class JumpStep : GraphicalObjectBase { }
 
 	/// <summary>&lt;transition&gt; (SFC).</summary>
-	public class Transition : KeptObjectBase
-	{
-		public Transition(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class Transition : GraphicalObjectBase { }
 
 	/// <summary>&lt;selectionDivergence&gt; or &lt;simultaneousDivergence&gt; (SFC).</summary>
-	public class Divergence : KeptObjectBase
-	{
-		public Divergence(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class Divergence : GraphicalObjectBase { }
 
 	/// <summary>&lt;selectionConvergence&gt; or &lt;simultaneousConvergence&gt; (SFC).</summary>
-	public class Convergence : KeptObjectBase
-	{
-		public Convergence(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-		public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-	}
+	public abstract class Convergence : GraphicalObjectBase { }
 }
 
 /// <summary>&lt;action&gt; of an action block (SFC).</summary>
-public class Action : ELREVIA.PLCopenXMLCommon.KeptObjectBase
-{
-	public Action(XmlElement element, IPLCopenXMLImportReporter reporter, bool bIgnoreAddData) : base(element, reporter, bIgnoreAddData) { }
-	public override T CreateImplementationPart<T>(IImplementationPartFactory<T> factory) => factory.CreateImplementationPart(this);
-}
+public abstract class Action : ELREVIA.PLCopenXMLCommon.GraphicalObjectBase { }

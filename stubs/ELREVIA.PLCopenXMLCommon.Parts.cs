@@ -1,6 +1,6 @@
 // Stand-in for the host IDE's PLCopen XML object model (ELREVIA.PLCopenXMLCommon), part 1 of 2.
 // Here: the pieces the body elements are made of (position, connection points and connections,
-// box variables, addData with its data blocks, edge and storage modifiers). Each writes itself
+// box variables, addData with its data blocks, storage modifiers). Each writes itself
 // with its PLCopen TC6 element and attribute names; read from its XML element, it takes what the
 // plug-in's importer reads of it. A missing number reads as 0; malformed XML is not reported.
 using System;
@@ -10,11 +10,10 @@ using System.Xml;
 
 namespace ELREVIA.PLCopenXMLCommon
 {
+	/// <summary>The plug-in sets no edge; the constructors that take one ignore it.</summary>
 	public enum EdgeModifier
 	{
-		None,
-		Rising,
-		Falling
+		None
 	}
 
 	public enum StorageModifier
@@ -27,7 +26,6 @@ namespace ELREVIA.PLCopenXMLCommon
 	/// <summary>The body language that the elements belong to; elements look at each other through it.</summary>
 	public interface IGraphicalLanguage
 	{
-		GraphicalObjectBase this[ulong nLocalId] { get; }
 		IEnumerable<GraphicalObjectBase> GetAllObjects();
 	}
 
@@ -206,27 +204,25 @@ namespace ELREVIA.PLCopenXMLCommon
 	}
 
 	/// <summary>
-	/// &lt;variable formalParameter negated edge storage hidden&gt; of a block's inputVariables,
+	/// &lt;variable formalParameter negated storage hidden&gt; of a block's inputVariables,
 	/// inOutVariables or outputVariables, with its connection points and addData.
 	/// </summary>
 	public abstract class AbstractBoxVariable
 	{
 		private readonly AddData _addData;
-		private readonly EdgeModifier _edge;
 		private readonly bool _bHidden;
 
-		protected AbstractBoxVariable(AddData addData, string formalParameter, bool negated, EdgeModifier edge, StorageModifier storage, bool bHidden)
+		protected AbstractBoxVariable(AddData addData, string formalParameter, bool negated, StorageModifier storage, bool bHidden)
 		{
 			_addData = addData;
 			FormalParameter = formalParameter;
 			Negated = negated;
-			_edge = edge;
 			Storage = storage;
 			_bHidden = bHidden;
 		}
 
 		protected AbstractBoxVariable(XmlElement e)
-			: this(null, e.GetAttribute("formalParameter"), Xml.Flag(e, "negated"), EdgeModifier.None, Xml.Storage(e), false)
+			: this(null, e.GetAttribute("formalParameter"), Xml.Flag(e, "negated"), Xml.Storage(e), false)
 		{
 		}
 
@@ -242,7 +238,7 @@ namespace ELREVIA.PLCopenXMLCommon
 		{
 			writer.WriteStartElement("variable");
 			writer.WriteAttributeString("formalParameter", FormalParameter ?? string.Empty);
-			Xml.Modifiers(writer, Negated, _edge, Storage);
+			Xml.Modifiers(writer, Negated, Storage);
 			if (_bHidden)
 				writer.WriteAttributeString("hidden", "true");
 			DumpConnectionPoints(writer);
@@ -254,7 +250,7 @@ namespace ELREVIA.PLCopenXMLCommon
 	public class BoxInputVariable : AbstractBoxVariable
 	{
 		public BoxInputVariable(AddData addData, string formalParameter, bool negated, EdgeModifier edge, StorageModifier storage, bool bHidden, ConnectionPointIn connectionPointIn)
-			: base(addData, formalParameter, negated, edge, storage, bHidden)
+			: base(addData, formalParameter, negated, storage, bHidden)
 		{
 			ConnectionPointIn = connectionPointIn;
 		}
@@ -277,7 +273,7 @@ namespace ELREVIA.PLCopenXMLCommon
 
 		public BoxInOutVariable(AddData addData, string formalParameter, bool negated, EdgeModifier edge, StorageModifier storage, bool bHidden,
 			ConnectionPointIn connectionPointIn, ConnectionPointOut connectionPointOut)
-			: base(addData, formalParameter, negated, edge, storage, bHidden)
+			: base(addData, formalParameter, negated, storage, bHidden)
 		{
 			ConnectionPointIn = connectionPointIn;
 			_out = connectionPointOut;
@@ -302,7 +298,7 @@ namespace ELREVIA.PLCopenXMLCommon
 	public class BoxOutputVariable : AbstractBoxVariable
 	{
 		public BoxOutputVariable(AddData addData, string formalParameter, bool negated, EdgeModifier edge, StorageModifier storage, bool bHidden, ConnectionPointOut connectionPointOut)
-			: base(addData, formalParameter, negated, edge, storage, bHidden)
+			: base(addData, formalParameter, negated, storage, bHidden)
 		{
 			ConnectionPointOut = connectionPointOut;
 		}
@@ -430,13 +426,11 @@ namespace ELREVIA.PLCopenXMLCommon
 				writer.WriteAttributeString(stName, stValue);
 		}
 
-		/// <summary>negated, edge and storage, each only when it differs from the TC6 default.</summary>
-		internal static void Modifiers(XmlWriter writer, bool negated, EdgeModifier edge, StorageModifier storage)
+		/// <summary>negated and storage, each only when it differs from the TC6 default.</summary>
+		internal static void Modifiers(XmlWriter writer, bool negated, StorageModifier storage)
 		{
 			if (negated)
 				writer.WriteAttributeString("negated", "true");
-			if (edge != EdgeModifier.None)
-				writer.WriteAttributeString("edge", edge.ToString().ToLowerInvariant());
 			if (storage != StorageModifier.None)
 				writer.WriteAttributeString("storage", storage.ToString().ToLowerInvariant());
 		}

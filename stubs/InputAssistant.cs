@@ -2,10 +2,8 @@
 // the completion list and "F2" dialog, which ask an editor's items (the clients) for the categories that help to
 // fill them. The plug-in uses the host's categories and implements its own. Here: those interfaces, the category
 // flags, and the seven host categories as plain data: the name and flags each starts with, and the settings the
-// plug-in makes. Only the host lists their items: GetItems throws here.
+// plug-in makes. They list no items.
 using System;
-using System.Collections.Generic;
-using System.Drawing;
 using PELTELOR.ElreVia.Core.LanguageModel;
 
 namespace PELTELOR.ElreVia.InputAssistant
@@ -21,18 +19,10 @@ namespace PELTELOR.ElreVia.InputAssistant
 	public interface IInputAssistantItem
 	{
 		string Name { get; }
-		string QualifiedName { get; }
-		string Type { get; }
-		string Comment { get; }
-		string HtmlDocumentation { get; }
-		Icon Icon { get; }
-		IInputAssistantItem[] GetItems();
-		void AddIntelliSenseItems(string stAccessPath, Dictionary<string, IInputAssistantItem> items);
 	}
 
 	public interface IInputAssistantItem2 : IInputAssistantItem
 	{
-		bool Selectable { get; }
 	}
 
 	/// <summary>An item of an editor that the input assistant asks for the categories that help to fill it.</summary>
@@ -44,8 +34,6 @@ namespace PELTELOR.ElreVia.InputAssistant
 	public interface IInputAssistantCategory
 	{
 		string Name { get; set; }
-		bool EnableStructuredView { get; }
-		IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid);
 	}
 
 	public interface IInputAssistantCategory2 : IInputAssistantCategory
@@ -99,16 +87,12 @@ namespace PELTELOR.ElreVia.InputAssistant
 
 		public string Name { get; set; }
 
-		public bool EnableStructuredView { get; }
-
 		public CategoryFlags Flags { get; private set; }
 
 		public void SetFlag(CategoryFlags flag, bool bValue)
 		{
 			Flags = bValue ? Flags | flag : Flags & ~flag;
 		}
-
-		public IInputAssistantItem[] GetItems(bool bStructuredView, int nProjectHandle, Guid objectGuid) => throw new NotSupportedException();
 	}
 
 	public class StructuredTypesInputAssistantCategory : InputAssistantCategory, IStructuredTypesInputAssistantCategory

@@ -4,7 +4,6 @@
 // interfaces and enums the plug-in uses; the service makes source positions, access infos and nodes as plain
 // data, and the utilities judge whether an expression of the language model has side effects.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using PELTELOR.ElreVia.Core.LanguageModel;
@@ -72,8 +71,6 @@ namespace PELTELOR.ElreVia.LanguageModelUtilities
 	/// <summary>Implemented by the plug-in: cross references the host's own search does not see.</summary>
 	public interface IAdditionalCrossReferenceProvider
 	{
-		IEnumerable<ICrossReferenceNode> GetAdditionalCrossReferences(string stName, Guid guidObject, CrossRefSearchType searchType, CrossRefOccurence occurence, CrossReferenceMatchType matchType, Guid guidApplication);
-		IEnumerable<ICrossReferenceNode> GetAdditionalCrossReferences(Regex regex, Guid guidObject, CrossRefSearchType searchType, CrossRefOccurence occurence, CrossReferenceMatchType matchType, Guid guidApplication);
 	}
 
 	public interface ICrossReferenceService2

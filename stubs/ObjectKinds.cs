@@ -4,7 +4,6 @@
 // host adds to a project with ObjectManager.AddObject; a POU gives the compiler its language model
 // (its declaration, then what its implementation contributes).
 using System;
-using System.Drawing;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
 
@@ -21,10 +20,6 @@ namespace PELTELOR.ElreVia.ImplementationObject
 		string Name { get; }
 
 		string Description { get; }
-
-		Icon SmallIcon { get; }
-
-		Icon LargeIcon { get; }
 
 		bool IsAvailable { get; }
 

@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using ELREVIA.PLCopenXMLCommon;
-using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.ImplementationObject;
 
 namespace PELTELOR.ElreVia.PLCopenXML
 {
@@ -41,15 +39,11 @@ namespace PELTELOR.ElreVia.PLCopenXML
 	/// <summary>Writes the body of a POU's implementation into the exported file.</summary>
 	public interface IPLCopenXMLBodyExporter
 	{
-		bool CanExportBody(int projectHandle, Guid objectGuid, IImplementationObject implObj);
-		bool ExportBody(XmlWriter writer, int projectHandle, Guid objectGuid, IImplementationObject implObj, IPLCopenXMLExportReporter reporter);
 	}
 
 	/// <summary>Builds a POU's implementation from a body element of the imported file.</summary>
 	public interface IPLCopenXMLBodyImporter
 	{
-		bool CanImportBody(XmlElement element, IObject owningObject);
-		IImplementationObject ImportBody(XmlElement element, IObject owningObject, IPLCopenXMLImportReporter reporter);
 	}
 
 	/// <summary>
@@ -58,28 +52,18 @@ namespace PELTELOR.ElreVia.PLCopenXML
 	/// </summary>
 	public interface IImplementationPartFactory<T>
 	{
-		T CreateImplementationPart(global::Action action);
 		T CreateImplementationPart(ActionBlock actionBlock);
 		T CreateImplementationPart(Block block);
-		T CreateImplementationPart(Coil coil);
 		T CreateImplementationPart(Comment comment);
 		T CreateImplementationPart(Connector connector);
-		T CreateImplementationPart(Contact contact);
 		T CreateImplementationPart(Continuation continuation);
-		T CreateImplementationPart(Convergence convergence);
-		T CreateImplementationPart(Divergence divergence);
 		T CreateImplementationPart(Error error);
 		T CreateImplementationPart(InOutVariable inOutVariable);
 		T CreateImplementationPart(InVariable inVariable);
 		T CreateImplementationPart(Jump jump);
-		T CreateImplementationPart(JumpStep jumpStep);
 		T CreateImplementationPart(Label label);
-		T CreateImplementationPart(LeftPowerRail leftPowerRail);
 		T CreateImplementationPart(OutVariable outVariable);
 		T CreateImplementationPart(Return ret);
-		T CreateImplementationPart(RightPowerRail rightPowerRail);
-		T CreateImplementationPart(Step step);
-		T CreateImplementationPart(Transition transition);
 		T CreateImplementationPart(VendorElement vendorElement);
 	}
 

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PELTELOR.ElreVia.Core.Objects;
 
 namespace PELTELOR.ElreVia.ProjectCompare
 {
@@ -27,14 +26,11 @@ namespace PELTELOR.ElreVia.ProjectCompare
 	public interface IDiffComparer
 	{
 		bool Equals(object leftItem, object rightItem, bool bIgnoreWhitespace, bool bIgnoreComments, bool bIgnoreProperties);
-		int GetHashCode(object item, bool bIgnoreWhitespace, bool bIgnoreComments, bool bIgnoreProperties);
 	}
 
 	/// <summary>Implemented by the plug-in: compares embedded objects of the types it accepts.</summary>
 	public interface IEmbeddedObjectComparer
 	{
-		bool AcceptsObjectType(Type embeddedObjectType);
-		bool CheckEquality(IEmbeddedObject left, IEmbeddedObject right, bool bIgnoreWhitespace, bool bIgnoreComments, bool bIgnoreProperties);
 	}
 
 	public interface IDiffItem

@@ -24,7 +24,5 @@ namespace PELTELOR.ElreVia.BuildCommands
 	public interface IBuildCleanupProvider
 	{
 		void Clean(Guid applicationGuid);
-
-		void CleanAll();
 	}
 }

@@ -63,7 +63,7 @@ namespace CFCObject.Tests
 			impl.Items.Add(new CFCSourceConnectionMark());
 			ICFCImplementationObject clone = (ICFCImplementationObject)impl.Clone();
 			Assert.Equal(impl.Items.Cast<ICFCItem>().Select(i => i.Id), clone.Items.Cast<ICFCItem>().Select(i => i.Id));
-			foreach (ICFCItem item in impl.Items)
+			foreach (ICFCItem item in impl.Items.Cast<ICFCItem>().Concat(impl.Items.OfType<ICFCElement>().SelectMany(e => e.Inputs.Cast<ICFCItem>().Concat(e.Outputs.Cast<ICFCItem>()).Concat(e.Texts.Cast<ICFCItem>()))))
 			{
 				Assert.Equal(item, clone.Find(item.Id));
 				Assert.NotSame(item, clone.Find(item.Id));

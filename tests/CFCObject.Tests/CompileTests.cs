@@ -95,14 +95,14 @@ namespace CFCObject.Tests
 		[Fact]
 		public void JumpsLabelsMarksComposerAndSelectorGiveTheirStatements()
 		{
-			string[] statements = Compile("Shapes", out _, out string[] declarations,
+			string[] statements = Compile("Shapes", out ICFCImplementationObject impl, out string[] declarations,
 				Chart.In(1, "x", 1, 1), Chart.Con(2, 1), $"<jump localId='3' label='L1' executionOrderId='1'><position x='5' y='1'/><connectionPointIn><connection refLocalId='2'/></connectionPointIn></jump>",
 				Chart.In(4, "y", 1, 2), Chart.Con(5, 4), $"<return localId='6' executionOrderId='2'><position x='5' y='2'/><connectionPointIn><connection refLocalId='5'/></connectionPointIn></return>",
 				"<label localId='7' label='L1' executionOrderId='3'><position x='1' y='3'/></label>",
 				Chart.In(8, "s", 1, 4), Chart.Con(9, 8), Chart.Mark(10, "M", 5, 4, 9), Chart.Mark(11, "m", 7, 4, 0), Chart.Con(12, 11), Chart.Out(13, "d", 9, 4, 4, 12),
 				Chart.In(14, "pt", 1, 5), Chart.Con(15, 14), Vendor(16, "selector", "POINT", 0, Chart.Inputs(("POINT", 15)) + Chart.Outputs("X", "Y")), Chart.Con(17, 16, "X"), Chart.Con(18, 16, "Y"),
 				Vendor(19, "composer", "POINT", 5, Chart.Inputs(("X", 17), ("Y", 18)) + Chart.Outputs("POINT")), Chart.Con(20, 19), Chart.Out(21, "p", 9, 5, 6, 20));
-			string stVar = declarations.Single().Split(' ')[3].TrimEnd(':');
+			string stVar = "Shapes__ImpVar__" + Id(impl.Items.OfType<CFCComposerElement>().Single().Outputs[0]);
 			Assert.Equal(new[] { "VAR_TEMP {attribute 'hide'} " + stVar + ": POINT; END_VAR" }, declarations);
 			Assert.Equal(new[]
 			{
@@ -161,7 +161,6 @@ namespace CFCObject.Tests
 			Statement assignment = Leaves(statements).Single();
 			Assert.Equal("c := a;", assignment.ToString());
 			Assert.Equal($"position {c.Id} (Page)", impl.GetPositionText(assignment.Position.Position));
-			Assert.Equal($"input {a.Id}", impl.GetPositionText(PositionHelper.CombinePosition(Id(a.Texts[0]), 1)));
 		}
 
 		static IEnumerable<Statement> Leaves(IStatement statement) => statement is SequenceStatement sequence ? sequence.Statements.SelectMany(Leaves) : new[] { (Statement)statement };

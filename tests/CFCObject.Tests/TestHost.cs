@@ -26,7 +26,14 @@ namespace CFCObject.Tests
 			Directory.CreateDirectory(stDir);
 			string stFile = Path.Combine(stDir, (stName ?? "PLC_PRG") + ".xml");
 			File.WriteAllText(stFile, stXml);
-			return Program.ImportChart(stFile, out pou);
+			try
+			{
+				return Program.ImportChart(stFile, out pou);
+			}
+			finally
+			{
+				Directory.Delete(stDir, true);
+			}
 		}
 
 		/// <summary>Runs action with the host's compiler version set to version, then sets the version back.</summary>

@@ -97,7 +97,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// </summary>
 		public override string Statements
 		{
-			get { return GetStatementText(false); }
+			get { return GetStatementText(); }
 		}
 
 		/// <summary>
@@ -151,13 +151,7 @@ namespace PELTELOR.ElreVia.CFCObject
 			return assignment;
 		}
 
-		/// <summary>
-		/// Returns the statement like <see cref="Statements"/> but without error infos.
-		/// </summary>
-		public override string StatementsNoErrors
-		{
-			get { return GetStatementText(true); }
-		}
+		public override string StatementsNoErrors { get { return null; } }
 
 		public override string FullStatementsNotImplicit { get { return null; } }
 
@@ -192,18 +186,13 @@ namespace PELTELOR.ElreVia.CFCObject
 		}
 
 		/// <summary>
-		/// Builds the text statement. Without errors an open input reads as a fixed word and no
-		/// error pragma or position pragma is added.
+		/// Builds the text statement with its position pragma, or the error pragma.
 		/// </summary>
-		private string GetStatementText(bool bNoErrors)
+		private string GetStatementText()
 		{
 			string strError;
 			ICFCConnection connection;
-			if (bNoErrors)
-			{
-				connection = GetInputConnection(0);
-			}
-			else if (!GetUniqueCFCConnection(0, out connection, out strError))
+			if (!GetUniqueCFCConnection(0, out connection, out strError))
 			{
 				return PositionPragma + GetErrorPragma(strError);
 			}
@@ -220,13 +209,11 @@ namespace PELTELOR.ElreVia.CFCObject
 
 			if (strInput == null)
 			{
-				if (!bNoErrors)
-					return PositionPragma + GetErrorPragma(string.Format(Strings.ExpressionExpectedAtTheInputOfTheOutput, Name));
-				strInput = "ExpressionExpectedAtTheInputOfTheOutput";
+				return PositionPragma + GetErrorPragma(string.Format(Strings.ExpressionExpectedAtTheInputOfTheOutput, Name));
 			}
 
 			SetResetRef setResetRef = SetResetRef;
-			if (setResetRef == SetResetRef.Ref && Input.Negated && !bNoErrors)
+			if (setResetRef == SetResetRef.Ref && Input.Negated)
 			{
 				return PositionPragma + GetErrorPragma(Strings.RefAssignNotSupported);
 			}
@@ -256,7 +243,7 @@ namespace PELTELOR.ElreVia.CFCObject
 				strStatement = "IF " + enabledSource.GetExpression(0) + " THEN " + strStatement + " END_IF";
 			}
 
-			return bNoErrors ? strStatement : PositionPragma + strStatement + " ";
+			return PositionPragma + strStatement + " ";
 		}
 
 		/// <summary>

@@ -1,20 +1,3 @@
-// Where the code uses two names for one value, both names are declared with the same value
-// (checked against how import sets a value and how export and compile read it):
-// - KindOfCall.FunctionBlock = Instance and FunctionBlockAction = InstanceAction: the import sets the
-//   former for "functionblock(action)", export writes them back, the box compiles the latter.
-// - KindOfCall.BaseMethodCall = Base: the import sets BaseMethodCall for "base", export writes "base" for Base.
-// - KindOfCall.FunctionCall = Function: cross references skip function calls by that name.
-// - KindOfCall.FB = Instance, Prg = Program: CFCConnection.GetTextAt names the instance and program calls
-//   so. Property, AssignmentKind (source mark), Neutral (sink mark) and FunctionVariableCall (jump,
-//   label, return) are kinds of their own; Action and LocalAction differ (one switch holds both).
-// - PageArea.LeftMargin = Left, RightMargin = Right: the import sets the former, export reads the latter.
-// - PinDirection.In = Input, Out = Output: pins report the long names, remove reads the short ones.
-//   VariableOutput = InOut: remove takes such a pin from Inputs, where the in/out pins are kept.
-// - ProcessValueAccess.Value = BetweenReadAndWrite: the text path of a source mark needs both for one
-//   pin, the structured path only Value. Read = ReadOnly: both report an input read as it is.
-//   Full (the pin's default) and Reference differ.
-// SetReset shares the values of SetResetRef.None, Set and Reset: the pins cast between the two.
-
 namespace PELTELOR.ElreVia.CFCObject
 {
 	/// <summary>
@@ -25,18 +8,38 @@ namespace PELTELOR.ElreVia.CFCObject
 		None,
 		Operator,
 		Function,
+		/// <summary>
+		/// Function, as the cross references name the function calls they skip.
+		/// </summary>
 		FunctionCall = Function,
 		Instance,
+		/// <summary>
+		/// Instance, as the import sets it for "functionblock" and export writes it back; the box
+		/// compiles it as Instance.
+		/// </summary>
 		FunctionBlock = Instance,
+		/// <summary>
+		/// Instance, as CFCConnection.GetTextAt names an instance call.
+		/// </summary>
 		FB = Instance,
 		Program,
+		/// <summary>
+		/// Program, as CFCConnection.GetTextAt names a program call.
+		/// </summary>
 		Prg = Program,
 		Action,
 		InstanceAction,
+		/// <summary>
+		/// InstanceAction, as the import sets it for "functionblockaction" and export writes it
+		/// back; the box compiles it as InstanceAction.
+		/// </summary>
 		FunctionBlockAction = InstanceAction,
 		ProgramAction,
 		Method,
 		BaseMethodCall,
+		/// <summary>
+		/// BaseMethodCall, which the import sets for "base", as export names it to write "base".
+		/// </summary>
 		Base = BaseMethodCall,
 		Property,
 		LocalAction,
@@ -52,15 +55,25 @@ namespace PELTELOR.ElreVia.CFCObject
 	public enum PinDirection
 	{
 		Input,
+		/// <summary>
+		/// Input, as the remove action reads it.
+		/// </summary>
 		In = Input,
 		Output,
+		/// <summary>
+		/// Output, as the remove action reads it.
+		/// </summary>
 		Out = Output,
 		InOut,
+		/// <summary>
+		/// InOut, as the remove action reads it: such a pin is kept in Inputs.
+		/// </summary>
 		VariableOutput = InOut
 	}
 
 	/// <summary>
-	/// The set/reset flag of an input pin (S or R).
+	/// The set/reset flag of an input pin (S or R): the values of SetResetRef, as the pins cast
+	/// between the two.
 	/// </summary>
 	public enum SetReset
 	{
@@ -88,8 +101,15 @@ namespace PELTELOR.ElreVia.CFCObject
 	{
 		Full,
 		Read,
+		/// <summary>
+		/// Read: both report an input read as it is.
+		/// </summary>
 		ReadOnly = Read,
 		BetweenReadAndWrite,
+		/// <summary>
+		/// BetweenReadAndWrite: the text path of a source mark tests both for one pin, the
+		/// structured path only Value.
+		/// </summary>
 		Value = BetweenReadAndWrite,
 		Reference
 	}
@@ -103,8 +123,14 @@ namespace PELTELOR.ElreVia.CFCObject
 		ContentLeft,
 		ContentRight,
 		LeftMargin,
+		/// <summary>
+		/// LeftMargin, the import's value, as export reads it.
+		/// </summary>
 		Left = LeftMargin,
 		RightMargin,
+		/// <summary>
+		/// RightMargin, the import's value, as export reads it.
+		/// </summary>
 		Right = RightMargin
 	}
 
