@@ -14,10 +14,10 @@ namespace Example
 		/// `values FILE TYPE MEMBER`: the host knows a function block TYPE whose BOOL MEMBER carries
 		/// the attribute ProcessValue, and the variables that the file declares for the chart's POU.
 		/// The online editor asks each connection for its boolean process value; the editor shows
-		/// each input pin with its defined input value (reading it takes the process value member of
-		/// the type that feeds the pin) and builds its expression from the one that the pin's
-		/// connection delivers. Prints one line a connection, then one a pin that has a defined input
-		/// value.
+		/// each input pin with its defined input value (set in the editor; reading it takes the
+		/// spelling of the process value member of the type that feeds the pin) and builds its
+		/// expression from the one that the pin's connection delivers. Prints one line a connection,
+		/// then one a pin that has a defined input value.
 		/// </summary>
 		static void Command_values(string[] args)
 		{

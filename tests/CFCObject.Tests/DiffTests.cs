@@ -76,6 +76,15 @@ namespace CFCObject.Tests
 			}
 			Assert.Equal(AcceptState.Accept, diff.GetAcceptState(nPageRow));
 			Assert.True(((ICFCModification)merged.Find(nPage)).Accepted);
+
+			// A page on the left alone: accepting all of its rows accepts the page.
+			left = TestHost.Import(Pages("Second", "e"), out _, "Pages");
+			right = TestHost.Import("<CFC page-oriented='true'>" + Chart.Page(100, "First", 800, 600, 10, 0) + In(1, "a", 10, OnPage(100)) + Chart.Con(2, 1) + Out(3, 0, 2, "c", OnPage(100)) + "</CFC>", out _, "Pages");
+			diff = Diff(left, right);
+			merged = diff.VirtualLeftCFCImplementationObject;
+			foreach (int r in Rows(diff).Where(r => diff.GetDiffState(r) == DiffState.LeftOnly))
+				diff.SetAcceptState(r, AcceptState.Accept, merged);
+			Assert.True(((ICFCModification)merged.Find(left.Items.OfType<ICFCPage>().Last().Id)).Accepted);
 		}
 
 		[Fact]

@@ -43,21 +43,21 @@ namespace CFCObject.Tests
 		}
 
 		/// <summary>
-		/// An unconnected input goes with its text while the box keeps its minimum of inputs; a
-		/// connected one stays and loses its connection.
+		/// An unconnected input goes with its text while the box keeps its minimum of inputs, counted
+		/// for each box; a connected one stays and loses its connection.
 		/// </summary>
 		[Fact]
 		public void RemovingPinsKeepsTheMinimumAndTakesConnectionsOfConnectedOnes()
 		{
-			ICFCImplementationObject impl = Chart.Import("EditPins", Chart.In(1, "a", 1, 2), Chart.Box(5, "ADD", 5, 2, 1, 3, 0, 0), Chart.Box(6, "MUL", 5, 8, 2, 0, 0), Chart.Con(3, 1));
+			ICFCImplementationObject impl = Chart.Import("EditPins", Chart.In(1, "a", 1, 2), Chart.Box(5, "ADD", 5, 2, 1, 3, 0, 0), Chart.Box(6, "MUL", 5, 8, 2, 0, 0, 0), Chart.Con(3, 1));
 			ICFCElement add = Chart.Element(impl, "ADD");
 			ICFCElement mul = Chart.Element(impl, "MUL");
 			ICFCItem third = add.Inputs[2];
 			long nThirdText = add.Texts[2].Id;
 			long nConnection = impl.Items.OfType<ICFCConnection>().Single().Id;
 			CFCRemoveActionService remove = new CFCRemoveActionService();
-			remove.Initialize(impl, new long[] { third.Id, add.Inputs[0].Id, mul.Inputs[1].Id }, true, false);
-			Assert.Equal(new[] { nConnection, third.Id, nThirdText }.OrderBy(n => n), ((long[])remove.Redo(impl)).OrderBy(n => n));
+			remove.Initialize(impl, new long[] { third.Id, add.Inputs[0].Id, mul.Inputs[2].Id, mul.Inputs[1].Id }, true, false);
+			Assert.Equal(new[] { nConnection, third.Id, nThirdText, mul.Inputs[2].Id, mul.Texts[2].Id }.OrderBy(n => n), ((long[])remove.Redo(impl)).OrderBy(n => n));
 			Assert.Equal(2, add.Inputs.Count);
 			Assert.Equal(2 + 1 + 2, add.Texts.Count);
 			Assert.Equal(2, mul.Inputs.Count);
@@ -88,17 +88,20 @@ namespace CFCObject.Tests
 			Assert.Equal(connection.Id, impl.Items[0].Id);
 		}
 
-		/// <summary>Rows: a (1,2) and ADD (5,2), then b (1,4); c (10,2, unconnected) is taken out and put back elsewhere.</summary>
+		/// <summary>
+		/// Rows: a (1,2) and ADD (5,2), then d (8,4) and b (1,4); c (10,2, unconnected) is taken out
+		/// and put back elsewhere. Of a row below, the leftmost element is taken.
+		/// </summary>
 		[Theory]
-		[InlineData(3, 2, "a c ADD b")]
-		[InlineData(3, 3, "a ADD c b")]
-		[InlineData(3, 9, "a ADD b c")]
+		[InlineData(3, 2, "a c ADD d b")]
+		[InlineData(3, 3, "a ADD d c b")]
+		[InlineData(3, 9, "a ADD d b c")]
 		public void TopologicalInsertGoesBeforeTheNearestElementRightOrBelow(int x, int y, string stExpected)
 		{
-			ICFCImplementationObject impl = Chart.Import("EditInsert" + x + y, Chart.In(1, "a", 1, 2, 1), Chart.Box(5, "ADD", 5, 2, 2, 0, 0), Chart.In(2, "b", 1, 4, 3), Chart.Out(9, "c", 10, 2, 4, 5));
+			ICFCImplementationObject impl = Chart.Import("EditInsert" + x + y, Chart.In(1, "a", 1, 2, 1), Chart.Box(5, "ADD", 5, 2, 2, 0, 0), Chart.In(7, "d", 8, 4, 3), Chart.In(2, "b", 1, 4, 4), Chart.Out(9, "c", 10, 2, 5, 5));
 			ICFCElement c = Chart.Element(impl, "c");
 			impl.Items.Remove(c);
-			Assert.Equal("a ADD b", Chart.Names(impl));
+			Assert.Equal("a ADD d b", Chart.Names(impl));
 			c.Bounds = new Rectangle(x, y, 2, 1);
 			new CFCTopologicalInsertActionService().Redo(impl, c, false, false, null);
 			Assert.Equal(stExpected, Chart.Names(impl));

@@ -43,6 +43,12 @@ namespace CFCObject.Tests
 			Assert.Equal("1.5", ((ICFCParameter)Program.StoredChart(pou).Find(kp.Id)).Value);
 			Assert.Empty(StoredBox(pou).PreparedParameters);
 			Assert.DoesNotContain(pou.ObjectGuid, Handler.ObjectsWithPendingPreparedParameters);
+
+			// Saved with no logout before it, so the box has no prepared parameters.
+			kp = Kp("ParamsNoLogout", out pou);
+			Prepare(pou, kp, 2.5);
+			Handler.SavePreparedParameters();
+			Assert.Equal("2.5", ((ICFCParameter)Program.StoredChart(pou).Find(kp.Id)).Value);
 		}
 
 		[Fact]

@@ -63,8 +63,13 @@ namespace CFCObject.Tests
 			ICFCImplementationObject impl = Import("PvJob", out _, new[] { ("v1", "PValve") }, Chart.In(1, "v1"), Chart.Con(2, 1), Out(3, "a", 2));
 			Assert.Equal("v1.xOpen", ProcessValue(impl, Output(impl, "a")));
 			ICFCDefinedInputValuePin pin = (ICFCDefinedInputValuePin)Output(impl, "a").Inputs[0];
+			Assert.Equal("", pin.DefinedInputValue);
+			// A value set in the editor follows the member's spelling, and only that.
+			pin.DefinedInputValue = "XOPEN";
 			Assert.Equal("xOpen", pin.DefinedInputValue);
 			Assert.Equal("v1.xOpen", new CFCLanguageModelHelper().GetDefinedInputValueExpression(pin, "v1").ToString());
+			pin.DefinedInputValue = "xPos";
+			Assert.Equal("xPos", pin.DefinedInputValue);
 		}
 
 		[Fact]
@@ -103,6 +108,24 @@ namespace CFCObject.Tests
 			Assert.Equal("p.REAL1", helper.GetDefinedInputValueExpression("REAL1", "p").ToString());
 			Assert.Null(helper.GetDefinedInputValueExpression(pin, ""));
 			TestHost.WithVersion(new Version(3, 5, 12, 0), () => Assert.Equal("p", helper.GetDefinedInputValueExpression(pin, "p").ToString()));
+		}
+
+		/// <summary>
+		/// The call text: the split value goes before the call and leaves no stray comma; an open
+		/// input with a process value type is passed its implicit variable.
+		/// </summary>
+		[Fact]
+		public void TheCallTextLeavesOutTheSplitValueAndPassesAnOpenInputItsImplicitVariable()
+		{
+			ICFCImplementationObject impl = Import("PvCall", out MetaObject pou, new[] { ("v1", "PValve") }, Chart.In(1, "v1"), Chart.In(2, "go"), Chart.Con(3, 1), Chart.Con(4, 2),
+				Chart.Block(5, "Motor", "functionblock", 5, "m1", new[] { ("vIn", 3), ("xGo", 4) }, "q").Replace("formalParameter='vIn'", "formalParameter='vIn' negated='true'"),
+				Chart.Block(6, "Motor", "functionblock", 6, "m2", new[] { ("vIn", 0) }, "q"));
+			CFCBoxElement[] boxes = impl.Items.OfType<CFCBoxElement>().OrderBy(b => b.Instance).ToArray();
+			Assert.Contains("m1(xGo := ", boxes[0].Statements);
+			Variable vIn = new Variable("vIn", new HostType("PValve", TypeClass.Userdef), VarFlag.Input);
+			Host.LanguageModelManager.GetOrAddPrecompileContext(Program.Application.ObjectGuid).RegisterIdentifier(pou.ObjectGuid, "m2.vIn", new IdentifierInfo(new Signature("Motor", "FUNCTION_BLOCK", vIn), vIn));
+			((ICFCDefinedInputValuePin)boxes[1].Inputs[0]).DefinedInputValue = "xOpen";
+			Assert.Contains("m2(vIn := ", boxes[1].Statements);
 		}
 
 		[Fact]

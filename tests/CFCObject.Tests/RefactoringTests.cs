@@ -99,10 +99,32 @@ namespace CFCObject.Tests
 			Assert.Equal("IN|Q|ET|TON|_REFACTOR_", Texts(Element(Program.StoredChart(pou), "TON")));
 		}
 
+		/// <summary>Several texts of one element name the variable: each takes its own pin.</summary>
+		[Fact]
+		public void RemoveOfAVariableOnTwoPinsOfAnElementDropsEachPinWithItsText()
+		{
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "a"), In(2, "b", 4), Ton(6, new[] { ("IN", 1), ("io", 2) }, "Q", "io"), Out(7, 6, "r", "io", 8));
+			ICFCElement box = Element(impl, "TON");
+			long[] kept = { box.Inputs[0].Id, box.Outputs[0].Id };
+			Assert.True(Refactor(pou, new RemoveVariableOperation("io"), Program.FindReferences(pou, impl, "io").ToArray()));
+			impl = Program.StoredChart(pou);
+			box = Element(impl, "TON");
+			Assert.Equal("IN|Q|TON|t1", Texts(box));
+			Assert.Equal(kept, box.Inputs.Cast<ICFCItem>().Concat(box.Outputs.Cast<ICFCItem>()).Select(p => p.Id));
+			Assert.Equal(((AbstractCFCElement)box).GetInputConnection(0).Id, Connections(impl).Single().Id);
+
+			impl = Import(out pou, In(1, "a"), In(2, "b", 4), Chart.Con(3, 1), Chart.Con(4, 2), Chart.Vendor(9, "composer", Chart.Inputs(("x", 3), ("x", 4)) + Chart.Outputs("POINT")), Out(10, 9, "p"));
+			ICFCElement composer = impl.Items.OfType<CFCComposerElement>().Single();
+			Assert.True(Refactor(pou, new RemoveVariableOperation("x"), Program.CreateNode(pou, composer.Id, 0, "x", AccessFlag.Read)));
+			composer = Program.StoredChart(pou).Items.OfType<CFCComposerElement>().Single();
+			Assert.Equal(("POINT", 0), (Texts(composer), composer.Inputs.Count));
+			Assert.Same(composer.Outputs[0], Connections(Program.StoredChart(pou)).Single().SourcePin);
+		}
+
 		[Fact]
 		public void AddGivesTheCallAPinWithAnInputElementOnIt()
 		{
-			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "start"), Ton(6, new[] { ("IN", 1), ("PT", 0) }, "Q", "ET"));
+			ICFCImplementationObject impl = Import(out MetaObject pou, In(1, "start"), Ton(6, new[] { ("IN", 1), ("PT", 0) }, "Q", "ET"), In(20, "z", 30));
 			ICFCElement box = Element(impl, "TON");
 			Assert.True(Refactor(pou, new AddVariableOperation(new Variable("RST", null, VarFlag.Input), 2), Program.CreateNode(pou, box.Id, 0, "TON", AccessFlag.Invokation)));
 			impl = Program.StoredChart(pou);
@@ -111,6 +133,8 @@ namespace CFCObject.Tests
 			ICFCElement element = Element(impl, "_REFACTOR_");
 			Assert.IsType<CFCInputElement>(element);
 			Assert.Equal(new Point(1, 10), element.Bounds.Location);
+			// It goes before the nearest element below it.
+			Assert.Equal(impl.Items.IndexOf(element.Id) + 1, impl.Items.IndexOf(Element(impl, "z").Id));
 			Assert.Equal(element.Outputs[0].Id, ((AbstractCFCElement)box).GetInputConnection(2).SourcePinId);
 		}
 

@@ -56,6 +56,22 @@ namespace CFCObject.Tests
 			Assert.Equal(new[] { ids[1] }, table.GetConnections(null).Select(r => r.ConnectionId));
 		}
 
+		/// <summary>The point after a point is taken from the first route that holds it; an undo of a replace on a route the table lacks adds none.</summary>
+		[Fact]
+		public void ThePointAfterComesFromTheFirstRouteAndAReplaceAddsNoRoute()
+		{
+			ICFCImplementationObject impl = Chart.WrongOrder("RouteAfter");
+			CFCRoutingPathTable table = (CFCRoutingPathTable)Table(impl);
+			long[] ids = impl.Items.OfType<ICFCConnection>().Select(c => c.Id).ToArray();
+			Route(table, ids[0], new Point(0, 0), new Point(5, 0), new Point(5, 5));
+			Route(table, ids[1], new Point(0, 3), new Point(5, 0), new Point(9, 0));
+			Assert.Equal(new Point(5, 5), table.GetPointAfter(new CFCPoint(5, 0)).ToPoint());
+			table.ReplacePoint(new[] { new CFCRoutingConnection { ConnectionId = ids[2] } }, new CFCPoint(1, 1), new CFCPoint(2, 2));
+			Assert.Equal(2, table.Count);
+			table.Clear();
+			Assert.Equal(0, table.Count);
+		}
+
 		/// <summary>Routes of ids that are no connection, and routes that end at one point, go.</summary>
 		[Fact]
 		public void CheckErrorsDropsRoutesOfMissingConnectionsAndSharedEnds()

@@ -706,7 +706,7 @@ namespace PELTELOR.ElreVia.CFCObject
             {
                 // if an IVariable exists -> update _stProcessValue in case that the casing of an refactored variable changed
                 // see MANTIS 0003679: Diagram: Input of a block with an item that was renamed does not work 
-                if (ProcessValueVariable != null && !ProcessValueVariable.Item1.OrgName.Equals(_stProcessValue, StringComparison.InvariantCultureIgnoreCase))
+                if (ProcessValueVariable != null && ProcessValueVariable.Item1.OrgName.Equals(_stProcessValue, StringComparison.InvariantCultureIgnoreCase))
                     _stProcessValue = ProcessValueVariable.Item1.OrgName;
                 return _stProcessValue;
             }

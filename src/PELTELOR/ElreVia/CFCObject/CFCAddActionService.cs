@@ -28,8 +28,9 @@ namespace PELTELOR.ElreVia.CFCObject
 			}
 
 			ICFCItem clone = ServiceUtils.CreateCloneOfPrototypeItem<ICFCItem>(_item, implObj, _bAlwaysAssignNewIds);
-			// New ids are assigned on the first Redo only; later Redos reuse the ids of that first
-			// clone, so later actions that refer to them still find it.
+			// New ids are asked for on the first Redo only. The clone keeps the prototype's ids
+			// (CreateCloneOfPrototypeItem takes no new ones), so every Redo gives the same ids and
+			// later actions that refer to them still find the item.
 			_bAlwaysAssignNewIds = false;
 			// A negative index appends the item at the end of Items.
 			if (_nIndex < 0)

@@ -643,7 +643,7 @@ namespace PELTELOR.ElreVia.CFCObject
 						if (UseImplicitVariableForProcessValue(defInputValue, out defininputValue))
 						{
 							var conn1 = GetInputConnection(i);
-							string value = conn1.GetExpression(0);
+							string value = conn1 != null ? conn1.GetExpression(0) : null;
 
 							if (!string.IsNullOrEmpty(value))
 							{
@@ -1408,10 +1408,6 @@ namespace PELTELOR.ElreVia.CFCObject
 
 						if (arg1 != null)
 						{
-							if (first1)
-								first1 = false;
-							else
-								sb.Append(", ");
 							if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 16, 0))
 							{
 								var strings = ProcessValueService.GetEarlyExpressions(GetInput(i), conn, arg1, GetInputText(i));
@@ -1421,6 +1417,10 @@ namespace PELTELOR.ElreVia.CFCObject
 									continue;
 								}
 							}
+							if (first1)
+								first1 = false;
+							else
+								sb.Append(", ");
 							if (GetInput(i).Negated)
 								sb.AppendFormat("{0} := NOT({1})", GetInputText(i), arg1);
 							else

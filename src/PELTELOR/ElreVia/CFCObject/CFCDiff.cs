@@ -97,7 +97,7 @@ namespace PELTELOR.ElreVia.CFCObject
                     // The page is looked up by id in newImpl, which must hold an item with the
                     // same id as the left page; ClearModification resets its flags before Accepted
                     // is set, so no old flag survives.
-                    ICFCItem newPageItem = newImpl.Find(itemToAccept.Id);
+                    ICFCItem newPageItem = newImpl.Find(nPageId);
 
                     ModificationsClearerVisitor.ClearModification(newPageItem as ICFCModification);
                     (newPageItem as ICFCModification).Accepted = true;

@@ -514,11 +514,8 @@ namespace PELTELOR.ElreVia.CFCObject
         }
         protected override void DoAction(ICFCPage item) 
         {
+            // Name and description are reached through the base visit of the page.
             ItemWork(item);
-            // Visiting name and description here, in addition to the base visit, attaches their
-            // handlers twice; a detach pass removes the same number.
-            item.Name.Accept(this);
-            item.Description.Accept(this);
         }
 
         #endregion

@@ -173,16 +173,20 @@ namespace PELTELOR.ElreVia.CFCObject
             }
             catch
             {
-                // On failure the object is released unchanged; the finally block then calls
-                // SetObject again with true.
-                APEnvironment.ObjectMgr.SetObject(foundObject, false, null);
+                // On failure the object is released unchanged, and the finally block leaves it
+                // alone.
+                if (foundObject != null)
+                {
+                    APEnvironment.ObjectMgr.SetObject(foundObject, false, null);
+                }
+                foundObject = null;
             }
             finally
             {
                 if (foundObject != null)
                 {
                     // Guarded for null because GetObjectToModify may have thrown before anything
-                    // was assigned.
+                    // was assigned, or the object was already released above.
                     APEnvironment.ObjectMgr.SetObject(foundObject, true, null);
                 }
             }
@@ -257,7 +261,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
                                 // Unlike the save at logout, this identifier match is
                                 // case-sensitive.
-                                ICFCParameter2? prepparam = element.PreparedParameters.OfType<ICFCParameter2>().FirstOrDefault(p => p.Origin == ParameterOrigin.Prepared && string.Equals(p.Identifier, foundStoredParameter.Identifier));
+                                ICFCParameter2? prepparam = element.PreparedParameters?.OfType<ICFCParameter2>().FirstOrDefault(p => p.Origin == ParameterOrigin.Prepared && string.Equals(p.Identifier, foundStoredParameter.Identifier));
 
                                 if (prepparam != null)
                                 {
@@ -279,13 +283,20 @@ namespace PELTELOR.ElreVia.CFCObject
             }
             catch
             {
-                APEnvironment.ObjectMgr.SetObject(foundObject, false, null);
+                // The object is released unchanged, and the finally block leaves it alone.
+                if (foundObject != null)
+                {
+                    APEnvironment.ObjectMgr.SetObject(foundObject, false, null);
+                }
+                foundObject = null;
             }
             finally
             {
-                // This runs even when foundObject is null, which happens if GetObjectToModify
-                // throws.
-                APEnvironment.ObjectMgr.SetObject(foundObject, true, null);
+                // Skipped when GetObjectToModify threw, or the object was released above.
+                if (foundObject != null)
+                {
+                    APEnvironment.ObjectMgr.SetObject(foundObject, true, null);
+                }
             }
         }
 

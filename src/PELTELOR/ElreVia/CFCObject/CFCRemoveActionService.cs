@@ -67,10 +67,10 @@ namespace PELTELOR.ElreVia.CFCObject
 		{
 			//  Create a dictionary containing descriptions of the items that are to be removed.
 			LDictionary<long, OwningListDescriptor> itemDesc = new LDictionary<long, OwningListDescriptor>();
-			// These count pins already queued for removal, so that each minimum pin count check
-			// sees the pins that will really remain.
-			int inputsToBeRemoved = 0;
-			int outputsToBeRemoved = 0;
+			// These count pins already queued for removal per element, so that each minimum pin
+			// count check sees the pins of that element that will really remain.
+			LDictionary<long, int> inputsToBeRemoved = new LDictionary<long, int>();
+			LDictionary<long, int> outputsToBeRemoved = new LDictionary<long, int>();
 			_bKeepConnectionPathsInTable = bKeepConnectionPathsInTable;
 
 			//  First pass:
@@ -166,9 +166,10 @@ namespace PELTELOR.ElreVia.CFCObject
 						if (direction == PinDirection.In
 						    || direction == PinDirection.VariableOutput)
 						{
-							// Example: with 3 inputs, a minimum of 2 and one input already queued,
+							// Example: with 3 inputs, a minimum of 2 and one of them already queued,
 							// 3 - 1 - 1 = 1 is below 2, so the pin stays.
-							if (siblingOwner.Inputs.Count - inputsToBeRemoved - 1 < siblingOwner.MinInputPinCount)
+							inputsToBeRemoved.TryGetValue(siblingOwner.Id, out int nInputsQueued);
+							if (siblingOwner.Inputs.Count - nInputsQueued - 1 < siblingOwner.MinInputPinCount)
 								continue;
 
 							int nIndex = siblingOwner.Inputs.IndexOf(pin);
@@ -176,11 +177,12 @@ namespace PELTELOR.ElreVia.CFCObject
 							// Texts holds the input labels first and the output labels after them,
 							// so an input's text has the same index as the input.
 							itemDesc[siblingOwner.Texts[nIndex].Id] = new OwningListDescriptor(siblingOwner, "Texts");
-							inputsToBeRemoved++;
+							inputsToBeRemoved[siblingOwner.Id] = nInputsQueued + 1;
 						}
 						else if (direction == PinDirection.Out)
 						{
-							if (siblingOwner.Outputs.Count - outputsToBeRemoved - 1 < siblingOwner.MinOutputPinCount)
+							outputsToBeRemoved.TryGetValue(siblingOwner.Id, out int nOutputsQueued);
+							if (siblingOwner.Outputs.Count - nOutputsQueued - 1 < siblingOwner.MinOutputPinCount)
 								continue;
 
 							int nIndex = siblingOwner.Outputs.IndexOf(pin);
@@ -192,7 +194,7 @@ namespace PELTELOR.ElreVia.CFCObject
 							itemDesc[
 								siblingOwner.Texts[siblingOwner.Inputs.Count + nIndex].Id
 							] = new OwningListDescriptor(siblingOwner, "Texts");
-							outputsToBeRemoved++;
+							outputsToBeRemoved[siblingOwner.Id] = nOutputsQueued + 1;
 						}
 					}
 				}

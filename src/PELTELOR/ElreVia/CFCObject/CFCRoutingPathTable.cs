@@ -535,11 +535,10 @@ namespace PELTELOR.ElreVia.CFCObject
                             points.Insert(iIndex, point);
                         }
                     }
-                }
 
-                // This also writes an entry for connections that were not in the table, and their
-                // value is null.
-                this._innerDictionary[connection] = points;
+                    // Only connections that are in the table are written back.
+                    this._innerDictionary[connection] = points;
+                }
             }
 
         }
@@ -671,10 +670,10 @@ namespace PELTELOR.ElreVia.CFCObject
                         pointAfter = pair.Value[i + 1];
                         break;
                     }
-                    if (bPointFound)
-                    {
-                        break;
-                    }
+                }
+                if (bPointFound)
+                {
+                    break;
                 }
             }
 

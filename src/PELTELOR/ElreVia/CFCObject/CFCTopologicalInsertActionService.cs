@@ -73,25 +73,23 @@ namespace PELTELOR.ElreVia.CFCObject
                         }
 
                         // Update closest valid y distance that is positive (>0), also respect the condition that in the case of equal y distance, the element with smaller x distance should be chosen)
-                        if (distY > 0 && distY < leftInvalidDistY || distY > 0 && leftInvalidDistY < 0)
+                        if (distY > 0 && distY <= leftInvalidDistY || distY > 0 && leftInvalidDistY < 0)
                         {
-                            // Equal vertical distance cannot reach this point because of the
-                            // strict comparison above, so the x tie-break has no effect and the
-                            // first row found below is kept.
                             if (distY == leftInvalidDistY)
                             {
                                 if (elemX < leftInvalidX)
                                 {
                                     itemInvalid = i;
+                                    leftInvalidX = elemX;
                                 }
                             }
                             else
                             {
                                 itemInvalid = i;
+                                leftInvalidX = elemX;
                             }
 
                             leftInvalidDistY = distY;
-                            leftInvalidX = elemX;
                         }
 
                         // Y distance = 0 means, on same height, check for distance
@@ -176,7 +174,7 @@ namespace PELTELOR.ElreVia.CFCObject
             
             _alwaysAssignNewIds = false;
             
-            return new long[] { item.Id };
+            return new long[] { itemToInsert.Id };
         }
     }
 }

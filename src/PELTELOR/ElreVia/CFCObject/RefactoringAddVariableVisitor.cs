@@ -148,21 +148,22 @@ namespace PELTELOR.ElreVia.CFCObject
                             minDistancePositiveY = nDistanceY;
                             index1 = i;
                         }
-                        if (nDistanceY > 0 && nDistanceY < minLocationY || nDistanceY > 0 && minLocationY < 0)
+                        if (nDistanceY > 0 && nDistanceY <= minLocationY || nDistanceY > 0 && minLocationY < 0)
                         {
                             if (nDistanceY == minLocationY)
                             {
                                 if (x < minLocationX)
                                 {
                                     index2 = i;
+                                    minLocationX = x;
                                 }
                             }
                             else
                             {
                                 index2 = i;
+                                minLocationX = x;
                             }
                             minLocationY = nDistanceY;
-                            minLocationX = x;
                         }
                         if (nDistanceY == 0)
                         {
@@ -231,8 +232,7 @@ namespace PELTELOR.ElreVia.CFCObject
             }
 
             Debug.Assert(nInsertIndex >= 0);
-            // The computed index is only asserted; the element is appended at the end.
-            _impl.Items.Add(element);
+            _impl.Items.Insert(nInsertIndex, element);
         }
 
         /// <summary>

@@ -35,14 +35,19 @@ namespace PELTELOR.ElreVia.CFCObject
         /// looked up again at deletion time.
         /// </summary>
         private LList<Tuple<long, long>> _parametersToDelete = new LList<Tuple<long, long>>(); //Tuple<elementId, paramId>
+        /// <summary>
+        /// Pins are queued with their list, so the text indexes taken while visiting still match
+        /// the pins of the element.
+        /// </summary>
+        private LList<Tuple<ICFCItemList, ICFCItem>> _pinsToDelete = new LList<Tuple<ICFCItemList, ICFCItem>>();
 
         public RefactoringRemoveVariableVisitor(IDictionary<long, ICrossRefCollection> dict, ICFCImplementationObject impl) : base(dict, impl)
         {
         }
 
         /// <summary>
-        /// Order matters: connections and elements go first, then texts by stored index, then
-        /// parameters. Ids no longer found are skipped.
+        /// Order matters: connections and elements go first, then texts by stored index, from the
+        /// highest down, then pins and parameters. Ids no longer found are skipped.
         /// </summary>
         protected override void DoActionFinal(ICFCImplementationObject item)
         {
@@ -51,15 +56,21 @@ namespace PELTELOR.ElreVia.CFCObject
                 _impl.Items.Remove(link);
             }
 
+            // Indexes were captured before any removal; taking the highest first keeps the
+            // lower ones of the same element in place.
+            _textsToDelete.Sort((left, right) => right.Item2.CompareTo(left.Item2));
             foreach (Tuple<long, int> textToDelete in _textsToDelete)
             {
                 ICFCElement oElement = _impl.Find(textToDelete.Item1) as ICFCElement;
                 if (oElement != null)
                 {
-                    // Indexes were captured before any removal, so several removals from the same
-                    // element shift later positions.
                     oElement.Texts.RemoveAt(textToDelete.Item2);
                 }
+            }
+
+            foreach (Tuple<ICFCItemList, ICFCItem> pinToDelete in _pinsToDelete)
+            {
+                pinToDelete.Item1.Remove(pinToDelete.Item2);
             }
 
             foreach (Tuple<long, long> parameterToDelete in _parametersToDelete)
@@ -146,7 +157,7 @@ namespace PELTELOR.ElreVia.CFCObject
                 }
 
                 _textsToDelete.Add(new Tuple<long, int>(element.Id, nIndexText));
-                element.Inputs.RemoveAt(nIndexText);
+                _pinsToDelete.Add(new Tuple<ICFCItemList, ICFCItem>(element.Inputs, element.Inputs[nIndexText]));
             }
             else
             {
@@ -156,8 +167,7 @@ namespace PELTELOR.ElreVia.CFCObject
                 }
 
                 _textsToDelete.Add(new Tuple<long, int>(element.Id, nIndexText));
-                // The pin is removed right away, but its text only in DoActionFinal.
-                element.Outputs.RemoveAt(nIndexText - (element.Inputs.Count));
+                _pinsToDelete.Add(new Tuple<ICFCItemList, ICFCItem>(element.Outputs, element.Outputs[nIndexText - (element.Inputs.Count)]));
             }
         }
 
@@ -173,7 +183,7 @@ namespace PELTELOR.ElreVia.CFCObject
             }
 
             _textsToDelete.Add(new Tuple<long, int>(element.Id, nIndexText));
-            element.Outputs.RemoveAt(nIndexText - 1);
+            _pinsToDelete.Add(new Tuple<ICFCItemList, ICFCItem>(element.Outputs, element.Outputs[nIndexText - 1]));
         }
 
         /// <summary>
@@ -189,7 +199,7 @@ namespace PELTELOR.ElreVia.CFCObject
             _items2Delete.Add(oInputConnection);
 
             _textsToDelete.Add(new Tuple<long, int>(element.Id, nIndexText));
-            element.Inputs.RemoveAt(nIndexText);
+            _pinsToDelete.Add(new Tuple<ICFCItemList, ICFCItem>(element.Inputs, element.Inputs[nIndexText]));
         }
 
         protected override void DoAction(ICFCElement item)
@@ -207,7 +217,7 @@ namespace PELTELOR.ElreVia.CFCObject
                     if (element is CFCComposerElement)
                     {
                         // Every composer text equal to the removed name loses its input and text;
-                        // the loop index is not adjusted, since removals are only queued.
+                        // the loop index is not adjusted, since pins and texts are only queued.
                         for (int i = 0; i < element.Texts.Count; i++)
                         {
                             if ((element.Texts[i] as ICFCText).Text.Equals(removeVariableOperation.Name, StringComparison.InvariantCultureIgnoreCase))

@@ -106,7 +106,7 @@ namespace PELTELOR.ElreVia.CFCObject
                             if ((nodeExp = crossReference as ICrossReferenceNode2) != null && nodeExp.Shadowed)
                             {
                                 String stShadowedNewName = nodeExp.ShadowedNewText;
-                                if (!string.IsNullOrEmpty(stShadowedNewName) && CanChangeText(item.Identifier, stReplacement, stShadowedNewName, nPositionOffset, crossReference.Length))
+                                if (!string.IsNullOrEmpty(stShadowedNewName) && CanChangeText(item.Identifier, nodeExp.ShadowedOldText, stShadowedNewName, nPositionOffset, crossReference.Length))
                                 {
                                     ReplaceParameter(item, stShadowedNewName, nPositionOffset, crossReference.Length);
                                     _bModified |= bModified;

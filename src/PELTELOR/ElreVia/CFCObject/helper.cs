@@ -91,6 +91,39 @@ namespace PELTELOR.ElreVia.CFCObject
     }
 
     /// <summary>
+    /// Walked with Accept, the visitor resets the flags of every item it reaches.
+    /// </summary>
+    protected override void DoAction(ICFCElement item)
+    {
+      ClearModification(item as ICFCModification);
+    }
+
+    protected override void DoAction(ICFCText item)
+    {
+      ClearModification(item as ICFCModification);
+    }
+
+    protected override void DoAction(ICFCPin item)
+    {
+      ClearModification(item as ICFCModification);
+    }
+
+    protected override void DoAction(ICFCConnection item)
+    {
+      ClearModification(item as ICFCModification);
+    }
+
+    protected override void DoAction(ICFCParameter item)
+    {
+      ClearModification(item as ICFCModification);
+    }
+
+    protected override void DoAction(ICFCPage item)
+    {
+      ClearModification(item as ICFCModification);
+    }
+
+    /// <summary>
     /// Resets all six change-tracking flags to false; a null argument is ignored.
     /// </summary>
     public static void ClearModification(ICFCModification modification)
