@@ -44,7 +44,10 @@ namespace PELTELOR.ElreVia.CFCObject
         private void Projects_BeforePrimaryProjectSwitched(IProject? oldProject, IProject? newProject)
         {
            // Stored candidates refer to the old project and are dropped before the switch.
-           _dictConnectionsToRepair.Clear();
+           lock (_repairLock)
+           {
+               _dictConnectionsToRepair.Clear();
+           }
         }
 
         #region ICFCCheckAndRepairConnections Members
@@ -90,7 +93,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
             ProcessCheckAndRepair(projectHandle, connectionsToDelete, connectionsCanBeRepared);
             // True once ProcessCheckAndRepair has removed the object from the tag list, which
-            // happens only when it had no unrepairable destination.
+            // happens only when it had no unrepairable destination and its deletion went through.
             return !foundObjectsWithInvalidConnections.ContainsKey(objectToRepair);
         }
 
@@ -169,7 +172,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
         /// <summary>
         /// Deletes the listed connections in each object, saves it, and then untags the objects
-        /// reported as fully repairable.
+        /// reported as fully repairable whose deletion went through.
         /// </summary>
         private void ProcessCheckAndRepair(int projectHandle, Dictionary<Guid, IEnumerable<long>> objWithConnectionsToDelete, List<Tuple<Guid, bool>> repairableItems)
         {
@@ -195,6 +198,8 @@ namespace PELTELOR.ElreVia.CFCObject
                 {
                     System.Diagnostics.Debug.WriteLine("Error while deleting invalid connections for '" + objDictEntry.Key.ToString() + "': " + ex.Message);
                     modified = false;
+                    // The object stays tagged for repair.
+                    repairableItems.RemoveAll(item => item.Item1 == objDictEntry.Key);
                 }
                 finally
                 {
@@ -210,7 +215,7 @@ namespace PELTELOR.ElreVia.CFCObject
                 if (modified && objectToSave != null)
                 {
                     //Update LanguageModel
-                    APEnvironment.Engine.UpdateLanguageModel(APEnvironment.Engine.Projects.PrimaryProject.Handle, objectToSave.ObjectGuid); //for immediate check in language check 
+                    APEnvironment.Engine.UpdateLanguageModel(projectHandle, objectToSave.ObjectGuid); //for immediate check in language check 
                 }
             }
 

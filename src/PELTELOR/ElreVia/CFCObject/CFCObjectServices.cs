@@ -80,7 +80,7 @@ namespace PELTELOR.ElreVia.CFCObject
             {
                 var objectGuid = allProjectObjects[i];
                 var mos = APEnvironment.ObjectMgr.GetMetaObjectStub(newProject.Handle, objectGuid);
-                if (globalImpls.Any(p => p.ProjectHandle == mos.ProjectHandle && p.ObjectGuid == objectGuid))
+                if (globalImpls.Any(p => p.ProjectHandle == mos?.ProjectHandle && p.ObjectGuid == objectGuid))
                 {
                     continue; 
                 }

@@ -24,12 +24,12 @@ namespace PELTELOR.ElreVia.CFCObject
             get {
                 return _innerList[nIndex];
             }
-            // Setting an entry is done as a remove followed by an insert, so it goes through the
-            // same null check as Insert.
+            // Setting an entry is done as an insert followed by a remove of the old entry, so it
+            // goes through the same null check as Insert before anything is removed.
             set
             {
-                this.RemoveAt(nIndex);
                 this.Insert(nIndex, value);
+                this.RemoveAt(nIndex + 1);
             }
         }
         public void RemoveAt(int nIndex)

@@ -283,12 +283,14 @@ namespace PELTELOR.ElreVia.CFCObject
             }
             catch
             {
-                // The object is released unchanged, and the finally block leaves it alone.
+                // The object is released unchanged, and the finally block leaves it alone; the
+                // error goes to the caller, so the values stay pending.
                 if (foundObject != null)
                 {
                     APEnvironment.ObjectMgr.SetObject(foundObject, false, null);
                 }
                 foundObject = null;
+                throw;
             }
             finally
             {
@@ -395,7 +397,7 @@ namespace PELTELOR.ElreVia.CFCObject
             foreach (Tuple<Guid, IPendingPreparedParameters> output in outputGuidAndParameterId)
             {
                 // Entries that the call could not apply are also discarded by ClearParameters
-                // right after it.
+                // right after it; a call that fails throws before that.
                 SavePreparedParameters(projectHandle, output.Item1, output.Item2);
                 ClearParameters(output.Item1);
             }

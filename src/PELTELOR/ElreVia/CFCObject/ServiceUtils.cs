@@ -42,10 +42,12 @@ namespace PELTELOR.ElreVia.CFCObject
 				//  ignore lock property if the connection is deleted
 				if (!routingConnection.IsLocked || bConnectionDeleted)
 				{
+					// The id is set first, so the joint clean-up finds the points of a fresh entry.
+					routingConnection.ConnectionId = connection.Id;
+
 					RemoveJointFlagsIfNecessary(routingConnection, table);
 
 					//  remove the connection from the table
-					routingConnection.ConnectionId = connection.Id;
 
 					table.RemoveConnection(routingConnection);
 				}
