@@ -93,7 +93,9 @@ namespace PELTELOR.ElreVia.CFCObject
                     int nPageIndex = _diffItems.IndexOf(diffPageItem);
                     _acceptStates[nPageIndex] = acceptState;
 
-                    ICFCItem itemToAccept = this.GetVirtualLeftItem(nPageIndex);
+                    // Marks the items of the page row as the left view shows them; for a page on
+                    // the left alone that is none, so the page is taken by its id below.
+                    this.GetVirtualLeftItem(nPageIndex);
                     // The page is looked up by id in newImpl, which must hold an item with the
                     // same id as the left page; ClearModification resets its flags before Accepted
                     // is set, so no old flag survives.
