@@ -772,7 +772,7 @@ namespace PELTELOR.ElreVia.CFCObject
 							// The wired expression is first adapted to the pin's structure value.
 							// It is then assigned to the member named by the pin's defined input
 							// value.
-							var rvalue = ((ICFCLanguageModelBuilder7)builder).GetStructureValueInputExpression(defInputValue, value, out dummy);
+							var rvalue = implicitBuilder.GetStructureValueInputExpression(defInputValue, value, out dummy);
 							var lvalue = implicitBuilder.CreateCompoAccessExpression(GetImplicitVariable(i, false), defInputValue.DefinedInputValue);
 							var stat = implicitBuilder.CreateAssignmentStatement(lvalue, rvalue, SetResetRef.None, true);
 							res.AddStatement(stat);
@@ -2048,9 +2048,9 @@ namespace PELTELOR.ElreVia.CFCObject
 
 						if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 3, 50) && builder is ICFCLanguageModelBuilder2)
 						{
-							foreach (IAssignmentExpression inputASS in inputAssignments.Where(p => Parameters.Cast<ICFCParameter>().Any(q => q.Identifier == ((IExprement)p.LValue).ToString())))
+							foreach (IAssignmentExpression inputASS in inputAssignments.Where(p => Parameters.Cast<ICFCParameter>().Any(q => q.Identifier == p.LValue.ToString())))
 							{
-								block.AddStatement((builder as ICFCLanguageModelBuilder2).CreateWarningStatement(Strings.InputAlreadyDefinedByAParameter, ((IExprement)inputASS.LValue).ToString()));
+								block.AddStatement((builder as ICFCLanguageModelBuilder2).CreateWarningStatement(Strings.InputAlreadyDefinedByAParameter, inputASS.LValue.ToString()));
 							}
 						}
 						var outputAssignments = GetOutputAssignmentsExcludingENO(builder, noErrors, errorList);
@@ -2064,10 +2064,10 @@ namespace PELTELOR.ElreVia.CFCObject
 								var inoutAssignments = GetInputAssignmentsExcludingEN(builder, noErrors, errorList, out extInputAssigns, true);
 								foreach (IAssignmentExpression stInoutAssign in inoutAssignments)
 								{
-									var stInOutAssignment = (stInoutAssign as IExprement)?.ToString();
+									var stInOutAssignment = stInoutAssign?.ToString();
 									if (!string.IsNullOrEmpty(stInOutAssignment))
 									{
-										inputAssignments.RemoveAll(p => ((IExprement)p).ToString().Equals(stInOutAssignment, StringComparison.InvariantCultureIgnoreCase));
+										inputAssignments.RemoveAll(p => p.ToString().Equals(stInOutAssignment, StringComparison.InvariantCultureIgnoreCase));
 									}
 								}
 
@@ -2220,10 +2220,10 @@ namespace PELTELOR.ElreVia.CFCObject
 						}
 						else
 						{
-							ILanguageModelStatement seq = builder.CreateSequenceStatement();
+							ISequenceStatement seq = builder.CreateSequenceStatement();
 							foreach (ILanguageModelStatement stat in errorList)
 							{
-								((ISequenceStatement)seq).AddStatement(stat);
+								seq.AddStatement(stat);
 							}
 							return seq;
 						}

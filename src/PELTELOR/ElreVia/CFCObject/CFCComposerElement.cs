@@ -131,7 +131,7 @@ namespace PELTELOR.ElreVia.CFCObject
 							// short.MaxValue would wrap.
 							nOffset = (short)nStart;
 							nLength = nEnd - nStart;
-							return strCtx.Substring((int)nOffset, nLength);
+							return strCtx.Substring(nOffset, nLength);
 						}
 						else
 							return null;
@@ -148,7 +148,7 @@ namespace PELTELOR.ElreVia.CFCObject
 					// Clamps the requested length to what remains after nOffset, e.g. offset 4,
 					// length 10 on a 9-character text gives 5.
 					nLength = Math.Min(nLength, strCtx.Length - nOffset);
-					return strCtx.Substring((int)nOffset, nLength);
+					return strCtx.Substring(nOffset, nLength);
 				}
 			}
 			return null;

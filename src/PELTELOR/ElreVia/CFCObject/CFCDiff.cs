@@ -157,7 +157,7 @@ namespace PELTELOR.ElreVia.CFCObject
             ReadOnlyCollection<ICFCItem> separatedLeft = null;
             ReadOnlyCollection<ICFCItem> separatedRight = null;
 
-            IDiffEngine3 diffEngine = (IDiffEngine3)APEnvironment.CreateDiffEngine();
+            IDiffEngine3 diffEngine = APEnvironment.CreateDiffEngine();
             
             _cfcDiffComparer = new CFCItemComparer();
             _cfcDiffComparer.Initialize(_implObjLeft, _implObjRight);
@@ -220,7 +220,7 @@ namespace PELTELOR.ElreVia.CFCObject
                                 // page count no mapping is made, and such rows can never take part
                                 // in page-level acceptance.
                                 if (i < pagesLeft.Length)
-                                    _dictIndexToPage[_diffItems.IndexOf(diffItem)] = ((ICFCItem)pagesLeft[i]).Id;
+                                    _dictIndexToPage[_diffItems.IndexOf(diffItem)] = pagesLeft[i].Id;
                             }
 
                             // Both lists are reset after each guid so that a page missing on one
@@ -281,7 +281,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
                     if (bModify)
                     {
-                        ((ICFCPage)pageLeft as ICFCModification).Changed = true;
+                        (pageLeft as ICFCModification).Changed = true;
                     }
                 }
 
@@ -311,7 +311,7 @@ namespace PELTELOR.ElreVia.CFCObject
                     // Only elements without execution order that are not already in a diff row are
                     // taken here; the Any scan over _diffItems is run once per candidate element.
                     leftElements.AddRange(_implObjLeft.Items.OfType<ICFCElement>().Where(p =>
-                        !_diffItems.Any(t => t.LeftItem is ICFCElement && (t.LeftItem as ICFCElement) == p) &&
+                        !_diffItems.Any(t => t.LeftItem is ICFCElement && t.LeftItem == p) &&
                         p is ICFCItem4 && !((ICFCItem4)p).HasExecutionOrder
                         && p != null));
 
@@ -337,7 +337,7 @@ namespace PELTELOR.ElreVia.CFCObject
                         rightElements.Clear();
 
                         leftElements.AddRange(Common.GetPageElements(_implObjLeft, pagesLeft[i]).Where(p =>
-                        !_diffItems.Any(t => t.LeftItem is ICFCElement && (t.LeftItem as ICFCElement) == p) &&
+                        !_diffItems.Any(t => t.LeftItem is ICFCElement && t.LeftItem == p) &&
                         p is ICFCItem4 && !((ICFCItem4)p).HasExecutionOrder
                         && p != null));
                         
@@ -352,7 +352,7 @@ namespace PELTELOR.ElreVia.CFCObject
                         foreach (var diffItem in pageDiffItems)
                         {
                             if(i < pagesLeft.Length)
-                                _dictIndexToPage[_diffItems.IndexOf(diffItem)] = ((ICFCItem)pagesLeft[i]).Id;
+                                _dictIndexToPage[_diffItems.IndexOf(diffItem)] = pagesLeft[i].Id;
                         }
                     }
                 }
@@ -629,7 +629,7 @@ namespace PELTELOR.ElreVia.CFCObject
                 
                 // clone autcal left impl. obj.
                 virtualLeftCfcObj = _implObjLeft.Clone() as ICFCImplementationObject;
-                ((IEmbeddedObject)virtualLeftCfcObj).OwnerObject = ((IEmbeddedObject)_implObjLeft).OwnerObject;
+                virtualLeftCfcObj.OwnerObject = _implObjLeft.OwnerObject;
 
                 // set mod flags
                 for (int i = 0; i < virtualLeftCfcObj.Items.Count; i++)

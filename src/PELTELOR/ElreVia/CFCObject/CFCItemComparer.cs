@@ -212,7 +212,7 @@ namespace PELTELOR.ElreVia.CFCObject
 			{
 				try
 				{
-					if (((ICFCItem)leftElement).Id != ((ICFCItem)rightElement).Id)
+					if (leftElement.Id != rightElement.Id)
 						return false;
 				}
 				catch
@@ -222,7 +222,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
 			// Position and size take part too, so moving an otherwise identical element makes it
 			// unequal.
-			if (!((ICFCItem)leftElement).Bounds.Equals(((ICFCItem)rightElement).Bounds))
+			if (!leftElement.Bounds.Equals(rightElement.Bounds))
 				return false;
 
 			return true;
@@ -299,8 +299,8 @@ namespace PELTELOR.ElreVia.CFCObject
 			rightImplToUse = _rightImplObj;
 
 			//Swap if the assignment does not fit.
-			if ( (_leftImplObj.Find(((ICFCItem)leftElement).Id) == null && _rightImplObj.Find(((ICFCItem)leftElement).Id) != null) ||
-				(_rightImplObj.Find(((ICFCItem)rightElement).Id) == null && _leftImplObj.Find(((ICFCItem)rightElement).Id) != null) )
+			if ( (_leftImplObj.Find(leftElement.Id) == null && _rightImplObj.Find(leftElement.Id) != null) ||
+				(_rightImplObj.Find(rightElement.Id) == null && _leftImplObj.Find(rightElement.Id) != null) )
 			{
 				leftImplToUse = _rightImplObj;
 				rightImplToUse = _leftImplObj;

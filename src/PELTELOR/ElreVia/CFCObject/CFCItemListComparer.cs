@@ -34,7 +34,7 @@ namespace PELTELOR.ElreVia.CFCObject
 			for(int i = 0; i < leftItems.Count; i++)
 			{
 				// Items are paired by index, so a reordered list compares unequal.
-				if(((IDiffComparer)s_ItemsComparer).Equals(leftItems[i], rightItems[i], bIgnoreWhitespace, bIgnoreComments, bIgnoreProperties) == false)
+				if(s_ItemsComparer.Equals(leftItems[i], rightItems[i], bIgnoreWhitespace, bIgnoreComments, bIgnoreProperties) == false)
 					return false;
 			}
 

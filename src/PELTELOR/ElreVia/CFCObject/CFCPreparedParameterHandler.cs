@@ -254,7 +254,7 @@ namespace PELTELOR.ElreVia.CFCObject
                         {
                             // The box is found by the stored box ID and the parameter by its own
                             // ID with Local origin; if either is missing the value stays pending.
-                            ICFCParameter2? foundStoredParameter = element.Parameters.OfType<ICFCParameter2>().FirstOrDefault(p => p.Origin == ParameterOrigin.Local && (p as ICFCItem).Id == parameterId);
+                            ICFCParameter2? foundStoredParameter = element.Parameters.OfType<ICFCParameter2>().FirstOrDefault(p => p.Origin == ParameterOrigin.Local && p.Id == parameterId);
                             if (foundStoredParameter != null)
                             {
                                 foundStoredParameter.Value = value.ToString();

@@ -207,7 +207,7 @@ namespace PELTELOR.ElreVia.CFCObject
                 pointList = new CFCPointList();
             }
             // An unknown connection yields an empty array rather than null.
-            return pointList.ToArray() as ICFCPoint[];
+            return pointList.ToArray();
         }
 
         public bool ContainsConnection(ICFCRoutingConnection connection)
@@ -591,7 +591,7 @@ namespace PELTELOR.ElreVia.CFCObject
             CFCPointList points = new CFCPointList();
             if (this._innerDictionary.TryGetValue(connection, out points))
             {
-                int iIndex = points.IndexOf(pointGrid as ICFCPoint);
+                int iIndex = points.IndexOf(pointGrid);
                 if (iIndex > -1)
                 {
                     points[iIndex].Flags = points[iIndex].Flags & ~PointFlags.IsControlpoint;

@@ -125,7 +125,7 @@ namespace PELTELOR.ElreVia.CFCObject
 							int nEnd = TextUtilities.FindWordEnd(strCtx, nOffset, null);
 							nOffset = (short)nStart;
 							nLength = nEnd - nStart;
-							return strCtx.Substring((int)nOffset, nLength);
+							return strCtx.Substring(nOffset, nLength);
 						}
 						else
 							return null;
@@ -140,7 +140,7 @@ namespace PELTELOR.ElreVia.CFCObject
 				else
 				{
 					nLength = Math.Min(nLength, strCtx.Length - nOffset);
-					return strCtx.Substring((int)nOffset, nLength);
+					return strCtx.Substring(nOffset, nLength);
 				}
 			}
 			return null;

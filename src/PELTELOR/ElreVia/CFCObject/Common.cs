@@ -598,9 +598,8 @@ namespace PELTELOR.ElreVia.CFCObject
 			LList<ICFCConnection> result = new LList<ICFCConnection>();
 
 			// for all connections
-			foreach (ICFCConnection item in implObj.Items.OfType<ICFCConnection>())
+			foreach (ICFCConnection con in implObj.Items.OfType<ICFCConnection>())
 			{
-				ICFCConnection con = item as ICFCConnection;
 				if (con != null)
 				{
 					// if the source end of the connection is on one of the pins of the element 

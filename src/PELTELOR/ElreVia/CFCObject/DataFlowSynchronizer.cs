@@ -24,7 +24,7 @@ namespace PELTELOR.ElreVia.CFCObject
 				OrderedImplementationObject = null;
 			}
 
-			var implClone = (ICFCImplementationObject)((ICloneable)impl).Clone();
+			var implClone = (ICFCImplementationObject)impl.Clone();
 			// The clone is given the original owner so that project lookups still work on it.
 			implClone.OwnerObject = impl.OwnerObject;
 

@@ -380,7 +380,7 @@ namespace PELTELOR.ElreVia.CFCObject
                                 {
                                     ICFCElement elemAsInput = GetElementConnectedAtInput(element, nInput, inputPinIdsToOutputPinIds, implObjBackup);
                                     
-                                    if (elemAsInput is ICFCItem6 && ((ICFCItem4)(ICFCItem6)elemAsInput).HasExecutionOrder)
+                                    if (elemAsInput is ICFCItem6 && ((ICFCItem4)elemAsInput).HasExecutionOrder)
                                     {
                                         fHasAtLeastOneOutputConnected = true;
                                         break;
@@ -472,7 +472,7 @@ namespace PELTELOR.ElreVia.CFCObject
                             bool isItemDistinctFeedbackStart = ((elemFeedback != null) && (element == elemFeedback));
                             
                             bool fHasNoOutputConnected = true;
-                            for (int nOutput = 0; nOutput < (element as ICFCElement).Outputs.Count; nOutput++)
+                            for (int nOutput = 0; nOutput < element.Outputs.Count; nOutput++)
                             {
                                 if (IsElementConnectedAtOutput(element, nOutput, inputPinIdsToOutputPinIds, implObjBackup))
                                 {
@@ -491,7 +491,7 @@ namespace PELTELOR.ElreVia.CFCObject
                             if (fHasNoOutputConnected == false)
                             {
                                 bool fAllDependendInputsAreCompleted = true;
-                                for (int nInput = 0; nInput < (element as ICFCElement).Inputs.Count; nInput++)
+                                for (int nInput = 0; nInput < element.Inputs.Count; nInput++)
                                 {
                                     // Check whether dependant input is completed or not (for feedbacked arguments: are skipped, so they're not taken into account)...
                                     if (elemFeedbacks == null || (nInput <= elemFeedbacks.Length - 1 && elemFeedbacks[nInput] == false))
@@ -564,7 +564,7 @@ namespace PELTELOR.ElreVia.CFCObject
             
             foreach (ICFCElement item in itemList.OfType<ICFCElement>())
             {
-                if (element.Id != ((ICFCItem)item).Id)
+                if (element.Id != item.Id)
                 {
                     minDistance = Math.Min(item.Bounds.Left, minDistance);
                 }
@@ -801,16 +801,16 @@ namespace PELTELOR.ElreVia.CFCObject
             Debug.Assert(itemIdsToFeedbacks != null);
             
             // Skip re-evaluating subsidiaries already seen...
-            if (itemIdsAlreadyInUse.Contains(((ICFCItem)elementThis).Id))
+            if (itemIdsAlreadyInUse.Contains(elementThis.Id))
             {
                 return false;
             }
             // The element is marked visited before the identity check, so the target's own id also
             // ends up in the set; IsWithinFeedback relies on this to report the affected items.
-            itemIdsAlreadyInUse.Add(((ICFCItem)elementThis).Id);
+            itemIdsAlreadyInUse.Add(elementThis.Id);
 
             // We found a cross reference:
-            if (((ICFCItem)elementThis).Id == ((ICFCItem)elementThat).Id)
+            if (elementThis.Id == elementThat.Id)
             {
                 return true;
             }
@@ -820,7 +820,7 @@ namespace PELTELOR.ElreVia.CFCObject
             for (int nInput = 0; nInput < elementThis.Inputs.Count; nInput++)
             {
                 bool[] feedbacksThis;
-                itemIdsToFeedbacks.TryGetValue(((ICFCItem)elementThis).Id, out feedbacksThis);
+                itemIdsToFeedbacks.TryGetValue(elementThis.Id, out feedbacksThis);
 
                 // Skip assigned feedback inputs, as they're known as cyclic references, as well...
                 if (feedbacksThis == null || feedbacksThis[nInput] == false)

@@ -154,7 +154,7 @@ namespace PELTELOR.ElreVia.CFCObject {
         internal static IList<string> GetEarlyExpressions(ICFCPin pin, ICFCConnection connection, string rhs, string lhs) {
             // The builder is created here because this overload has no draft builder available.
             // CurrentItem is null when the pin has no owning list or its owner is not an item.
-            CFCLanguageModelBuilder builder = new CFCLanguageModelBuilder(((ILanguageModelManager16)APEnvironment.LanguageModelMgr).CreateLanguageModelBuilder() as ILanguageModelBuilder5) {
+            CFCLanguageModelBuilder builder = new CFCLanguageModelBuilder(APEnvironment.LanguageModelMgr.CreateLanguageModelBuilder() as ILanguageModelBuilder5) {
                 CurrentItem = pin.OwningList?.Owner as ICFCItem
             };
             List<string> compareStatement = null;
@@ -203,7 +203,7 @@ namespace PELTELOR.ElreVia.CFCObject {
         private static string RemoveNOTOperator(IExpression exp) {
             // The operator check means NOT is only stripped when the whole expression is a
             // negation; "a AND NOT b" is returned unchanged.
-            if(exp is IOperatorExpression @oper && oper.Code == ExpressionOperator.Not)
+            if(exp is IOperatorExpression oper && oper.Code == ExpressionOperator.Not)
                 return RemoveNOTOperator(exp.ToString());
             return exp != null ? exp.ToString() : string.Empty;
         }

@@ -103,7 +103,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		internal static void RemoveAllAssociatedConnectionsOutOfRoutingTable(ICFCRoutingImplementationObject impl, ICFCElement element)
 		{
 			IList<ICFCConnection> associatedConnections = GetAssociatedConnections(impl, element);
-			IEnumerable<ICFCConnection> allConnections = ((ICFCImplementationObject)impl).Items.OfType<ICFCConnection>();
+			IEnumerable<ICFCConnection> allConnections = impl.Items.OfType<ICFCConnection>();
 
 			foreach (ICFCConnection connection in associatedConnections)
 			{
@@ -134,9 +134,8 @@ namespace PELTELOR.ElreVia.CFCObject
 				throw new ArgumentNullException("element");
 
 			LList<ICFCConnection> connections = new LList<ICFCConnection>();
-			foreach (var item in implObj.Items.OfType<ICFCConnection>())
+			foreach (ICFCConnection con in implObj.Items.OfType<ICFCConnection>())
 			{
-				ICFCConnection con = item as ICFCConnection;
 				// A connection counts as associated if either end lies in the element's inputs or
 				// outputs.
 				if (con != null && 

@@ -819,10 +819,10 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 					{
 						XmlNode nodeParam = doc.CreateElement("param");
 						XmlAttribute attrib = doc.CreateAttribute("identifier");
-						attrib.Value = ((ICFCParameter)p).Identifier ?? string.Empty;
+						attrib.Value = p.Identifier ?? string.Empty;
 						nodeParam.Attributes.Append(attrib);
 						attrib = doc.CreateAttribute("value");
-						attrib.Value = ((ICFCParameter)p).Value ?? string.Empty;
+						attrib.Value = p.Value ?? string.Empty;
 						nodeParam.Attributes.Append(attrib);
 						attrib = doc.CreateAttribute("category");
 						attrib.Value = p.Category ?? string.Empty;
@@ -831,7 +831,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 						attrib.Value = p.Description ?? string.Empty;
 						nodeParam.Attributes.Append(attrib);
 						attrib = doc.CreateAttribute("initialValue");
-						attrib.Value = ((ICFCParameter)p).InitialValue ?? string.Empty;
+						attrib.Value = p.InitialValue ?? string.Empty;
 						nodeParam.Attributes.Append(attrib);
 						attrib = doc.CreateAttribute("max");
 						attrib.Value = p.Max ?? string.Empty;
@@ -876,7 +876,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 							bool bNegated;
 							StorageModifier storage;
 							GetFlags(pin, out bNegated, out storage);
-							ConnectionPointIn connPoint = CreateConnectionPointIn(element, (ICFCPin)element.Inputs[i]);
+							ConnectionPointIn connPoint = CreateConnectionPointIn(element, pin);
 							BoxInputVariable input = new BoxInputVariable(null, stInputName, bNegated,
 								EdgeModifier.None, storage, false, connPoint);
 							inputs.Add(input);
@@ -903,7 +903,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 							bool bNegated;
 							StorageModifier storage;
 							GetFlags(pin, out bNegated, out storage);
-							ConnectionPointIn connPoint = CreateConnectionPointIn(element, (ICFCPin)element.Inputs[i]);
+							ConnectionPointIn connPoint = CreateConnectionPointIn(element, pin);
 							ConnectionPointOut connPointOut = new ConnectionPointOut(null, String.Empty, null, null, null, false);
 							BoxInOutVariable inOut = new BoxInOutVariable(null, stInputName, bNegated,
 								EdgeModifier.None, storage, false, connPoint, connPointOut);
@@ -1110,7 +1110,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 							bool bNegated;
 							StorageModifier storage;
 							GetFlags(pin, out bNegated, out storage);
-							ConnectionPointIn connPoint = CreateConnectionPointIn(element, (ICFCPin)element.Inputs[i]);
+							ConnectionPointIn connPoint = CreateConnectionPointIn(element, pin);
 							BoxInputVariable input = new BoxInputVariable(null, stInputName, bNegated,
 								EdgeModifier.None, storage, false, connPoint);
 							inputs.Add(input);
@@ -1135,7 +1135,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 							bool bNegated;
 							StorageModifier storage;
 							GetFlags(pin, out bNegated, out storage);
-							ConnectionPointIn connPoint = CreateConnectionPointIn(element, (ICFCPin)element.Inputs[i]);
+							ConnectionPointIn connPoint = CreateConnectionPointIn(element, pin);
 							ConnectionPointOut connPointOut = new ConnectionPointOut(null, String.Empty, null, null, null, false);
 							BoxInOutVariable inOut = new BoxInOutVariable(null, stInputName, bNegated,
 								EdgeModifier.None, storage, false, connPoint, connPointOut);

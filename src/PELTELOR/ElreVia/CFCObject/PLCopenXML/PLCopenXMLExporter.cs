@@ -76,7 +76,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
       {
         implObj = new CFCImplementationObject();
       }
-      ((IEmbeddedObject)implObj).OwnerObject = owningObject;
+      implObj.OwnerObject = owningObject;
       CFC cfcImport = new CFC(element, reporter);
       cfcImport.Build(implObj, reporter);
       return implObj;
