@@ -463,7 +463,7 @@ namespace PELTELOR.ElreVia.CFCObject
         /// <summary>
         /// Determines the set reset ref to set.
         /// </summary>
-        /// <param name="srr">The old value.</param>
+        /// <param name="srr">The value to set.</param>
         /// <param name="srToSet">The sr to set.</param>
         /// <param name="srrToSet">The srr to set.</param>
         private void DetermineSetResetRefToSet(SetResetRef srr, out SetReset srToSet, out SetResetRef srrToSet)

@@ -183,11 +183,11 @@ namespace PELTELOR.ElreVia.CFCObject
 				// values.
 				if (value != _kindOfCall)
 				{
-					KindOfCall bOld = _kindOfCall;
+					KindOfCall oldKindOfCall = _kindOfCall;
 
 					_kindOfCall = value;
 
-					OnItemChanged(new CFCItemChangedEventArgs(this, "KindOfCall", bOld, _kindOfCall));
+					OnItemChanged(new CFCItemChangedEventArgs(this, "KindOfCall", oldKindOfCall, _kindOfCall));
 				}
 			}
 		}
@@ -332,15 +332,15 @@ namespace PELTELOR.ElreVia.CFCObject
 				{
 					for (int i = 0; i < Inputs.Count; i++)
 					{
-						string defValue;
-						var defInputValue = Inputs[i] as ICFCPin;
-						if (UseImplicitVariableForProcessValue(defInputValue, out defValue))
+						string stType;
+						var inputPin = Inputs[i] as ICFCPin;
+						if (UseImplicitVariableForProcessValue(inputPin, out stType))
 						{
 							if (actionName != null)
 								sb.AppendFormat("\t{{attribute 'action':='{0}'}}\r\n", actionName);
 							// The declared type is the user-defined type found for the pin. __LAZY
 							// is the fallback when no type name was found.
-							sb.AppendFormat("\t{{attribute 'hide'}} {0}: {1};\r\n", GetImplicitVariable(i, true), string.IsNullOrEmpty(defValue) ? "__LAZY" : defValue);
+							sb.AppendFormat("\t{{attribute 'hide'}} {0}: {1};\r\n", GetImplicitVariable(i, true), string.IsNullOrEmpty(stType) ? "__LAZY" : stType);
 						}
 					}
 				}
@@ -436,13 +436,13 @@ namespace PELTELOR.ElreVia.CFCObject
 			// when UseImplicitVariableForProcessValue finds a user-defined type for it.
 			for (int i = 0; i < Inputs.Count; ++i)
 			{
-				string defininputValue;
-				var defInputValue = Inputs[i] as ICFCPin;
-				if (UseImplicitVariableForProcessValue(defInputValue, out defininputValue))
+				string stType;
+				var inputPin = Inputs[i] as ICFCPin;
+				if (UseImplicitVariableForProcessValue(inputPin, out stType))
 				{
 					if (extendedImplicitVariables == null)
 						extendedImplicitVariables = new LDictionary<long, Tuple<string, string>>();
-					extendedImplicitVariables.Add(defInputValue.Id, new Tuple<string, string>(GetImplicitVariable(i, true), defininputValue));
+					extendedImplicitVariables.Add(inputPin.Id, new Tuple<string, string>(GetImplicitVariable(i, true), stType));
 				}
 			}
 
@@ -628,8 +628,7 @@ namespace PELTELOR.ElreVia.CFCObject
 				// suppressed because errorList is no longer empty.
 				if (EnEno && enEno == null)
 				{
-					string stAEO = Strings.ExpressionExpectedAtTheInputOfTheBox;
-					errorList.Add(GetErrorPragma(string.Format(stAEO, "EN", Name)));
+					errorList.Add(GetErrorPragma(string.Format(Strings.ExpressionExpectedAtTheInputOfTheBox, "EN", Name)));
 				}
 				LStringBuilder sb = new LStringBuilder();
 				sb.Append(PositionPragma);
@@ -638,9 +637,9 @@ namespace PELTELOR.ElreVia.CFCObject
 				{
 					for (int i = 0; i < Inputs.Count; i++)
 					{
-						var defInputValue = Inputs[i] as AbstractDefinedInputValuePin;
-						string defininputValue;
-						if (UseImplicitVariableForProcessValue(defInputValue, out defininputValue))
+						var inputPin = Inputs[i] as AbstractDefinedInputValuePin;
+						string stType;
+						if (UseImplicitVariableForProcessValue(inputPin, out stType))
 						{
 							var conn1 = GetInputConnection(i);
 							string value = conn1 != null ? conn1.GetExpression(0) : null;
@@ -649,7 +648,7 @@ namespace PELTELOR.ElreVia.CFCObject
 							{
 								// The target is a member of the implicit variable: the implicit
 								// name, a dot, then the pin's defined input value.
-								string implicitVariable = GetImplicitVariable(i, false) + "." + defInputValue.DefinedInputValue;
+								string implicitVariable = GetImplicitVariable(i, false) + "." + inputPin.DefinedInputValue;
 								string implicitStatement = "{nobp} " + implicitVariable + " := " + value + " {bp};";
 								sb.AppendLine(implicitStatement);
 							}
@@ -705,13 +704,13 @@ namespace PELTELOR.ElreVia.CFCObject
 
 				if (nEffectiveOutputCount < MinOutputPinCount)
 				{
-					string stFewInputs = Strings.TooFewOutputsForTheBox;
-					errorList.Add(GetErrorPragma(string.Format(stFewInputs, Name, MinOutputPinCount)));
+					string stFewOutputs = Strings.TooFewOutputsForTheBox;
+					errorList.Add(GetErrorPragma(string.Format(stFewOutputs, Name, MinOutputPinCount)));
 				}
 				else if (nEffectiveOutputCount > MaxOutputPinCount)
 				{
-					string stManyInputs = Strings.TooManyOutputsForTheBox;
-					errorList.Add(GetErrorPragma(string.Format(stManyInputs, Name, MaxOutputPinCount)));
+					string stManyOutputs = Strings.TooManyOutputsForTheBox;
+					errorList.Add(GetErrorPragma(string.Format(stManyOutputs, Name, MaxOutputPinCount)));
 				}
 
 				for (int i = 0; i < errorList.Count; ++i)
@@ -758,10 +757,10 @@ namespace PELTELOR.ElreVia.CFCObject
 				var implicitBuilder = builder as ICFCLanguageModelBuilder7;
 				for (int i = 0; i < Inputs.Count; i++)
 				{
-					var defInputValue = Inputs[i] as AbstractDefinedInputValuePin;
+					var inputPin = Inputs[i] as AbstractDefinedInputValuePin;
 
-					string defininputValue;
-					if (UseImplicitVariableForProcessValue(defInputValue, out defininputValue))
+					string stType;
+					if (UseImplicitVariableForProcessValue(inputPin, out stType))
 					{
 						var inConn = GetInputConnection(i);
 						var value = builder.GetExpressionForItem(inConn);
@@ -772,8 +771,8 @@ namespace PELTELOR.ElreVia.CFCObject
 							// The wired expression is first adapted to the pin's structure value.
 							// It is then assigned to the member named by the pin's defined input
 							// value.
-							var rvalue = implicitBuilder.GetStructureValueInputExpression(defInputValue, value, out dummy);
-							var lvalue = implicitBuilder.CreateCompoAccessExpression(GetImplicitVariable(i, false), defInputValue.DefinedInputValue);
+							var rvalue = implicitBuilder.GetStructureValueInputExpression(inputPin, value, out dummy);
+							var lvalue = implicitBuilder.CreateCompoAccessExpression(GetImplicitVariable(i, false), inputPin.DefinedInputValue);
 							var stat = implicitBuilder.CreateAssignmentStatement(lvalue, rvalue, SetResetRef.None, true);
 							res.AddStatement(stat);
 						}
@@ -1230,14 +1229,14 @@ namespace PELTELOR.ElreVia.CFCObject
 			// Each text is recognised by comparing its id with the id of the type slot and the
 			// instance slot. Ids of -1 stand for slots the list does not reach, and any other text
 			// gets no categories.
-			long nTypePin = nTypeIndex >= 0 && nTypeIndex < Texts.Count ? Texts[nTypeIndex].Id : -1;
-			long nInstancePin = nInstanceIndex >= 0 && nInstanceIndex < Texts.Count ? Texts[nInstanceIndex].Id : -1;
+			long nTypeTextId = nTypeIndex >= 0 && nTypeIndex < Texts.Count ? Texts[nTypeIndex].Id : -1;
+			long nInstanceTextId = nInstanceIndex >= 0 && nInstanceIndex < Texts.Count ? Texts[nInstanceIndex].Id : -1;
 
-			if (text.Id == nTypePin)
+			if (text.Id == nTypeTextId)
 			{
 				return GetInputAssistantTypeCategories();
 			}
-			else if (text.Id == nInstancePin)
+			else if (text.Id == nInstanceTextId)
 			{
 				return GetInputAssistantInstanceCategories();
 			}
@@ -1391,20 +1390,20 @@ namespace PELTELOR.ElreVia.CFCObject
 							conn = GetInputConnection(i);
 						}
 						string arg1 = conn != null ? conn.GetExpression(0) : null;
-						string process;
-						var process1 = Inputs[i] as ICFCPin;
-						string process2;
+						string processValueArg;
+						var inputPin = Inputs[i] as ICFCPin;
+						string stType;
 						if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 15, 0)
-							&& UseImplicitVariableForProcessValue(process1, out process2))
+							&& UseImplicitVariableForProcessValue(inputPin, out stType))
 						{
-							process = GetImplicitVariable(i, false);
+							processValueArg = GetImplicitVariable(i, false);
 						}
 						else
 						{
-							process = Common.GetStructureValueInput(arg1, process1, out var _);
+							processValueArg = Common.GetStructureValueInput(arg1, inputPin, out var _);
 						}
-						if (!string.IsNullOrEmpty(process))
-							arg1 = process;
+						if (!string.IsNullOrEmpty(processValueArg))
+							arg1 = processValueArg;
 
 						if (arg1 != null)
 						{
@@ -2062,9 +2061,9 @@ namespace PELTELOR.ElreVia.CFCObject
 									&& builder is ICFCLanguageModelBuilder6)
 							{
 								var inoutAssignments = GetInputAssignmentsExcludingEN(builder, noErrors, errorList, out extInputAssigns, true);
-								foreach (IAssignmentExpression stInoutAssign in inoutAssignments)
+								foreach (IAssignmentExpression inoutAssignment in inoutAssignments)
 								{
-									var stInOutAssignment = stInoutAssign?.ToString();
+									var stInOutAssignment = inoutAssignment?.ToString();
 									if (!string.IsNullOrEmpty(stInOutAssignment))
 									{
 										inputAssignments.RemoveAll(p => p.ToString().Equals(stInOutAssignment, StringComparison.InvariantCultureIgnoreCase));
@@ -2351,7 +2350,6 @@ namespace PELTELOR.ElreVia.CFCObject
 
 			if (errorList == null || errorList.Count == 0)
 			{
-				bool nNonFormatCall = bUseExtensibleInputs;
 				int offset = EnEno ? 1 : 0;
 				int nIndexResult = GetMainOutputIndex();
 				if (nIndexResult >= 0)
@@ -2361,7 +2359,7 @@ namespace PELTELOR.ElreVia.CFCObject
 				// must exist.
 				bool instanceProvided = !string.IsNullOrEmpty(Instance.Trim());
 
-				if (nNonFormatCall)
+				if (bUseExtensibleInputs)
 				{
 					return GetCallStatementProcessLocalMethodExtensibleInputs(builder, offset, nIndexResult, inputExpressions, outputAssignments, instanceProvided, out functionResult);
 				}
@@ -2468,12 +2466,12 @@ namespace PELTELOR.ElreVia.CFCObject
 		{
 			stType = string.Empty;
 
-			var definputValue = inputPin as AbstractDefinedInputValuePin;
+			var definedInputValuePin = inputPin as AbstractDefinedInputValuePin;
 			try
 			{
 				// Only pins with a defined input value are looked up. The identifier is resolved
 				// as instance-or-name, a dot, then the pin text.
-				if (definputValue != null && definputValue.HasDefinedInputValue)
+				if (definedInputValuePin != null && definedInputValuePin.HasDefinedInputValue)
 				{
 					var context = Common.GetPrecompileContext(Object.OwnerObject.MetaObject.ProjectHandle, Object.OwnerObject.MetaObject.ObjectGuid);
 

@@ -204,14 +204,12 @@ namespace PELTELOR.ElreVia.CFCObject
 				{
 					if (Output.Negated && !ProcessValueService.HasProcessValue(Object, Name))
 					{
-						string text = Strings.CannotNegateTheOutputOfAComposer;
-						strBuilder.Append(AbstractCFCItem.GetErrorPragma(text));
+						strBuilder.Append(AbstractCFCItem.GetErrorPragma(Strings.CannotNegateTheOutputOfAComposer));
 					}
 				}
 				else if (Output.Negated)
 				{
-					string text = Strings.CannotNegateTheOutputOfAComposer;
-					strBuilder.Append(AbstractCFCItem.GetErrorPragma(text));
+					strBuilder.Append(AbstractCFCItem.GetErrorPragma(Strings.CannotNegateTheOutputOfAComposer));
 				}
 
 				for (int i = 0; i < Inputs.Count; i++)
@@ -389,8 +387,8 @@ namespace PELTELOR.ElreVia.CFCObject
 
 			// Input assistance is offered only on the type name text, never on member name texts;
 			// -1 never matches a real id.
-			long name = Inputs.Count >= 0 && Inputs.Count < Texts.Count ? Texts[Inputs.Count].Id : -1;
-			if (text.Id != name)
+			long nTypeNameTextId = Inputs.Count >= 0 && Inputs.Count < Texts.Count ? Texts[Inputs.Count].Id : -1;
+			if (text.Id != nTypeNameTextId)
 				return null;
 
 			return GetInputAssistantCategories();
@@ -471,9 +469,9 @@ namespace PELTELOR.ElreVia.CFCObject
 			{
 				// The type name is the text after the member texts; null when the text list is
 				// shorter than that.
-				int nTypeName = Inputs.Count;
-				if (nTypeName >= 0 && nTypeName < Texts.Count)
-					return ((ICFCText)Texts[nTypeName]).Text;
+				int nTypeNameIndex = Inputs.Count;
+				if (nTypeNameIndex >= 0 && nTypeNameIndex < Texts.Count)
+					return ((ICFCText)Texts[nTypeNameIndex]).Text;
 				return null;
 			}
 		}

@@ -122,9 +122,9 @@ namespace PELTELOR.ElreVia.CFCObject
         {
             if (null != list)
             {
-                foreach (object i in list)
+                foreach (object child in list)
                 {
-                    ((ICFCItem)i).Accept(this);
+                    ((ICFCItem)child).Accept(this);
                 }
             }
         }

@@ -255,21 +255,21 @@ namespace PELTELOR.ElreVia.CFCObject
         {
             get
             {
-                String strError;
+                String strCondition;
                 // No unique-connection check here: the first input connection is taken directly,
                 // and the structure value from the pin is not inserted.
                 ICFCConnection connection = GetInputConnection(0);
                 // With no connection the fixed word ExpressionExpectedAtTheInputOfTheJump stands
-                // in as the condition. The variable holds the condition text despite its name.
-                strError = (connection != null) ? connection.GetExpression(0) : "ExpressionExpectedAtTheInputOfTheJump";
+                // in as the condition.
+                strCondition = (connection != null) ? connection.GetExpression(0) : "ExpressionExpectedAtTheInputOfTheJump";
 
                 if (Input.Negated)
                 {
-                  return String.Format("IF NOT({0}) THEN {{cfc_conditional_statement}} {{nobp}} JMP {1}; {{bp}} END_IF ", strError, Text.Text);
+                  return String.Format("IF NOT({0}) THEN {{cfc_conditional_statement}} {{nobp}} JMP {1}; {{bp}} END_IF ", strCondition, Text.Text);
                 }
                 else
                 {
-                  return String.Format("IF {0} THEN {{cfc_conditional_statement}} {{nobp}} JMP {1}; {{bp}} END_IF ", strError, Text.Text);
+                  return String.Format("IF {0} THEN {{cfc_conditional_statement}} {{nobp}} JMP {1}; {{bp}} END_IF ", strCondition, Text.Text);
                 }
             }
         }

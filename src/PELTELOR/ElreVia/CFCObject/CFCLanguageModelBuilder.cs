@@ -58,16 +58,16 @@ namespace PELTELOR.ElreVia.CFCObject
                 // The item in force before this call is kept so it can be restored once the item
                 // has built its expression. Nested calls from the item back into this builder then
                 // report against the item, and the caller's position is unchanged afterwards.
-                var applicationDataString = _currentItem;
+                var previousItem = _currentItem;
                 CurrentItem = item;
                 if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 5, 0))
                 {
                     // current item is a connection, but a execution pin is requested
-                    if (applicationDataString is ICFCConnection && item is ICFCElement && (index + ((ICFCElement)item).Inputs.Count <= ((ICFCElement)item).Texts.Count - 1))
+                    if (previousItem is ICFCConnection && item is ICFCElement && (index + ((ICFCElement)item).Inputs.Count <= ((ICFCElement)item).Texts.Count - 1))
                         CurrentItem = ((ICFCElement)item).Texts[index + ((ICFCElement)item).Inputs.Count];
                 }
                 var exp = ((ICanProvideStructuredLanguageModel)item).GetExpression(this, index);
-                CurrentItem = applicationDataString;
+                CurrentItem = previousItem;
                 return exp;
             }
             var expressionText = item.GetExpression(index);
@@ -103,8 +103,7 @@ namespace PELTELOR.ElreVia.CFCObject
             }
             if(APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3,5,3,80))
             {
-                string applicationDataString = null;
-                return m_builder.ParseExpression(null, text, true, true, out applicationDataString);
+                return m_builder.ParseExpression(null, text, true, true, out _);
             }
             return m_builder.ParseExpression(text, true);
         }
@@ -179,8 +178,8 @@ namespace PELTELOR.ElreVia.CFCObject
                     op = Operator.Assignment;
                     break;
             }
-            var as3 = m_builder.CreateAssignmentExpression(CurrentPosition, lhs, rhs, op);
-            var statement = m_builder.CreateExpressionStatement(as3);
+            var assignment = m_builder.CreateAssignmentExpression(CurrentPosition, lhs, rhs, op);
+            var statement = m_builder.CreateExpressionStatement(assignment);
             // The assignment is wrapped as nobp, assignment, bp. This keeps a breakpoint from
             // landing on it while breakpoints stay enabled for what follows.
             if (noBp)
@@ -231,7 +230,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
         public IVariableDeclarationListStatement CreateImplicitVariableDeclarations(IEnumerable<string> variableNames, string type, string action)
         {
-            var manager1 = m_builder.CreateSequenceStatement(CurrentPosition);
+            var sequence = m_builder.CreateSequenceStatement(CurrentPosition);
             ICompiledType targetType;
             if (type != null)
             {
@@ -255,16 +254,16 @@ namespace PELTELOR.ElreVia.CFCObject
                 if (textAction != null)
                 {
                     var actionPragma = m_builder.CreatePragmaStatement2(CurrentPosition, textAction);
-                    manager1.AddStatement(actionPragma);
+                    sequence.AddStatement(actionPragma);
                 }
-                var manager = m_builder.CreatePragmaStatement2(CurrentPosition, "attribute 'hide'");
-                manager1.AddStatement(manager);
+                var hideAttribute = m_builder.CreatePragmaStatement2(CurrentPosition, "attribute 'hide'");
+                sequence.AddStatement(hideAttribute);
                 var statement = m_builder.CreateVariableDeclarationStatement(CurrentPosition, variableName, targetType, null, null);
-                manager1.AddStatement(statement);                
+                sequence.AddStatement(statement);                
             }
             // An empty list of names still yields a VAR_TEMP block, only with no declarations in
             // it.
-            return m_builder.CreateVariableDeclarationListStatement(CurrentPosition, VarFlag.VarTemp, manager1);
+            return m_builder.CreateVariableDeclarationListStatement(CurrentPosition, VarFlag.VarTemp, sequence);
         }
         public ISequenceStatement CreateSequenceStatement()
         {
@@ -344,15 +343,15 @@ namespace PELTELOR.ElreVia.CFCObject
         {
             if (name == null)
                 return null;
-            var applicationDataString = _currentItem;
+            var previousItem = _currentItem;
             CurrentItem = name;
             var expression = m_builder.CreateVariableExpression(CurrentPosition, name.Text);
-            CurrentItem = applicationDataString;
+            CurrentItem = previousItem;
             return expression;
         }
         public IStatement CreateParameterInitializationStatement(string stVariable, string stVariableType, string stMethod)
         {
-            var sequence1 = m_builder.CreateSequenceStatement(CurrentPosition);
+            var sequence = m_builder.CreateSequenceStatement(CurrentPosition);
             ICompiledType targetType;
             if (stVariableType != null)
             {
@@ -364,17 +363,17 @@ namespace PELTELOR.ElreVia.CFCObject
                 targetType = m_builder.ParseType("__LAZY", false);
 
             var hideAttribute = m_builder.CreatePragmaStatement2(CurrentPosition, "attribute 'hide'");
-            sequence1.AddStatement(hideAttribute);
+            sequence.AddStatement(hideAttribute);
             var initializeExpression = m_builder.ParseInitialisation(String.Format("{0}()", stMethod));
             // The declaration is built with no position of its own, and its initial value is the
             // result of calling stMethod with no arguments.
             var declaration = m_builder.CreateVariableDeclarationStatement(null, stVariable, targetType, initializeExpression, null);
-            sequence1.AddStatement(declaration);
-            return m_builder.CreateVariableDeclarationListStatement(CurrentPosition, VarFlag.VarTemp, sequence1);
+            sequence.AddStatement(declaration);
+            return m_builder.CreateVariableDeclarationListStatement(CurrentPosition, VarFlag.VarTemp, sequence);
         }
         public IVariableDeclarationListStatement CreateImplicitVariableDeclarations(IDictionary<long, string> variableNames, string type, string action)
         {
-            var manager1 = m_builder.CreateSequenceStatement(CurrentPosition);
+            var sequence = m_builder.CreateSequenceStatement(CurrentPosition);
             ICompiledType targetType;
             if (type != null)
             {
@@ -397,14 +396,14 @@ namespace PELTELOR.ElreVia.CFCObject
                 if (textAction != null)
                 {
                     var actionPragma = m_builder.CreatePragmaStatement2(pos, textAction);
-                    manager1.AddStatement(actionPragma);
+                    sequence.AddStatement(actionPragma);
                 }
-                var manager = m_builder.CreatePragmaStatement2(pos, "attribute 'hide'");
-                manager1.AddStatement(manager);
+                var hideAttribute = m_builder.CreatePragmaStatement2(pos, "attribute 'hide'");
+                sequence.AddStatement(hideAttribute);
                 var statement = m_builder.CreateVariableDeclarationStatement(pos, variableName.Value, targetType, null, null);
-                manager1.AddStatement(statement);                
+                sequence.AddStatement(statement);                
             }
-            return m_builder.CreateVariableDeclarationListStatement(CurrentPosition, VarFlag.VarTemp, manager1);
+            return m_builder.CreateVariableDeclarationListStatement(CurrentPosition, VarFlag.VarTemp, sequence);
         }
 
         public IStatement CreateNonFormalCallStatement(IExpression target, bool negate, string callee, IList<IExpression> inputarguments, IList<IOutputAssignmentExpression> outputAssignments)
@@ -538,20 +537,20 @@ namespace PELTELOR.ElreVia.CFCObject
             {
                 IExpression expStructAccess = null;
                 bool negated = false;
-                string expInputExpression = inputExpression.ToString();
+                string stInputExpression = inputExpression.ToString();
                 // For NOT x, the member is read from x and the NOT is applied again afterwards. So
                 // NOT a with member b becomes NOT a.b, not (NOT a).b.
                 if (inputExpression is IOperatorExpression)
                 {
                     if ((inputExpression as IOperatorExpression).Code == Operator.UNot)
                     {
-                        expInputExpression = (inputExpression as IOperatorExpression).Operands[0].ToString();
+                        stInputExpression = (inputExpression as IOperatorExpression).Operands[0].ToString();
                         negated = true;
                     }
                 }
                 // The new expression keeps the position of the original input, so messages still
                 // refer to the same pin.
-                expStructAccess = CreateExpression(expInputExpression + "." + stDefinedValue, inputExpression.Position.Position);
+                expStructAccess = CreateExpression(stInputExpression + "." + stDefinedValue, inputExpression.Position.Position);
                 if (negated)
                 {
                     expStructAccess = CreateNegatedExpression(expStructAccess, inputExpression.Position.Position);

@@ -148,8 +148,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
         public void Add(ICFCPoint point)
         {
-            int nIndex = this.Count;
-            this.Insert(nIndex, point);
+            this.Insert(this.Count, point);
         }
 
         public void CopyTo(ICFCPoint[] array, int arrayIndex)

@@ -249,21 +249,21 @@ namespace PELTELOR.ElreVia.CFCObject
         {
             get
             {
-                String strError;
+                String strCondition;
                 // The first connection is taken without the unique-connection check and without
                 // inserting the structure value.
                 ICFCConnection connection = GetInputConnection(0);
                 // With no connection the fixed word ExpressionExpectedAtTheInputOfTheReturn
                 // becomes the condition text.
-                strError = (connection != null) ? connection.GetExpression(0) : "ExpressionExpectedAtTheInputOfTheReturn";
+                strCondition = (connection != null) ? connection.GetExpression(0) : "ExpressionExpectedAtTheInputOfTheReturn";
 
                 if (Input.Negated)
                 {
-                  return String.Format("IF NOT({0}) THEN {{cfc_conditional_statement}} {{nobp}} RETURN; {{bp}} END_IF ", strError);
+                  return String.Format("IF NOT({0}) THEN {{cfc_conditional_statement}} {{nobp}} RETURN; {{bp}} END_IF ", strCondition);
                 }
                 else
                 {
-                  return String.Format("IF {0} THEN {{cfc_conditional_statement}} {{nobp}} RETURN; {{bp}} END_IF ", strError);
+                  return String.Format("IF {0} THEN {{cfc_conditional_statement}} {{nobp}} RETURN; {{bp}} END_IF ", strCondition);
                 }
             }
         }

@@ -191,9 +191,9 @@ namespace PELTELOR.ElreVia.CFCObject
             }
             else
             {
-                ICFCPoint point2 = pointList.First(p => p.X == point.X && p.Y == point.Y);
-                point2.IsJoint = bIsJoint;
-                point2.Flags = flags;
+                ICFCPoint existingPoint = pointList.First(p => p.X == point.X && p.Y == point.Y);
+                existingPoint.IsJoint = bIsJoint;
+                existingPoint.Flags = flags;
             }
             this._innerDictionary[connection] = pointList;
         }

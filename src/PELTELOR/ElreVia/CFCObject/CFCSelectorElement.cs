@@ -380,8 +380,8 @@ namespace PELTELOR.ElreVia.CFCObject
 			if (text == null)
 				throw new ArgumentNullException(nameof(text));
 
-			long name = Texts.Count > 0 ? Texts[0].Id : -1;
-			if (text.Id != name)
+			long nTypeNameTextId = Texts.Count > 0 ? Texts[0].Id : -1;
+			if (text.Id != nTypeNameTextId)
 				return null;
 
 			return GetInputAssistantCategories();

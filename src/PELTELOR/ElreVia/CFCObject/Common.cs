@@ -185,7 +185,7 @@ namespace PELTELOR.ElreVia.CFCObject
 		public static readonly string ST_PARAMETERMETHODRETURNTYPE = "BOOL";
 
 		/// <summary>
-		/// Represents the name of the method to initialize parameters. "__bInitParameters_{0}".
+		/// Represents the name of the variable that initializes parameters. "__bInitParameters_{0}".
 		/// </summary>
 		public static readonly string ST_PARAMETERVARIABLE = "__bInitParameters_{0}";
 
@@ -542,8 +542,8 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// <returns>the name of the action.</returns>
 		public static string GetActionName(IObject owner)
 		{
-			var action = typeof(IActionObject).IsAssignableFrom(owner.GetType());
-			return action ? owner.MetaObject.Name : null;
+			var bIsAction = typeof(IActionObject).IsAssignableFrom(owner.GetType());
+			return bIsAction ? owner.MetaObject.Name : null;
 		}
 
 		/// <summary>
@@ -670,14 +670,14 @@ namespace PELTELOR.ElreVia.CFCObject
 				return false;
 			}
 
-			int nClosingPos = srcText.IndexOf(stOldName, StringComparison.OrdinalIgnoreCase);
+			int nNamePos = srcText.IndexOf(stOldName, StringComparison.OrdinalIgnoreCase);
 
 			// A match right after a dot, as in "Dev.App", marks the name as a trailing part of a
 			// tree path; only the first occurrence is checked.
-			bool bOpening = nClosingPos > 0 && srcText.Substring(nClosingPos - 1, 1) == ".";
+			bool bOpening = nNamePos > 0 && srcText.Substring(nNamePos - 1, 1) == ".";
 			// A match followed by a dot counts only if at least one more character follows that
 			// dot, so a text ending in "name." is not taken as a reference.
-			bool bClosing = nClosingPos >= 0 && nClosingPos + stOldName.Length + 1 < srcText.Length && srcText.Substring(nClosingPos + stOldName.Length, 1) == ".";
+			bool bClosing = nNamePos >= 0 && nNamePos + stOldName.Length + 1 < srcText.Length && srcText.Substring(nNamePos + stOldName.Length, 1) == ".";
 
 			return bOpening || bClosing;
 		}
@@ -780,7 +780,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
 					// For selectors the type text is at index 0, so every later text counts as an
 					// input or output text.
-					if (element is CFCSelectorElement && nidx > -1 && nidx > 0)
+					if (element is CFCSelectorElement && nidx > 0)
 					{
 						return true;
 					}
@@ -860,19 +860,19 @@ namespace PELTELOR.ElreVia.CFCObject
 		/// Compares the execution orders of the items of the both implementation objects.
 		/// The execution order is compared only, if the implementation objects have the some count.
 		/// </summary>
-		/// <param name="orderdImplementationObject">The resultant/ordered implementation object.</param>
+		/// <param name="orderedImplementationObject">The resultant/ordered implementation object.</param>
 		/// <param name="originalImplementationObject">The original implementation object.</param>
 		/// <returns>True if the execution orders are equal else otherwise.</returns>
-		internal static bool ExecutionOrdersAreEqual(ICFCImplementationObject orderdImplementationObject, ICFCImplementationObject originalImplementationObject)
+		internal static bool ExecutionOrdersAreEqual(ICFCImplementationObject orderedImplementationObject, ICFCImplementationObject originalImplementationObject)
 		{
-			if (originalImplementationObject == null || orderdImplementationObject == null)
+			if (originalImplementationObject == null || orderedImplementationObject == null)
 			{
 				return false;
 			}
 
 			//// the execution orders will not been stored, if both objects doesn't have the some count of items for that the execution order is serialized
 			if (originalImplementationObject.Items.OfType<ICFCItem4>().Count(p => p.HasExecutionOrder) !=
-				orderdImplementationObject.Items.OfType<ICFCItem4>().Count(p => p.HasExecutionOrder))
+				orderedImplementationObject.Items.OfType<ICFCItem4>().Count(p => p.HasExecutionOrder))
 			{
 				return false;
 			}
@@ -883,13 +883,13 @@ namespace PELTELOR.ElreVia.CFCObject
 				// Every original element must exist under the same id in the ordered object and
 				// hold the same order number; extra elements only in the ordered object are not
 				// checked here.
-				ICFCItem item = orderdImplementationObject.Find(orgItem.Id);
+				ICFCItem item = orderedImplementationObject.Find(orgItem.Id);
 				if (item == null)
 				{
 					return false;
 				}
 
-				if (nOrgOrder != orderdImplementationObject.GetExecutionOrder(item))
+				if (nOrgOrder != orderedImplementationObject.GetExecutionOrder(item))
 				{
 					return false;
 				}

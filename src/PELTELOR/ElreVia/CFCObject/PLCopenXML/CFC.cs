@@ -288,8 +288,8 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 			pending.AddRange(_table.Keys);
 
 			PELTELOR.ElreVia.Utilities.LDictionary<ulong, ICFCItem> localIdDict = new Utilities.LDictionary<ulong, ICFCItem>();
-			PELTELOR.ElreVia.Utilities.LDictionary<long, ulong> gridIdDict = new Utilities.LDictionary<long, ulong>();
-			PELTELOR.ElreVia.Utilities.LList<ulong> nNewGridIdCandidates = new PELTELOR.ElreVia.Utilities.LList<ulong>();
+			PELTELOR.ElreVia.Utilities.LDictionary<long, ulong> idToExecutionOrder = new Utilities.LDictionary<long, ulong>();
+			PELTELOR.ElreVia.Utilities.LList<ulong> sortedExecutionOrder = new PELTELOR.ElreVia.Utilities.LList<ulong>();
 
 			PELTELOR.ElreVia.Utilities.LDictionary<ulong, ICFCPage> pageIds = null;
 			if (implObj is ICFCSupportsPages)
@@ -331,7 +331,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 
 				CFCImplementationPartFactory factory = new CFCImplementationPartFactory(
 					this, implObj,
-					pending, localIdDict, gridIdDict, nNewGridIdCandidates, terminalElement.LocalId, pageIds,
+					pending, localIdDict, idToExecutionOrder, sortedExecutionOrder, terminalElement.LocalId, pageIds,
 					reporter);
 				terminalElement.CreateImplementationPart<CFCImplementationPart>(factory);
 			}
@@ -355,7 +355,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 
 				CFCImplementationPartFactory factory = new CFCImplementationPartFactory(
 					this, implObj,
-					pending, localIdDict, gridIdDict, nNewGridIdCandidates, importableObject.LocalId, pageIds,
+					pending, localIdDict, idToExecutionOrder, sortedExecutionOrder, importableObject.LocalId, pageIds,
 					reporter);
 				importableObject.CreateImplementationPart<CFCImplementationPart>(factory);
 			}
@@ -1187,7 +1187,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 					ElementType.AppendChild(ElementType.CreateElement("ElementType"));
 					ElementType.DocumentElement.InnerXml = "composer";
 
-					dict["http://www.3s-software.com/plcopenxml/cfcelementtype"] = ElementType;
+					dict[Namespaces.CFCElementType] = ElementType;
 				}
 				else
 				{
@@ -1202,7 +1202,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 					ElementType.AppendChild(ElementType.CreateElement("ElementType"));
 					ElementType.DocumentElement.InnerXml = "selector";
 
-					dict["http://www.3s-software.com/plcopenxml/cfcelementtype"] = ElementType;
+					dict[Namespaces.CFCElementType] = ElementType;
 				}
 
 				AddData data = GetAddData(element, dict, "vendorElement");
@@ -1248,7 +1248,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 				ElementType.AppendChild(ElementType.CreateElement("ElementType"));
 				ElementType.DocumentElement.InnerXml = "sinkConnectionMark";
 
-				dict["http://www.3s-software.com/plcopenxml/cfcelementtype"] = ElementType;
+				dict[Namespaces.CFCElementType] = ElementType;
 
 				AddData data = GetAddData(element, dict, "vendorElement");
 				ELREVIA.PLCopenXMLCommon.VendorElement vendorElement = new ELREVIA.PLCopenXMLCommon.VendorElement(
@@ -1290,7 +1290,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 				ElementType.AppendChild(ElementType.CreateElement("ElementType"));
 				ElementType.DocumentElement.InnerXml = "sourceConnectionMark";
 
-				dict["http://www.3s-software.com/plcopenxml/cfcelementtype"] = ElementType;
+				dict[Namespaces.CFCElementType] = ElementType;
 
 				AddData data = GetAddData(element, dict, "vendorElement");
 				ELREVIA.PLCopenXMLCommon.VendorElement vendorElement = new ELREVIA.PLCopenXMLCommon.VendorElement(
@@ -1396,10 +1396,10 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 					XmlElement root = doc.CreateElement("pageInfo");
 					doc.AppendChild(root);
 
-					ulong page;
-					if (_pageIds.TryGetValue(pageId, out page))
+					ulong nPageLocalId;
+					if (_pageIds.TryGetValue(pageId, out nPageLocalId))
 					{
-						root.SetAttribute("pageId", page.ToString());
+						root.SetAttribute("pageId", nPageLocalId.ToString());
 
 						string stArea = string.Empty;
 						switch (area)
@@ -1426,7 +1426,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 									String.Format(Strings.ExportWarning_CFC_UnknownPageArea, area.ToString()));
 								break;
 						}
-						dict["http://www.3s-software.com/plcopenxml/cfcpageinfo"] = doc;
+						dict[Namespaces.CFCPageInfo] = doc;
 						root.SetAttribute("pageArea", stArea);
 					}
 				}

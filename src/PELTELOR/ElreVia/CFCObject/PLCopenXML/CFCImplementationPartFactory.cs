@@ -714,14 +714,14 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
                             ICFCParameter2 cfcParameter = new CFCParameter();
                             if (!string.IsNullOrEmpty(xn.Attributes?["identifier"]?.Value))
                             {
-                                cfcParameter.Identifier = xn.Attributes?["identifier"]?.Value.ToString();
-                                cfcParameter.Value = xn.Attributes?["value"]?.Value.ToString();
-                                cfcParameter.Category = xn.Attributes?["category"]?.Value.ToString();
-                                cfcParameter.Description = xn.Attributes?["description"]?.Value.ToString();
-                                cfcParameter.InitialValue = xn.Attributes?["initialValue"]?.Value.ToString();
-                                cfcParameter.Max = xn.Attributes?["max"]?.Value.ToString();
-                                cfcParameter.Min = xn.Attributes?["min"]?.Value.ToString();
-                                cfcParameter.Unit = xn.Attributes?["unit"]?.Value.ToString();
+                                cfcParameter.Identifier = xn.Attributes?["identifier"]?.Value;
+                                cfcParameter.Value = xn.Attributes?["value"]?.Value;
+                                cfcParameter.Category = xn.Attributes?["category"]?.Value;
+                                cfcParameter.Description = xn.Attributes?["description"]?.Value;
+                                cfcParameter.InitialValue = xn.Attributes?["initialValue"]?.Value;
+                                cfcParameter.Max = xn.Attributes?["max"]?.Value;
+                                cfcParameter.Min = xn.Attributes?["min"]?.Value;
+                                cfcParameter.Unit = xn.Attributes?["unit"]?.Value;
 
                                 cfcBlockElement.Parameters.Add(cfcParameter);
                             }
@@ -911,26 +911,22 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 		/// </summary>
 		public CFCImplementationPart CreateImplementationPart(Coil coil)
 		{
-			Type type = coil.GetType();
-			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, type));
+			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, coil.GetType()));
 		}
 
 		public CFCImplementationPart CreateImplementationPart(Contact contact)
 		{
-			Type type = contact.GetType();
-			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, type));
+			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, contact.GetType()));
 		}
 
 		public CFCImplementationPart CreateImplementationPart(LeftPowerRail leftPowerRail)
 		{
-			Type type = leftPowerRail.GetType();
-			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, type));
+			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, leftPowerRail.GetType()));
 		}
 
 		public CFCImplementationPart CreateImplementationPart(RightPowerRail rightPowerRail)
 		{
-			Type type = rightPowerRail.GetType();
-			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, type));
+			throw new NotSupportedException(string.Format(Strings.The_type_0_is_not_supported_in_CFC_, rightPowerRail.GetType()));
 		}
 
 		public CFCImplementationPart CreateImplementationPart(Step step)
@@ -1034,7 +1030,7 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
                                     eArea = PageArea.RightMargin;
                                     break;
                                 default:
-                                    _reporter.ReportError(string.Format(Strings.ImportError_CFCPageAreaUnknown, stArea.ToString()));
+                                    _reporter.ReportError(string.Format(Strings.ImportError_CFCPageAreaUnknown, stArea));
                                     break;
                             }
                         }
@@ -1078,11 +1074,11 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
                 {
                     // Reverse lookup from an order number to its local id by a linear scan; if no
                     // id maps to that order, the search moves on to the next greater entry.
-                    foreach (long nLocalId in _idToExecutionOrder.Keys)
+                    foreach (long nId in _idToExecutionOrder.Keys)
                     {
-                        if (_idToExecutionOrder[nLocalId] == _sortedExecutionOrder[i])
+                        if (_idToExecutionOrder[nId] == _sortedExecutionOrder[i])
                         {
-                            ICFCItem inFrontOf = _implObj.Find(nLocalId);
+                            ICFCItem inFrontOf = _implObj.Find(nId);
                             int nIndex = _implObj.Items.IndexOf(inFrontOf);
                             _implObj.Items.Insert(nIndex, newItem);
                             // Add throws if the item's Id is already present, so each item must be
