@@ -78,20 +78,20 @@ namespace PELTELOR.ElreVia.CFCObject
                 return true;
             }
 
-            List<Tuple<Guid, bool>> connectionsCanBeRepared = new List<Tuple<Guid, bool>>();
+            List<Tuple<Guid, bool>> connectionsCanBeRepaired = new List<Tuple<Guid, bool>>();
             Dictionary<Guid, IEnumerable<long>> connectionsToDelete = new Dictionary<Guid, IEnumerable<long>>();
 
-            long[] _connectionsToDelete = foundObjectsWithInvalidConnections[objectToRepair];
-            IEnumerable<long> conectionsFinallyToDelete = CheckForInvalidConnectionsToDelete(projectHandle, objectToRepair, _connectionsToDelete, out bool containsUnrepairable);
+            long[] connectionsToCheck = foundObjectsWithInvalidConnections[objectToRepair];
+            IEnumerable<long> connectionsFinallyToDelete = CheckForInvalidConnectionsToDelete(projectHandle, objectToRepair, connectionsToCheck, out bool containsUnrepairable);
             // Counts only connections whose source pin is gone; the result also goes to the delete
             // step when it is empty.
-            processedConnectionCount = conectionsFinallyToDelete.Count();
-            connectionsToDelete.Add(objectToRepair, conectionsFinallyToDelete);
+            processedConnectionCount = connectionsFinallyToDelete.Count();
+            connectionsToDelete.Add(objectToRepair, connectionsFinallyToDelete);
 
             Tuple<Guid, bool> tuple = new Tuple<Guid, bool>(objectToRepair, containsUnrepairable);
-            connectionsCanBeRepared.Add(tuple);
+            connectionsCanBeRepaired.Add(tuple);
 
-            ProcessCheckAndRepair(projectHandle, connectionsToDelete, connectionsCanBeRepared);
+            ProcessCheckAndRepair(projectHandle, connectionsToDelete, connectionsCanBeRepaired);
             // True once ProcessCheckAndRepair has removed the object from the tag list, which
             // happens only when it had no unrepairable destination and its deletion went through.
             return !foundObjectsWithInvalidConnections.ContainsKey(objectToRepair);
@@ -104,7 +104,7 @@ namespace PELTELOR.ElreVia.CFCObject
         /// </summary>
         public bool TryRepairInvalidConnections(int projectHandle, out int processedConnectionCount)
         {
-            bool foundUnrepairable = true;
+            bool allRepairable = true;
             processedConnectionCount = 0;
             //Collect invalid connections
             if (!_dictConnectionsToRepair.TryGetValue(projectHandle, out var foundObjectsWithInvalidConnections) || !foundObjectsWithInvalidConnections.Any())
@@ -131,43 +131,43 @@ namespace PELTELOR.ElreVia.CFCObject
                 }
             }
             //Collect connections to delete
-            List<Tuple<Guid, bool>> connectionsToDelete = new List<Tuple<Guid, bool>>();
+            List<Tuple<Guid, bool>> connectionsCanBeRepaired = new List<Tuple<Guid, bool>>();
             //variable to collect all connections to be deleted
             Dictionary<Guid, IEnumerable<long>> dictToDelete = new Dictionary<Guid, IEnumerable<long>>();
             foreach (var impl in cfcImplementations)
             {
-                var conections = impl.Items.OfType<ICFCConnection>();
-                List<long> conectionsIdToCheck = new List<long>();
-                foreach (ICFCConnection connection in conections)
+                var connections = impl.Items.OfType<ICFCConnection>();
+                List<long> connectionIdsToCheck = new List<long>();
+                foreach (ICFCConnection connection in connections)
                 {
-                    conectionsIdToCheck.Add(connection.Id);
+                    connectionIdsToCheck.Add(connection.Id);
                 }
                 Guid parentGuid = impl.OwnerObject.MetaObject.ObjectGuid;
-                var connectionsToDeleteByMetaObject = CheckForInvalidConnectionsToDelete(projectHandle, parentGuid, conectionsIdToCheck, out bool containsUnrepairable);
+                var connectionsToDeleteByMetaObject = CheckForInvalidConnectionsToDelete(projectHandle, parentGuid, connectionIdsToCheck, out bool containsUnrepairable);
                 
                 if (connectionsToDeleteByMetaObject.Any())
                 {  
                     processedConnectionCount += connectionsToDeleteByMetaObject.Count();
                     dictToDelete.Add(parentGuid, connectionsToDeleteByMetaObject);
                     Tuple<Guid, bool> tuple = new Tuple<Guid, bool>(parentGuid, containsUnrepairable);
-                    connectionsToDelete.Add(tuple);
+                    connectionsCanBeRepaired.Add(tuple);
                     
                     // Stays true only while no object reports unrepairable connections; the else
                     // branch covers objects that have nothing to delete but still have the
                     // conflict.
-                    foundUnrepairable &= ! containsUnrepairable;
+                    allRepairable &= ! containsUnrepairable;
                 }
                 else if (containsUnrepairable)
                 {
-                    foundUnrepairable = false;
+                    allRepairable = false;
                 }
             }
 
             // Objects with nothing to delete are left out of both lists, so their tags survive
             // this pass.
-            ProcessCheckAndRepair(projectHandle, dictToDelete, connectionsToDelete);
+            ProcessCheckAndRepair(projectHandle, dictToDelete, connectionsCanBeRepaired);
 
-            return foundUnrepairable;
+            return allRepairable;
         }
 
         /// <summary>
@@ -358,10 +358,10 @@ namespace PELTELOR.ElreVia.CFCObject
             var impl = GetImplementationObjectFromParent(projectHandle, objectToRepair, false, out _);
             var groupConnections = GetConnectionsWithSameDestination(impl, connectionsToCheck);
 
-            foreach (var destinationId in groupConnections)
+            foreach (var destinationGroup in groupConnections)
             {
-                int checkedPin = 0;
-                foreach (var conn in destinationId.Value)
+                int validSourceCount = 0;
+                foreach (var conn in destinationGroup.Value)
                 {
                     // A connection whose source pin no longer exists is deleted; for example, with
                     // sources A(missing), B and C on one pin, A is deleted and C makes the pin
@@ -372,10 +372,10 @@ namespace PELTELOR.ElreVia.CFCObject
                     }
                     else
                     {
-                        checkedPin++;
+                        validSourceCount++;
                         // More than one surviving source on a single destination pin cannot be
                         // repaired automatically.
-                        if (checkedPin > 1)
+                        if (validSourceCount > 1)
                         {
                             containsUnrepairable = true;
                         }
@@ -390,11 +390,11 @@ namespace PELTELOR.ElreVia.CFCObject
         {
             Dictionary<long, List<ICFCConnection>> destinationId_Connections = new Dictionary<long, List<ICFCConnection>>();
 
-            foreach (long elem in connectionsToCheck)
+            foreach (long connectionId in connectionsToCheck)
             {
                 // IDs that no longer resolve, or that resolve to something other than a
                 // connection, are silently dropped.
-                if (implObj?.Find(elem) is ICFCConnection connection)
+                if (implObj?.Find(connectionId) is ICFCConnection connection)
                 {
                     if (!destinationId_Connections.ContainsKey(connection.DestinationPinId))
                     {

@@ -125,7 +125,7 @@ namespace PELTELOR.ElreVia.CFCObject
         // donsn't check for different versions of impl (e.g. V4 and V2)
         private bool IsPageOriented(ICFCImplementationObject impl)
         {
-            if (TypeGuidAttribute.FromObject(impl).Guid == new Guid("{30124A67-851D-45EB-873A-0374FA1CFA68}"))
+            if (TypeGuidAttribute.FromObject(impl).Guid == new Guid(PageOrientedCFCImplementationObject.TypeGuid))
                 return true;
 
             return false;
@@ -676,7 +676,7 @@ namespace PELTELOR.ElreVia.CFCObject
                 for (int i = 0; i < _diffItems.Count; i++)
                 {
                     ICFCItem item = GetVirtualRightItem(i);
-                    if (item != null && item != null && !_dictIdToIndexRight.ContainsKey(item.Id))
+                    if (item != null && !_dictIdToIndexRight.ContainsKey(item.Id))
                     {
                         _dictIdToIndexRight.Add(item.Id, i);
                     }

@@ -95,7 +95,7 @@ namespace PELTELOR.ElreVia.CFCObject
             // The cache belongs to one project, so it is cleared and rebuilt for the new primary
             // project before any compile can read stale entries.
             CFCObjectServices.Singleton.ResetLMUpdateCache();
-            CFCObjectServices.Singleton.ReInitPropertyCacheCache(newProject);
+            CFCObjectServices.Singleton.ReInitPropertyCache(newProject);
         }
 
         private void OnCompilerVersionChanged(object sender, CompilerVersionChangedEventArgs args)
@@ -105,10 +105,10 @@ namespace PELTELOR.ElreVia.CFCObject
             if (args.NewCompilerVersion >= new Version(3, 5, 15, 0))
             {
                 List<IMetaObjectStub> cfcObjects = new List<IMetaObjectStub>();
-                Guid[] appGuids = APEnvironment.ObjectMgr.GetAllObjects(APEnvironment.Engine.Projects.PrimaryProject.Handle);
-                for (int i = 0; i < appGuids.Length; i++)
+                Guid[] objectGuids = APEnvironment.ObjectMgr.GetAllObjects(APEnvironment.Engine.Projects.PrimaryProject.Handle);
+                for (int i = 0; i < objectGuids.Length; i++)
                 {
-                    Guid objectGuid = appGuids[i];
+                    Guid objectGuid = objectGuids[i];
                     IMetaObjectStub mos = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, objectGuid);
                     // Skips objects already collected, so a guid listed twice is handled once.
                     if (!cfcObjects.Any((p) => p.ProjectHandle == mos.ProjectHandle && p.ObjectGuid == objectGuid))
@@ -236,10 +236,10 @@ namespace PELTELOR.ElreVia.CFCObject
                     CollectCFCStubs(mosApp, cfcObjects, true);
                 }
 
-                Guid[] appGuids = APEnvironment.ObjectMgr.GetAllObjects(APEnvironment.Engine.Projects.PrimaryProject.Handle);
-                for (int i = 0; i < appGuids.Length; i++)
+                Guid[] objectGuids = APEnvironment.ObjectMgr.GetAllObjects(APEnvironment.Engine.Projects.PrimaryProject.Handle);
+                for (int i = 0; i < objectGuids.Length; i++)
                 {
-                    Guid objectGuid = appGuids[i];
+                    Guid objectGuid = objectGuids[i];
                     IMetaObjectStub mos = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, objectGuid);
                     if (!cfcObjects.Any((p) => p.ProjectHandle == mos.ProjectHandle && p.ObjectGuid == objectGuid))
                     {

@@ -10,7 +10,7 @@ namespace PELTELOR.ElreVia.CFCObject
 	public class CFCItemList2 : CFCItemList
 	{
 		private WeakMulticastDelegate _ehItemAdded2 = null;
-		public new event CFCItemEventHandler ItemAdded2
+		public event CFCItemEventHandler ItemAdded2
 		{
 			add
 			{

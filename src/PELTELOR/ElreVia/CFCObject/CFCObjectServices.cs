@@ -65,7 +65,7 @@ namespace PELTELOR.ElreVia.CFCObject
         /// Rebuilds the execution-order cache from every object embedding a chart implementation.
         /// Objects with an unset setting get no entry.
         /// </summary>
-        internal void ReInitPropertyCacheCache(IProject newProject)
+        internal void ReInitPropertyCache(IProject newProject)
         {
             Singleton._propertyCache.Clear();
             if (newProject == null)

@@ -141,11 +141,11 @@ namespace PELTELOR.ElreVia.CFCObject
                     ICFCParameter2? parameter = foundImplementation.Find(pair.Key) as ICFCParameter2;
                     // A parameter ID that no longer resolves, or whose owner is not an
                     // ICFCElement4, is skipped without error.
-                    ICFCElement4? desElement = GetOwner(parameter) as ICFCElement4;
+                    ICFCElement4? ownerElement = GetOwner(parameter) as ICFCElement4;
 
-                    if (desElement != null)
+                    if (ownerElement != null)
                     {
-                        ICFCItemList? cfcPreparedParameters = desElement.PreparedParameters;
+                        ICFCItemList? cfcPreparedParameters = ownerElement.PreparedParameters;
                         ICFCParameter2? prepparam = cfcPreparedParameters?.OfType<ICFCParameter2>().FirstOrDefault(p => p.Identifier.Equals(parameter.Identifier, StringComparison.InvariantCultureIgnoreCase) && p.Origin == ParameterOrigin.Prepared);
 
                         if (prepparam == null)
@@ -156,11 +156,11 @@ namespace PELTELOR.ElreVia.CFCObject
                             preparedParam.Id = foundImplementation.OwnerObject.UniqueIdGenerator.GetNext(true);
                             // The list is created lazily because an element may have no prepared
                             // parameters yet.
-                            if (desElement.PreparedParameters == null)
+                            if (ownerElement.PreparedParameters == null)
                             {
-                                desElement.PreparedParameters = APEnvironment.CreateCFCItemList();
+                                ownerElement.PreparedParameters = APEnvironment.CreateCFCItemList();
                             }
-                            desElement.PreparedParameters.Add(preparedParam);
+                            ownerElement.PreparedParameters.Add(preparedParam);
                         }
                         else//update
                         {
@@ -384,22 +384,22 @@ namespace PELTELOR.ElreVia.CFCObject
 
             // The GUIDs are collected first because the loop below clears entries while the lazy
             // query would still be reading them.
-            List<Tuple<Guid, IPendingPreparedParameters>> outputGuidAndParameterId = new List<Tuple<Guid, IPendingPreparedParameters>>();
+            List<Tuple<Guid, IPendingPreparedParameters>> pendingObjects = new List<Tuple<Guid, IPendingPreparedParameters>>();
 
             foreach (var guid in ObjectsWithPendingPreparedParameters)
             {
                 IPendingPreparedParameters? preparedParameters;
                 if (TryGetPendingPreparedParameters(guid, out preparedParameters) || preparedParameters.PreparedValuesPending)
                 {
-                    outputGuidAndParameterId.Add(new Tuple<Guid, IPendingPreparedParameters>(guid, preparedParameters));
+                    pendingObjects.Add(new Tuple<Guid, IPendingPreparedParameters>(guid, preparedParameters));
                 }
             }
-            foreach (Tuple<Guid, IPendingPreparedParameters> output in outputGuidAndParameterId)
+            foreach (Tuple<Guid, IPendingPreparedParameters> pending in pendingObjects)
             {
                 // Entries that the call could not apply are also discarded by ClearParameters
                 // right after it; a call that fails throws before that.
-                SavePreparedParameters(projectHandle, output.Item1, output.Item2);
-                ClearParameters(output.Item1);
+                SavePreparedParameters(projectHandle, pending.Item1, pending.Item2);
+                ClearParameters(pending.Item1);
             }
             #endregion
 

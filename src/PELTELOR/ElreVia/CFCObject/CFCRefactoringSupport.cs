@@ -99,17 +99,17 @@ namespace PELTELOR.ElreVia.CFCObject
                                 if (item is CFCBoxElement && (item as CFCBoxElement).KindOfCall == KindOfCall.FunctionCall)
                                     continue;
 
-                                // nAdd is the index of the text naming the called type or struct:
+                                // nTypeTextIndex is the index of the text naming the called type or struct:
                                 // it follows all pin texts for a box, and the input texts for a
                                 // composer. For other elements it is 0.
-                                Int32 nAdd = 0;
+                                Int32 nTypeTextIndex = 0;
                                 if (item is CFCBoxElement)
                                 {
-                                    nAdd = item.Inputs.Count + item.Outputs.Count;
+                                    nTypeTextIndex = item.Inputs.Count + item.Outputs.Count;
                                 }
                                 else if (item is CFCComposerElement)
                                 {
-                                    nAdd = item.Inputs.Count;
+                                    nTypeTextIndex = item.Inputs.Count;
                                 }
 
                                 String stText = string.Empty;
@@ -122,15 +122,15 @@ namespace PELTELOR.ElreVia.CFCObject
                                     // parameter assigned directly, so it is recorded as a write.
                                     if (conn == null && matcher(stText))
                                     {
-                                        ISignature sig = GetSignature(proj.Handle, guid, (item.Texts[nAdd] as ICFCText).Text);
+                                        ISignature sig = GetSignature(proj.Handle, guid, (item.Texts[nTypeTextIndex] as ICFCText).Text);
                                         if (sig != null)
                                         {
-                                            IVariable var = sig.All.FirstOrDefault(p => p.OrgName.Equals(stText, StringComparison.InvariantCultureIgnoreCase));
-                                            if (var != null)
+                                            IVariable variable = sig.All.FirstOrDefault(p => p.OrgName.Equals(stText, StringComparison.InvariantCultureIgnoreCase));
+                                            if (variable != null)
                                             {
                                                 ISourcePosition sp = APEnvironment.CrossReferenceService.CreateSourcePosition(proj.Handle, guid, ct.Id, null, (short)stText.Length);
                                                 IAccessInfo2 ai = APEnvironment.CrossReferenceService.CreateAccessInfo(sp, AccessFlag.Write, guidApp, guid);
-                                                nodes.Add(APEnvironment.CrossReferenceService.CreateNode(stText, ai, var, sig, CrossRefSearchType.Implementation, CrossRefOccurence.Implementation, CrossReferenceMatchType.Exact));
+                                                nodes.Add(APEnvironment.CrossReferenceService.CreateNode(stText, ai, variable, sig, CrossRefSearchType.Implementation, CrossRefOccurence.Implementation, CrossReferenceMatchType.Exact));
                                             }
                                         }
                                     }
@@ -144,15 +144,15 @@ namespace PELTELOR.ElreVia.CFCObject
                                     // Only outputs with no connection are reported, and as reads.
                                     if (!conns.Any() && matcher(stText))
                                     {
-                                        ISignature sig = GetSignature(proj.Handle, guid, (item.Texts[nAdd] as ICFCText).Text);
+                                        ISignature sig = GetSignature(proj.Handle, guid, (item.Texts[nTypeTextIndex] as ICFCText).Text);
                                         if (sig != null)
                                         {
-                                            IVariable var = sig.All.FirstOrDefault(p => p.OrgName.Equals(stText, StringComparison.InvariantCultureIgnoreCase));
-                                            if (var != null)
+                                            IVariable variable = sig.All.FirstOrDefault(p => p.OrgName.Equals(stText, StringComparison.InvariantCultureIgnoreCase));
+                                            if (variable != null)
                                             {
                                                 ISourcePosition sp = APEnvironment.CrossReferenceService.CreateSourcePosition(proj.Handle, guid, ct.Id, null, (short)stText.Length);
                                                 IAccessInfo2 ai = APEnvironment.CrossReferenceService.CreateAccessInfo(sp, AccessFlag.Read, guidApp, guid);
-                                                nodes.Add(APEnvironment.CrossReferenceService.CreateNode(stText, ai, var, sig, CrossRefSearchType.Implementation, CrossRefOccurence.Implementation, CrossReferenceMatchType.Exact));
+                                                nodes.Add(APEnvironment.CrossReferenceService.CreateNode(stText, ai, variable, sig, CrossRefSearchType.Implementation, CrossRefOccurence.Implementation, CrossReferenceMatchType.Exact));
                                             }
                                         }
                                     }
@@ -169,12 +169,12 @@ namespace PELTELOR.ElreVia.CFCObject
                                     {
                                         if (matcher(para.Identifier))
                                         {
-                                            IVariable var = sig.AllInputs.FirstOrDefault(p => p.OrgName.Equals(para.Identifier, StringComparison.InvariantCultureIgnoreCase));
-                                            if (var != null)
+                                            IVariable variable = sig.AllInputs.FirstOrDefault(p => p.OrgName.Equals(para.Identifier, StringComparison.InvariantCultureIgnoreCase));
+                                            if (variable != null)
                                             {
                                                 ISourcePosition sp = APEnvironment.CrossReferenceService.CreateSourcePosition(proj.Handle, guid, para.Id, null, (short)para.Identifier.Length);
                                                 IAccessInfo2 ai = APEnvironment.CrossReferenceService.CreateAccessInfo(sp, AccessFlag.Write, guidApp, guid);
-                                                nodes.Add(APEnvironment.CrossReferenceService.CreateNode(para.Identifier, ai, var, sig, CrossRefSearchType.Implementation, CrossRefOccurence.Implementation, CrossReferenceMatchType.Exact));
+                                                nodes.Add(APEnvironment.CrossReferenceService.CreateNode(para.Identifier, ai, variable, sig, CrossRefSearchType.Implementation, CrossRefOccurence.Implementation, CrossReferenceMatchType.Exact));
                                             }
                                         }
                                     }

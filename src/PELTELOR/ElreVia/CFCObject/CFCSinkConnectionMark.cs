@@ -373,13 +373,13 @@ namespace PELTELOR.ElreVia.CFCObject
                 // die das Feature "RouteOver2Editors" unterstützen.
                 if (index == 0 && RoutedConnMarkGlobalVariableName.Length > 0)
                 {
-                    IExpression ex1 = builder.CreateExpression(RoutedConnMarkGlobalVariableName);
+                    IExpression expr = builder.CreateExpression(RoutedConnMarkGlobalVariableName);
 
                     if (Output.Negated == true)
                     {
-                        ex1 = builder.CreateNegatedExpression(ex1);
+                        expr = builder.CreateNegatedExpression(expr);
                     }
-                    return ex1;
+                    return expr;
                 }
                 else
                     return null;

@@ -50,11 +50,11 @@ namespace PELTELOR.ElreVia.CFCObject
                     int distX, distY;
                     int leftDistX = -1;
                     int upperDistY = -1;
-                    int leftInvalidDistY = -1;
-                    int leftInvalidX = -1;
+                    int belowLeftDistY = -1;
+                    int belowLeftX = -1;
                     int left = -1;
                     int up = -1;
-                    int itemInvalid = 0;
+                    int belowLeft = 0;
                     for (int i = 0; i < implObj.Items.Count; i++)
                     {
                         ICFCElement2 iteratedItem = implObj.Items[i] as ICFCElement2;
@@ -73,23 +73,23 @@ namespace PELTELOR.ElreVia.CFCObject
                         }
 
                         // Update closest valid y distance that is positive (>0), also respect the condition that in the case of equal y distance, the element with smaller x distance should be chosen)
-                        if (distY > 0 && distY <= leftInvalidDistY || distY > 0 && leftInvalidDistY < 0)
+                        if (distY > 0 && distY <= belowLeftDistY || distY > 0 && belowLeftDistY < 0)
                         {
-                            if (distY == leftInvalidDistY)
+                            if (distY == belowLeftDistY)
                             {
-                                if (elemX < leftInvalidX)
+                                if (elemX < belowLeftX)
                                 {
-                                    itemInvalid = i;
-                                    leftInvalidX = elemX;
+                                    belowLeft = i;
+                                    belowLeftX = elemX;
                                 }
                             }
                             else
                             {
-                                itemInvalid = i;
-                                leftInvalidX = elemX;
+                                belowLeft = i;
+                                belowLeftX = elemX;
                             }
 
-                            leftInvalidDistY = distY;
+                            belowLeftDistY = distY;
                         }
 
                         // Y distance = 0 means, on same height, check for distance
@@ -113,9 +113,9 @@ namespace PELTELOR.ElreVia.CFCObject
                     // Condition for inserting to the left
                     if (upperDistY > 0)
                     {
-                        if (leftInvalidDistY > 0)
+                        if (belowLeftDistY > 0)
                         {
-                            _index = itemInvalid;
+                            _index = belowLeft;
                         }
                         else
                         {
@@ -128,9 +128,9 @@ namespace PELTELOR.ElreVia.CFCObject
                         {
                             _index = left;
                         }
-                        else if (leftInvalidDistY > 0)
+                        else if (belowLeftDistY > 0)
                         {
-                            _index = itemInvalid;
+                            _index = belowLeft;
                         }
                         else
                         {

@@ -35,8 +35,7 @@ namespace PELTELOR.ElreVia.CFCObject
 			service.Initialize(implClone, page != null ? new long[] { page.Id } : null);
 			TaskInProgress = Task<ICFCImplementationObject>.Factory.StartNew(() =>
 			{
-				var result = service.OrderByDataFlow();
-				return result;
+				return service.OrderByDataFlow();
 			});
 			TaskInProgress.ContinueWith(continuationAction);
 		}

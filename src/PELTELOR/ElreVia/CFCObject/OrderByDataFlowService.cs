@@ -315,20 +315,19 @@ namespace PELTELOR.ElreVia.CFCObject
                 {
                     ICFCElement element = (ICFCElement)itemList[i];
                     
-                    bool fHasEmptyInput = false;
+                    bool fHasConnectedInput = false;
                     for (int nInput = 0; nInput < element.Inputs.Count; nInput++)
                     {
-                        // Despite its name, the flag becomes true when at least one input is
-                        // connected; elements with no connected input at all are finished right
-                        // away.
+                        // The flag becomes true when at least one input is connected; elements
+                        // with no connected input at all are finished right away.
                         if (GetElementConnectedAtInput(element, nInput, inputPinIdsToOutputPinIds, implObjBackup) != null)
                         {
-                            fHasEmptyInput = true;
+                            fHasConnectedInput = true;
                             break;
                         }
                     }
                     
-                    if (!fHasEmptyInput)
+                    if (!fHasConnectedInput)
                     {
                         itemList.RemoveAt(i);
                         orderedItems.Add(element);
@@ -337,23 +336,23 @@ namespace PELTELOR.ElreVia.CFCObject
                 }
             }
 
-            bool fHasFoundNonZeroOutputElem = true;
+            bool fHasPlacedElement = true;
             // The loop ends when a full pass places nothing, either through the regular rule or
             // through the feedback rule; the elements still left are handled after the loop.
-            while (itemList.Count > 0 && fHasFoundNonZeroOutputElem)
+            while (itemList.Count > 0 && fHasPlacedElement)
             {
                 // Very 1st Pass:
                 // Only collect those elements from "itemList", which are currently last ones in the network
                 // (none of its outputs is connected at all (various branches are supported here at this point)),
                 // and add them to "orderedItems":
-                fHasFoundNonZeroOutputElem = false;
+                fHasPlacedElement = false;
                 for (int i = 0; i < itemList.Count; i++)
                 {
                     if (itemList[i] is ICFCElement)
                     {
                         ICFCElement element = (ICFCElement)itemList[i];
                         
-                        bool fHasEmptyOutput = false;
+                        bool fHasConnectedOutput = false;
                         // As with the input check, the flag means at least one output is
                         // connected.
                         for (int nOutput = 0; nOutput < element.Outputs.Count; nOutput++)
@@ -361,20 +360,20 @@ namespace PELTELOR.ElreVia.CFCObject
                             // If at least one output is connected, then continue checking:
                             if (IsElementConnectedAtOutput(element, nOutput, inputPinIdsToOutputPinIds, implObjBackup))
                             {
-                                fHasEmptyOutput = true;
+                                fHasConnectedOutput = true;
                                 break;
                             }
                         }
                         
                         // If no outputs are connected, then these elements are those collected, which are currently last ones in the network:
-                        if (!fHasEmptyOutput)
+                        if (!fHasConnectedOutput)
                         {
                             // A box or composer element that is fed by an element carrying an
                             // execution order is held back from this pass and left for the
                             // feedback pass.
                             if ((element is CFCBoxElement) || (element is CFCComposerElement))
                             {
-                                bool fHasAtLeastOneOutputConnected = false;
+                                bool fHasOrderedInputElement = false;
 
                                 for (int nInput = 0; nInput < element.Inputs.Count; nInput++)
                                 {
@@ -382,21 +381,21 @@ namespace PELTELOR.ElreVia.CFCObject
                                     
                                     if (elemAsInput is ICFCItem6 && ((ICFCItem4)elemAsInput).HasExecutionOrder)
                                     {
-                                        fHasAtLeastOneOutputConnected = true;
+                                        fHasOrderedInputElement = true;
                                         break;
                                     }
                                 }
 
-                                // if fHasAtLeastOneOutputConnected is true,
+                                // if fHasOrderedInputElement is true,
                                 // then we skip the codeblock afterwards and go to the next element in this loop...
-                                if (fHasAtLeastOneOutputConnected)
+                                if (fHasOrderedInputElement)
                                 {
                                     continue;
                                 }
                             }
 
                             // Check: does an item have at least one reference to which there is no order assigned, yet?:
-                            bool fNoOrderAssigned = true;
+                            bool fAllInputsOrdered = true;
                             for (int nInput = 0; nInput < element.Inputs.Count; nInput++)
                             {
                                 ICFCElement elemInput = GetElementConnectedAtInput(element, nInput, inputPinIdsToOutputPinIds, implObjBackup);
@@ -405,15 +404,15 @@ namespace PELTELOR.ElreVia.CFCObject
                                 // stored in the list.
                                 if (elemInput != null && orderedItems.IndexOf(elemInput) < 0)
                                 {
-                                    fNoOrderAssigned = false;
+                                    fAllInputsOrdered = false;
                                     break;
                                 }
                             }
                             
                             // Yeah, append element to list of ordered items (bottom-to-top):
-                            if (fNoOrderAssigned)
+                            if (fAllInputsOrdered)
                             {
-                                fHasFoundNonZeroOutputElem = true;
+                                fHasPlacedElement = true;
                                 itemList.RemoveAt(i);
                                 orderedItems.Add(element);
                                 i--;
@@ -428,7 +427,7 @@ namespace PELTELOR.ElreVia.CFCObject
                               
                 // Next Pass:
                 // Deal with feedbacks now that all regular elements were processed:
-                if (fHasFoundNonZeroOutputElem == false)
+                if (fHasPlacedElement == false)
                 {
                     ICFCElement7 elemFeedback = null;
                     int nFeedbackStartIndex = -1;
@@ -490,7 +489,7 @@ namespace PELTELOR.ElreVia.CFCObject
 
                             if (fHasNoOutputConnected == false)
                             {
-                                bool fAllDependendInputsAreCompleted = true;
+                                bool fAllDependentInputsAreCompleted = true;
                                 for (int nInput = 0; nInput < element.Inputs.Count; nInput++)
                                 {
                                     // Check whether dependant input is completed or not (for feedbacked arguments: are skipped, so they're not taken into account)...
@@ -499,20 +498,20 @@ namespace PELTELOR.ElreVia.CFCObject
                                         ICFCElement elemInput = GetElementConnectedAtInput(element, nInput, inputPinIdsToOutputPinIds, implObjBackup);
                                         if (elemInput != null && orderedItems.IndexOf(elemInput) < 0 && !isItemDistinctFeedbackStart)
                                         {
-                                            fAllDependendInputsAreCompleted = false;
+                                            fAllDependentInputsAreCompleted = false;
                                         }
                                     }
 
                                     // Ok, then also check all assigned feedbacks (inputs): is the element leftmost within its network?:
                                     if (elemFeedbacks != null && elemFeedbacks[nInput] == true && !IsLeftMostElement(element, itemList) && !isItemDistinctFeedbackStart)
                                     {
-                                        fAllDependendInputsAreCompleted = false;
+                                        fAllDependentInputsAreCompleted = false;
                                     }
                                 }
                                 
-                                if (fAllDependendInputsAreCompleted == true)
+                                if (fAllDependentInputsAreCompleted == true)
                                 {
-                                    fHasFoundNonZeroOutputElem = true;
+                                    fHasPlacedElement = true;
                                     itemList.RemoveAt(isItemDistinctFeedbackStart ? nFeedbackStartIndex : i);
                                     orderedItems.Add(element);
                                     i--;
@@ -925,9 +924,9 @@ namespace PELTELOR.ElreVia.CFCObject
                 }
             }
 
-            LHashSet<long> temp;
-            var result = IsWithinFeedback(element, ImplementationObject, inputPinIdsToOutputPinIds, out temp);
-            feedbackAffectedItems = temp;
+            LHashSet<long> affectedItems;
+            var result = IsWithinFeedback(element, ImplementationObject, inputPinIdsToOutputPinIds, out affectedItems);
+            feedbackAffectedItems = affectedItems;
             return result;
         }
         #endregion

@@ -52,8 +52,8 @@ namespace PELTELOR.ElreVia.CFCObject {
                 stType)
                 .FirstOrDefault();
             
-            var stTypeVariable = signature?.All.FirstOrDefault(variable => variable.HasAttribute(ST_ATTRIBUTE_PROCESS_VALUE));
-            return stTypeVariable != null;
+            var processValueVariable = signature?.All.FirstOrDefault(variable => variable.HasAttribute(ST_ATTRIBUTE_PROCESS_VALUE));
+            return processValueVariable != null;
 
         }
         /// <summary>

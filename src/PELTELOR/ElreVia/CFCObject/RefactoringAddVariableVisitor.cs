@@ -135,8 +135,8 @@ namespace PELTELOR.ElreVia.CFCObject
                 int minDistancePositiveY = -1;
                 int minLocationX = -1;
                 int minLocationY = -1;
-                int index1 = -1;
-                int index2 = 0;
+                int nNearestIndex = -1;
+                int nNearestBelowLeftIndex = 0;
                 for (int i = 0; i < _impl.Items.Count; i++)
                 {
                     if (_impl.Items[i] is ICFCElement2 element2 && element2.OwningPageId == nPageOwnerId)
@@ -146,7 +146,7 @@ namespace PELTELOR.ElreVia.CFCObject
                         if (nDistanceY > 0 && nDistanceY < minDistancePositiveY || nDistanceY > 0 && minDistancePositiveY < 0)
                         {
                             minDistancePositiveY = nDistanceY;
-                            index1 = i;
+                            nNearestIndex = i;
                         }
                         if (nDistanceY > 0 && nDistanceY <= minLocationY || nDistanceY > 0 && minLocationY < 0)
                         {
@@ -154,13 +154,13 @@ namespace PELTELOR.ElreVia.CFCObject
                             {
                                 if (x < minLocationX)
                                 {
-                                    index2 = i;
+                                    nNearestBelowLeftIndex = i;
                                     minLocationX = x;
                                 }
                             }
                             else
                             {
-                                index2 = i;
+                                nNearestBelowLeftIndex = i;
                                 minLocationX = x;
                             }
                             minLocationY = nDistanceY;
@@ -172,7 +172,7 @@ namespace PELTELOR.ElreVia.CFCObject
                             if (nDistanceX > 0 && nDistanceX < minDistancePositiveX || nDistanceX > 0 && minDistancePositiveX < 0)
                             {
                                 minDistancePositiveX = nDistanceX;
-                                index1 = i;
+                                nNearestIndex = i;
                             }
                         }
                     }
@@ -181,22 +181,22 @@ namespace PELTELOR.ElreVia.CFCObject
                 {
                     if (minLocationY > 0)
                     {
-                        nInsertIndex = index2;
+                        nInsertIndex = nNearestBelowLeftIndex;
                     }
                     else
                     {
-                        nInsertIndex = index1;
+                        nInsertIndex = nNearestIndex;
                     }
                 }
                 else if (minDistancePositiveY == 0)
                 {
                     if (minDistancePositiveX > 0)
                     {
-                        nInsertIndex = index1;
+                        nInsertIndex = nNearestIndex;
                     }
                     else if (minLocationY > 0)
                     {
-                        nInsertIndex = index2;
+                        nInsertIndex = nNearestBelowLeftIndex;
                     }
                     else
                     {

@@ -51,9 +51,9 @@ namespace PELTELOR.ElreVia.CFCObject
         /// </summary>
         protected override void DoActionFinal(ICFCImplementationObject item)
         {
-            foreach (ICFCItem link in _items2Delete)
+            foreach (ICFCItem itemToDelete in _items2Delete)
             {
-                _impl.Items.Remove(link);
+                _impl.Items.Remove(itemToDelete);
             }
 
             // Indexes were captured before any removal; taking the highest first keeps the

@@ -138,16 +138,16 @@ namespace PELTELOR.ElreVia.CFCObject
             bool bModified = true;
             ICFCItem owner = item.OwningList?.Owner as ICFCItem;
 
-            if (_crossRefsInUse == null && owner != null && _dict.TryGetValue(owner.Id, out var _crossRefs))
+            if (_crossRefsInUse == null && owner != null && _dict.TryGetValue(owner.Id, out var crossRefs))
             {
                 _refactoredItems.Clear();
-                _crossRefsInUse = _crossRefs;
+                _crossRefsInUse = crossRefs;
             }
 
-            if (_crossRefsInUse == null && _dict.TryGetValue(item.Id, out _crossRefs))
+            if (_crossRefsInUse == null && _dict.TryGetValue(item.Id, out crossRefs))
             {
                 _refactoredItems.Clear();
-                _crossRefsInUse = _crossRefs;
+                _crossRefsInUse = crossRefs;
             }
 
             if (_crossRefsInUse == null)

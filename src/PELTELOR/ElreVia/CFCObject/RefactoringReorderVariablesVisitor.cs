@@ -46,8 +46,8 @@ namespace PELTELOR.ElreVia.CFCObject
                     // outputs are numbered from zero after subtracting the input count.
                     var indicesInputs = new LList<Tuple<int, int>>();
                     var indicesOutputs = new LList<Tuple<int, int>>();
-                    int nUnconnectedIndicesInputSpares = 0;
-                    int nUnconnectedIndicesOutputSpares = 0;
+                    int nNewInputIndex = 0;
+                    int nNewOutputIndex = 0;
                     // Pin texts come first (inputs, then outputs), followed by two further texts
                     // that ReorderTexts carries over after the pins.
                     var texts = element.Texts.OfType<ICFCText>().Select(p => p.Text).ToArray();
@@ -91,15 +91,15 @@ namespace PELTELOR.ElreVia.CFCObject
                         // new order does not fit this element.
                         if (variable == null)
                         {
-                            if (nUnconnectedIndicesInputSpares == 0)
+                            if (nNewInputIndex == 0)
                             {
                                 indicesInputs.Add(new Tuple<int, int>(0, 0));
-                                nUnconnectedIndicesInputSpares++;
+                                nNewInputIndex++;
                             }
-                            else if (nUnconnectedIndicesOutputSpares == 0)
+                            else if (nNewOutputIndex == 0)
                             {
                                 indicesOutputs.Add(new Tuple<int, int>(0, 0));
-                                nUnconnectedIndicesOutputSpares++;
+                                nNewOutputIndex++;
                             }
                             else
                             {
@@ -113,29 +113,29 @@ namespace PELTELOR.ElreVia.CFCObject
                             // Bounds of the single element feeding this pin are recorded under the
                             // pin's new index before reordering, so RearrangeBuddies can place a
                             // buddy at that slot.
-                            ICFCElement potientialInput = GetInputElement(element, nUnconnectedIndicesInputSpares);
-                            if (potientialInput is CFCInputElement)
+                            ICFCElement potentialInput = GetInputElement(element, nNewInputIndex);
+                            if (potentialInput is CFCInputElement)
                             {
-                                inputsBounds[nUnconnectedIndicesInputSpares] = potientialInput.Bounds;
+                                inputsBounds[nNewInputIndex] = potentialInput.Bounds;
                             }
                             // The old position is found by text match. A name missing from the
                             // texts gives -1 (minus the offset), which makes the later indexing
                             // throw.
-                            CalculateIndices(variable.OrgName, texts, indicesInputs, nUnconnectedIndicesInputSpares, 0);
-                            nUnconnectedIndicesInputSpares++;
+                            CalculateIndices(variable.OrgName, texts, indicesInputs, nNewInputIndex, 0);
+                            nNewInputIndex++;
                         }
                         else if (variable.HasFlag(VARFLAG_OUTPUTS))
                         {
-                            ICFCElement potientialOutput = GetOutputElement(element, nUnconnectedIndicesOutputSpares);
-                            if (potientialOutput is CFCOutputElement)
+                            ICFCElement potentialOutput = GetOutputElement(element, nNewOutputIndex);
+                            if (potentialOutput is CFCOutputElement)
                             {
-                                outputsBounds[nUnconnectedIndicesOutputSpares] = potientialOutput.Bounds;
+                                outputsBounds[nNewOutputIndex] = potentialOutput.Bounds;
                             }
 
                             // Output texts follow the input texts, so the input count is
                             // subtracted to give a position relative to the output list.
-                            CalculateIndices(variable.OrgName, texts, indicesOutputs, nUnconnectedIndicesOutputSpares, element.Inputs.Count);
-                            nUnconnectedIndicesOutputSpares++;
+                            CalculateIndices(variable.OrgName, texts, indicesOutputs, nNewOutputIndex, element.Inputs.Count);
+                            nNewOutputIndex++;
                         }
                     }
                     // Pins are reordered first, then buddies, then texts. RearrangeBuddies looks

@@ -68,9 +68,9 @@ namespace PELTELOR.ElreVia.CFCObject
 			if (points != null)
 			{
 				ICFCPoint first = points.First();
-				bool removeLastPoint = points.Any(p => p.IsJoint);
+				bool hasJoint = points.Any(p => p.IsJoint);
 
-				if (removeLastPoint)
+				if (hasJoint)
 				{
 					// Picks the joint that comes last along this path.
 					ICFCPoint lastJoint = points.Where(p => p.IsJoint).OrderBy(q => Array.IndexOf(points, q)).Last();
