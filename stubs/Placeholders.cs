@@ -1,6 +1,5 @@
-// Stand-in for host IDE namespaces that the plug-in only imports (no type of them is used), and
-// for System.Runtime.Remoting.Messaging, which this runtime lacks: one empty type each, so that the
-// using directives compile.
+// Stand-in for host IDE namespaces that the plug-in only imports (no type of them is used): one
+// empty type each, so that the using directives compile.
 namespace PELTELOR.ElreVia.Core.Messages { class P { } }
 namespace PELTELOR.ElreVia.Core.UndoRedo { class P { } }
 namespace PELTELOR.ElreVia.Core.Commands { class P { } }
@@ -17,4 +16,3 @@ namespace PELTELOR.ElreVia.PLCopenXml { class P { } }
 namespace Declarations { class P { } }
 namespace Expressions { class P { } }
 namespace LanguageModel { class P { } }
-namespace System.Runtime.Remoting.Messaging { class P { } }

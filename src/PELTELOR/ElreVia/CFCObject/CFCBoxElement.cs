@@ -1056,7 +1056,6 @@ namespace PELTELOR.ElreVia.CFCObject
 								int idx = Name.LastIndexOf('.');
 								if (idx >= 0)
 								{
-									string stThis = Name.Substring(0, idx);
 									string stMethod = Name.Substring(idx + 1);
 									string argList;
 									LList<string> error;
@@ -1645,7 +1644,6 @@ namespace PELTELOR.ElreVia.CFCObject
 						int idx = Name.LastIndexOf('.');
 						if (idx >= 0)
 						{
-							string stThis = Name.Substring(0, idx);
 							string stMethod = Name.Substring(idx + 1);
 							if (!APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 7, 0) || Common.AvoidImprovedParameterInitialization(OwnerObject))
 							{
@@ -1722,7 +1720,6 @@ namespace PELTELOR.ElreVia.CFCObject
 						int idx = Name.LastIndexOf('.');
 						if (idx >= 0)
 						{
-							string stThis = Name.Substring(0, idx);
 							string stMethod = Name.Substring(idx + 1);
 							string argList;
 							LList<string> error;
@@ -1809,7 +1806,7 @@ namespace PELTELOR.ElreVia.CFCObject
 									c = GetInputConnection(i);
 								}
 								string str = c != null ? c.GetExpression(0) : null;
-								if (str == null & bNoErrors)
+								if (str == null && bNoErrors)
 									str = "ExpressionExpectedAtTheInputOfTheBox2";
 								if (str != null)
 								{
@@ -2104,7 +2101,6 @@ namespace PELTELOR.ElreVia.CFCObject
 						int idx = Name.LastIndexOf('.');
 						if (idx >= 0)
 						{
-							string stThis = Name.Substring(0, idx);
 							string stMethod = Name.Substring(idx + 1);
 							if (!APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 7, 0)
 								|| Common.AvoidImprovedParameterInitialization(OwnerObject))

@@ -7,7 +7,6 @@ using PELTELOR.ElreVia.Core.Components;
 using System.Linq;
 using System.Drawing;
 using PELTELOR.ElreVia.Core;
-using System.Runtime.Remoting.Messaging;
 
 namespace PELTELOR.ElreVia.CFCObject
 {
