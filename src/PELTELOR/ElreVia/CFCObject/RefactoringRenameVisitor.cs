@@ -61,7 +61,6 @@ namespace PELTELOR.ElreVia.CFCObject
         /// </summary>
         protected override void DoAction(ICFCParameter item)
         {
-            bool bModified = true;
             ICrossRefCollection crossRefsOfParent = null;
 
             //if parameter is in function-block instance, then the Parameter is not refactored itself, but the Owner is refactored
@@ -109,7 +108,7 @@ namespace PELTELOR.ElreVia.CFCObject
                                 if (!string.IsNullOrEmpty(stShadowedNewName) && CanChangeText(item.Identifier, nodeExp.ShadowedOldText, stShadowedNewName, nPositionOffset, crossReference.Length))
                                 {
                                     ReplaceParameter(item, stShadowedNewName, nPositionOffset, crossReference.Length);
-                                    _bModified |= bModified;
+                                    _bModified = true;
                                     _refactoredItems.Add(item.Id);
                                 }
                             }
@@ -118,7 +117,7 @@ namespace PELTELOR.ElreVia.CFCObject
                                 if (CanChangeText(item.Identifier, stOldName, stReplacement, nPositionOffset, crossReference.Length))
                                 {
                                     ReplaceParameter(item, stReplacement, nPositionOffset, crossReference.Length);
-                                    _bModified |= bModified;
+                                    _bModified = true;
                                     _refactoredItems.Add(item.Id);
                                 }
                             }
@@ -135,7 +134,6 @@ namespace PELTELOR.ElreVia.CFCObject
         [SuppressMessage("Critical Code Smell", "S3776:Cognitive Complexity of methods should not be too high", Justification = "Existing code with no test coverage.")]
         protected override void DoAction(ICFCText item)
         {
-            bool bModified = true;
             ICFCItem owner = item.OwningList?.Owner as ICFCItem;
 
             if (_crossRefsInUse == null && owner != null && _dict.TryGetValue(owner.Id, out var crossRefs))
@@ -188,7 +186,7 @@ namespace PELTELOR.ElreVia.CFCObject
                         {
                             ReplaceText(item, stShadowedNewName, node.PositionOffset, node.Length);
                         }
-                        _bModified |= bModified;
+                        _bModified = true;
                     }
                 }
                 else
@@ -210,7 +208,7 @@ namespace PELTELOR.ElreVia.CFCObject
                         if (CanChangeText(item.Text, stOldName, stReplacement, node.PositionOffset, node.Length))
                         {
                             ReplaceText(item, stReplacement, node.PositionOffset, node.Length);
-                            _bModified |= bModified;
+                            _bModified = true;
                         }
                         else if (!item.Text.Equals(stReplacement, StringComparison.OrdinalIgnoreCase) && !Common.IsInstanceText(item))
                         {
@@ -227,7 +225,7 @@ namespace PELTELOR.ElreVia.CFCObject
                                     stNewText = stNewText.Remove(nIndex, stOldName.Length);
                                     stNewText = stNewText.Insert(nIndex, stReplacement);
                                     item.Text = stNewText;
-                                    _bModified |= bModified;
+                                    _bModified = true;
                                     _refactoredItems.Add(item.Id);
                                 }
                             }
