@@ -893,13 +893,13 @@ namespace PELTELOR.ElreVia.CFCObject
 									}
 								}
 								LList<string> error;
-								string argList1;
-								string additionalInputAssignments1;
-								GetArgListExcludingEN(true, out error, out argList1, out additionalInputAssignments1, out additionalStatements);
+								string argList;
+								string additionalInputAssignments;
+								GetArgListExcludingEN(true, out error, out argList, out additionalInputAssignments, out additionalStatements);
 
-								sb.AppendFormat("{0}({1}); ", Instance, argList1);
+								sb.AppendFormat("{0}({1}); ", Instance, argList);
 								if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 1, 0))
-									sb.Append(additionalInputAssignments1);
+									sb.Append(additionalInputAssignments);
 								sb.Append(AssertNameInstanceMatch(false));
 								break;
 							}

@@ -938,22 +938,23 @@ namespace PELTELOR.ElreVia.CFCObject.PLCopenXML
 						outputs.Add(output);
 					}
 				}
-				string stText1 = String.Empty;
-				string stText2 = String.Empty;
+				string stTypeName = String.Empty;
+				string stInstanceName = String.Empty;
 				// After the input and output names, Texts can hold up to two more entries, which
-				// are written as the block's two free texts; with fewer entries they stay empty.
+				// are written as the block's type name and instance name; with fewer entries they
+				// stay empty.
 				// For 2 inputs and 1 output, Texts[3] and Texts[4] are used.
 				if (element.Texts.Count >= element.Inputs.Count + element.Outputs.Count + 1)
-					stText1 = ((ICFCText)element.Texts[element.Inputs.Count + element.Outputs.Count]).Text;
+					stTypeName = ((ICFCText)element.Texts[element.Inputs.Count + element.Outputs.Count]).Text;
 				if (element.Texts.Count >= element.Inputs.Count + element.Outputs.Count + 2)
-					stText2 = ((ICFCText)element.Texts[element.Inputs.Count + element.Outputs.Count + 1]).Text;
+					stInstanceName = ((ICFCText)element.Texts[element.Inputs.Count + element.Outputs.Count + 1]).Text;
 
 				// The execution order is shifted by one, so an element with order 0 is written as
 				// 1.
 				ulong nExecOrder = _cfc.GetExecutionOrder(element) + 1;
 
 				ELREVIA.PLCopenXMLCommon.Block block = new ELREVIA.PLCopenXMLCommon.Block(
-					pos, data, null, nLocalId, 0, 0, null, nExecOrder, inputs, inOuts, outputs, stText1, stText2);
+					pos, data, null, nLocalId, 0, 0, null, nExecOrder, inputs, inOuts, outputs, stTypeName, stInstanceName);
 				AddObject(element, block);
 			}
 
